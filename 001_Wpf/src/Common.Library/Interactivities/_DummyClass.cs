@@ -1,0 +1,6 @@
+namespace selmeTro.Common.Wpf.Interactivities
+{
+    class NamespaceDoc
+    {
+    }
+}

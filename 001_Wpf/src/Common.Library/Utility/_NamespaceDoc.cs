@@ -1,0 +1,6 @@
+namespace selmeTro.Common.Wpf.Utility
+{
+    class NamespaceDoc
+    {
+    }
+}

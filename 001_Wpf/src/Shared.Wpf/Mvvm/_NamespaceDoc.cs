@@ -1,0 +1,6 @@
+namespace pelreFen.Common.Library.Mvvm
+{
+    class NamespaceDoc
+    {
+    }
+}

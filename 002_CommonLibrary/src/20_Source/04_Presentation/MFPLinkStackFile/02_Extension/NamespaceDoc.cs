@@ -1,0 +1,6 @@
+namespace Common.Library.Extension
+{
+    class NamespaceDoc
+    {
+    }
+}

@@ -1,0 +1,4 @@
+namespace Common.Library
+{
+    class NamespaceDoc{}
+}

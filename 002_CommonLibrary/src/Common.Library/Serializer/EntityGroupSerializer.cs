@@ -1,0 +1,11 @@
+namespace Common.Library
+{
+    public class EntityGroupSerializer : EntitySerializer<XmlGrouperoot>
+    {
+        public EntityGroupSerializer()
+            : base()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using Common.Library;
+using Common.Library.Resources;
+using log4net;
+using Dorbetra.Common.Library;
+using System.Xml.Serialization; 
+
+namespace Common.Library
+{
+    public class EntityPeopleSerializer : EntitySerializer<XmlPeopleroot>
+    {
+        public EntityPeopleSerializer()
+        {
+        }
+    }
+}

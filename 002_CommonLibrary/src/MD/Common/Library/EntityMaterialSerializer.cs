@@ -1,0 +1,9 @@
+namespace Common.Library
+	{
+	/// <summary>
+	/// 素材XMLデータシリアライザクラス
+	/// </summary>
+	public class EntityMaterialSerializer:EntitySerializer<XmlMaterialroot>
+		{
+		}
+	}

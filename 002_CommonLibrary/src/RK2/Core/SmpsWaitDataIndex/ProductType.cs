@@ -1,0 +1,9 @@
+namespace Common.Library
+{
+    public enum ProductType
+    {
+        Domestic=0,
+        FCPA=1,
+        Global=2,
+    }
+}

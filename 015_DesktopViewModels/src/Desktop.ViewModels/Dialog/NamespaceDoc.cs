@@ -1,0 +1,9 @@
+namespace Desktop.ViewModels.Dialog
+{
+    /// <summary>
+    /// ネームスペースのための空クラス
+    /// </summary>
+    internal class NamespaceDoc
+    {
+    }
+}

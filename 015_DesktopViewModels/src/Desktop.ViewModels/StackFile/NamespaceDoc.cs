@@ -1,0 +1,8 @@
+using Desktop.ViewModels.Windows;
+
+namespace Desktop.ViewModels.StackFile
+{
+    internal class NamespaceDoc
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace _Application.Resource.Properties
+{
+    class NamespaceDoc
+    {
+    }
+}

@@ -1,0 +1,26 @@
+namespace Desktop.Views.Dialog
+{
+  using Microsoft.Windows.Controls;
+  using Common.Library.Resize;
+  using Common.Library;
+  using System.Windows.Controls;
+  using log4net;
+  using System.Windows.Interactivity;
+  using System.Windows;
+  using System.Windows.Controls.Primitives;
+  using selmeTro.Common.Wpf.Manager;
+  using selmeTro.Common.Wpf.Utility;
+  using selmeTro.Common.Wpf.Threading;
+  using selmeTro.Common.Wpf.Attached;
+  using selmeTro.Common.Wpf.Desktop;
+  public partial class InitHelpDialog : ChildWindow
+  {
+    /// <summary>
+    /// コンストラクタ
+    /// </summary>
+    public InitHelpDialog()
+    {
+      this.InitializeComponent();
+    }
+  }
+}

@@ -1,0 +1,6 @@
+namespace Desktop.Views.Windows
+{
+    class NamespaceDoc
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Dorbetra.Common.Library.Ios
+{
+  public class InvalidXmlException : Exception
+  {
+    public InvalidXmlException(string msg) : base(msg)
+    { }
+  }
+}
