@@ -18,7 +18,8 @@ namespace TELDANEX.Raku2.Core.PdfLib
             OcrLangChineseSimplified = 8,
             OcrLangChineseTraditional = 9,
             OcrLangKorean = 10,
-            OcrLangJapanese = 11
+            OcrLangJapanese = 11,
+            NON = -1
         }
 
         int m_TargetPdfType = 1;

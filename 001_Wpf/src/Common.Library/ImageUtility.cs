@@ -4,7 +4,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Interop;
 using System.IO;
-using selmeTro.Common.Wpf.Utility;
+using _selmeTro.Common.Wpf.Utility;
 
 namespace selmeTro.Common.Library.Utility
 {

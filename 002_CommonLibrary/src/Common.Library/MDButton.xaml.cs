@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using selmeTro.Common.Wpf.Utility;
+using _selmeTro.Common.Wpf.Utility;
 
 namespace Common.Library
 {

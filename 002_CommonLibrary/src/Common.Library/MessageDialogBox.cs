@@ -1,4 +1,4 @@
-using selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.Manager;
 
 namespace Common.Library
 {
@@ -69,7 +69,31 @@ namespace Common.Library
             /// <summary>
             /// チェックボックス
             /// </summary>
-            CheckBox
+            CheckBox,
+
+            /// <summary>
+            /// YES / NO / HELP
+            /// </summary>
+            YesNoHelp,
+
+            /// <summary>
+            /// ボタンなし
+            /// </summary>
+            HideAllButton,
+
+            // The same button sets under the spellings other callers use
+            Ok = OK,
+            DBT_Ok = OK,
+            OKOnly = OK,
+            Yes = OK,
+            OK_CANCEL = OKCancel,
+            OK__CANCEL = OKCancel,
+            OkCancle = OKCancel,
+            OPEN_CANCEL = OKCancel,
+            YES_NO = YesNo,
+            YES_NO_CANCEL = YesNoCancel,
+            CLOSE_HYPERLINK = Close,
+            OK_CHECKBOX = CheckBox
         };
 
 

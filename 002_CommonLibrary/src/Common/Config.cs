@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows.Media;
 using System.Xml;
 using System.Xml.Serialization;
-using Common.Library.Resources;
 using log4net;
 using Dorbetra.Common.Library;
 
@@ -486,8 +485,8 @@ namespace Common.Library
     /// </summary>
     public class ConfigurationInformationOfStackfileExport
     {
-        public Action<selmeTro.Common.Wpf.Manager.ICommandExecutor> CreateStackfileMaterialAction = null;
-        public Action<selmeTro.Common.Wpf.Manager.ICommandExecutor> CreateXmlFileAction = null;
+        public Action<_selmeTro.Common.Wpf.Manager.ICommandExecutor> CreateStackfileMaterialAction = null;
+        public Action<_selmeTro.Common.Wpf.Manager.ICommandExecutor> CreateXmlFileAction = null;
         public string xmlPath;
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using Common.Library.Resources;
 using log4net;
 using Dorbetra.Common.Library;
 using System.Xml.Serialization;

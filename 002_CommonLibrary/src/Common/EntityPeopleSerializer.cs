@@ -1,5 +1,4 @@
 using Common.Library;
-using Common.Library.Resources;
 using log4net;
 using Dorbetra.Common.Library;
 using System.Xml.Serialization; 

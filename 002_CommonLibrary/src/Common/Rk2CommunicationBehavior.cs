@@ -6,11 +6,9 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Interactivity;
 using Common.Library.Enums;
-using Common.Library.Interfaces;
 using Livet;
 using Livet.Behaviors;
 using Livet.Messaging;
-using LivetExtensions.Converters;
 using TELDANEX.Raku2.Communication;
 using TELDANEX.Raku2.Communication.Entities;
 using TELDANEX.Raku2.Communication.Events;
@@ -18,8 +16,8 @@ using TELDANEX.Raku2.Mobile;
 using log4net;
 using log4net.Repository.Hierarchy;
 using Dorbetra.Common.Library;
-using selmeTro.Common.Wpf.Manager;
-using selmeTro.Common.Wpf.Utility;
+using _selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.Utility;
 
 namespace Common.Library
 {
@@ -42,7 +40,7 @@ namespace Common.Library
 
         public Rk2CommunicationBehavior()
         {
-            selmeTro.Common.Wpf.Manager.CommunicationProxyAttribute.Construction(this, this.esweep);
+            _selmeTro.Common.Wpf.Manager.CommunicationProxyAttribute.Construction(this, this.esweep);
         }
 
         protected override void OnAttached()

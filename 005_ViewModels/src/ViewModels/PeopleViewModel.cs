@@ -9,7 +9,6 @@ using log4net;
 using Livet;
 using Livet.Commands;
 using Livet.Messaging;
-using Livet.Messaging.Windows;
 using Common.Library;
 using Common.Library.Mvvm;
 using Common.Library.Utility;

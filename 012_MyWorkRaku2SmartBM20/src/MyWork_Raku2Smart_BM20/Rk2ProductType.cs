@@ -32,6 +32,7 @@ namespace TELDANEX.Raku2.ProductInfo{
          JAPNESE = 0,   // 和製
          FCPA = 1,
          GLOBAL = 2,    // GLOBAL
+         Domestic = JAPNESE, Global = GLOBAL,   // 別名
       }
 
       /// <summary>
@@ -40,6 +41,7 @@ namespace TELDANEX.Raku2.ProductInfo{
       public enum ProductName {
          Raku2Smart = 0,
          MagicDesktop = 1,
+         Smart = Raku2Smart, Rk2Assist = Raku2Smart,   // 別名
       }
       #endregion
 

@@ -9,14 +9,13 @@ using log4net;
 using Common.Library;
 using Common.Library.Utility;
 using _Application.Resource.Properties;
-using selmeTro.Common.Wpf.Manager;
-using selmeTro.Common.Wpf.Utility;
-using selmeTro.Common.Wpf.DragAndDrop;
+using _selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.Utility;
+using _selmeTro.Common.Wpf.DragAndDrop;
 using Desktop.ViewModels.Dialog;
 using Desktop.ViewModels.StackFile;
 using Livet.Messaging;
 using Desktop.ViewModels.Windows;
-using MyDesktopEx;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Primitives;
 using System.ComponentModel.Composition.Hosting;
@@ -37,13 +36,13 @@ namespace Desktop.ViewModels
             List<EntityMaterial> entityMaterialList = null;
             Raws rawData = null;
 
-            if (model.Deserialize(ref entityMaterialList, ref rawData))
+            if (model.Deserialize(out entityMaterialList, out rawData))
             {
                 // 素材読み込み
                 if (entityMaterialList != null)
                 {
                     // Busyインジケータ設定・表示
-                    var indicator = (BusyCountdownIndicatorEntity)selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue<BusyCountdownIndicatorEntity>(GlobalVariableKeyEnum.BUSY_INDICATOR);
+                    var indicator = (BusyCountdownIndicatorEntity)_selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue<BusyCountdownIndicatorEntity>(GlobalVariableKeyEnum.BUSY_INDICATOR);
                     indicator.CountdownIndicatorMessage = Resource.P00001;
                     indicator.CountdownIndicatorValue = 1;
                     indicator.CountdownIndicatorMaximum = (double)entityMaterialList.Count;
@@ -106,8 +105,8 @@ namespace Desktop.ViewModels
                             indicator.IsBusyCountdownIndicator = false;
 
                             // 正常終了
-                            Rectangle displayWHRectangle = (Rectangle)selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.Display_WH);
-                            selmeTro.Common.Wpf.Manager.CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.EDIT_TEMP_DIR_CREATE, displayWHRectangle);
+                            Rectangle displayWHRectangle = (Rectangle)_selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.Display_WH);
+                            _selmeTro.Common.Wpf.Manager.CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.EDIT_TEMP_DIR_CREATE, displayWHRectangle);
                             CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.EDIT_TEMP_DELETE_REQUEST);
 
                             // 一時フォルダクリーニング
@@ -138,7 +137,7 @@ namespace Desktop.ViewModels
         private void ImportSpecifiedFile()
         {
             // 起動パラメータ[filepath]の値を取得
-            string[] filepaths = selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue<string[]>(GlobalVariableKeyEnum.ImportFilepath);
+            string[] filepaths = _selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue<string[]>(GlobalVariableKeyEnum.ImportFilepath);
 
             // 起動パラメータ[filepath]が空の場合は何もしない
             if (filepaths == null || filepaths.Length <= 0)
@@ -163,7 +162,7 @@ namespace Desktop.ViewModels
             }
 
             // Busyインジケータ設定・表示
-            var indicator = (BusyCountdownIndicatorEntity)selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue<BusyCountdownIndicatorEntity>(GlobalVariableKeyEnum.BUSY_INDICATOR);
+            var indicator = (BusyCountdownIndicatorEntity)_selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue<BusyCountdownIndicatorEntity>(GlobalVariableKeyEnum.BUSY_INDICATOR);
             indicator.CountdownIndicatorMessage = Resource.P00001;
             indicator.CountdownIndicatorValue = 1;
             indicator.CountdownIndicatorMaximum = (double)impPathList.Count;
@@ -205,7 +204,7 @@ namespace Desktop.ViewModels
                     }
 
                     // Busyインジケータ設定・表示
-                    var indicator = (BusyCountdownIndicatorEntity)selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue<BusyCountdownIndicatorEntity>(GlobalVariableKeyEnum.BUSY_INDICATOR);
+                    var indicator = (BusyCountdownIndicatorEntity)_selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue<BusyCountdownIndicatorEntity>(GlobalVariableKeyEnum.BUSY_INDICATOR);
                     indicator.CountdownIndicatorMessage = Resource.P00001;
                     indicator.CountdownIndicatorValue = 1;
                     indicator.CountdownIndicatorMaximum = (double)(e.Parameter as List<string>).Count;
@@ -311,7 +310,7 @@ namespace Desktop.ViewModels
             var sfvmList = MaterialWindowViewModelList.Where(o => o.Entity.MaterialType == EntityMaterial.MaterialTypes.Stackfile);
             if (sfvmList != null)
             {
-                var config = selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.Config) as EntityConfig;
+                var config = _selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.Config) as EntityConfig;
                 foreach (var sfvm in sfvmList)
                 {
                     // 素材IDの順番で素材XMLを探す
@@ -363,7 +362,7 @@ namespace Desktop.ViewModels
         /// </summary>
         private void ShowDesktopInitHelp()
         {
-            var userConfigEntity = selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.UserConfig) as EntityUserConfig;
+            var userConfigEntity = _selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.UserConfig) as EntityUserConfig;
             if (userConfigEntity == null)
             {
                 return;
@@ -402,7 +401,7 @@ namespace Desktop.ViewModels
             AttributedModelServices.AddPart(batch, addinFactory);
 
             //プラグインの検索パスを作る
-            var config = selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.Config) as EntityConfig;
+            var config = _selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.Config) as EntityConfig;
             string pluginPath = config.Plugin;
             DirectoryInfo pluginDir = new DirectoryInfo(pluginPath);
             if (!pluginDir.Exists == true)
@@ -538,7 +537,7 @@ namespace Desktop.ViewModels
             {
 
                 // Busyインジケータ表示・非表示
-                var indicator = (BusyCountdownIndicatorEntity)selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue<BusyCountdownIndicatorEntity>(GlobalVariableKeyEnum.BUSY_INDICATOR);
+                var indicator = (BusyCountdownIndicatorEntity)_selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue<BusyCountdownIndicatorEntity>(GlobalVariableKeyEnum.BUSY_INDICATOR);
                 indicator.CountdownIndicatorMessage = Resource.P00001;
                 indicator.CountdownIndicatorValue = 1;
                 indicator.CountdownIndicatorMaximum = (double)fileList.Count;
@@ -553,11 +552,11 @@ namespace Desktop.ViewModels
                 LoopExecutor le = new LoopExecutor();
 
                 // キャンセルリストに登録
-                var config = (EntityConfig)(selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.Config));
-                var cancelList = (List<string>)selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.CancelList);
+                var config = (EntityConfig)(_selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.Config));
+                var cancelList = (List<string>)_selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.CancelList);
                 string cancelTask = "[MainWindowViewModel]CreateImageList";
                 cancelList.Add(cancelTask);
-                selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.SetValue(GlobalVariableKeyEnum.CancelList, cancelList);
+                _selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.SetValue(GlobalVariableKeyEnum.CancelList, cancelList);
 
                 // 20140523 表示データ数がMAXを超えたなら追加表示しないようにする
                 int maxShowNum = config.MaterialMax - materialWindowViewModelList.Count;
@@ -629,7 +628,7 @@ namespace Desktop.ViewModels
 
                     // cancelListから削除
                     cancelList.Remove(cancelTask);
-                    selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.SetValue(GlobalVariableKeyEnum.CancelList, cancelList);
+                    _selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.SetValue(GlobalVariableKeyEnum.CancelList, cancelList);
                     
                     // マテリアル数同期
                     CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.MATERIAL_COUNT_SYNC);
@@ -735,7 +734,7 @@ namespace Desktop.ViewModels
             }
             
             // Busyインジケータ設定・表示
-            var indicator = (BusyCountdownIndicatorEntity)selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue<BusyCountdownIndicatorEntity>(GlobalVariableKeyEnum.BUSY_INDICATOR);
+            var indicator = (BusyCountdownIndicatorEntity)_selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue<BusyCountdownIndicatorEntity>(GlobalVariableKeyEnum.BUSY_INDICATOR);
 
 
             // スタックファイル作成

@@ -1,5 +1,5 @@
 using Dorbetra.Common.Library.Entity;
-using Dorbetra.Common.Library.Zip;
+using TELDANEX.Raku2.ConvertData;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -39,7 +39,7 @@ namespace Dorbetra.Common.Library.Ios
 
         string zippath = Path.ChangeExtension(path, "zip");
         LastDirectoryFile.Instance().SetFile(zippath);
-        DotNetZip.Zip(null, srclist, zippath);
+        DotNetZip.Zip(null, srclist, zippath, null, null);
         return zippath;
       }
     }
@@ -110,7 +110,7 @@ namespace Dorbetra.Common.Library.Ios
   {
     public string MemoId { get; set; }
 
-    public enum ResultTypes { Success, Failed };
+    public enum ResultTypes { Success, Failed, INTERNAL_SERVER_ERROR = Failed };
     public ResultTypes Result { get; set; }
 
     public enum ActionTypes { Delete, Nothing };

@@ -103,6 +103,7 @@ namespace TELDANEX.Raku2.Core.PdfLib
             DIB,                    // Bitmap.Imageに格納されている場合
             FileHeaderPpmZero,      // Bitmap.FileHeaderに格納されているがPpm=0の場合    // RK-129
             InfoHeaderPpmZero,      // Bitmap.InfoHeaderに格納されているがPpm=0の場合    // RK-129
+            File = FileHeader, Palette = ColorMap, Pixels = DIB, RenderingImage = FileHeader,   // 別名
         }
 
         /// <summary>

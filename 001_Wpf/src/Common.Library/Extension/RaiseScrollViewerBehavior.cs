@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Interactivity;
 using System.Windows.Media;
 using selmeTro.Common.Wpf.Extension;
-using selmeTro.Common.Wpf.Utility;
+using _selmeTro.Common.Wpf.Utility;
 
 namespace selmeTro.Common.Wpf.Extension
 {

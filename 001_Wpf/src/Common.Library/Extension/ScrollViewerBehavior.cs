@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interactivity;
-using selmeTro.Common.Wpf.Utility;
+using _selmeTro.Common.Wpf.Utility;
 using Artefact.Animation;
 
 namespace selmeTro.Common.Wpf.Extension

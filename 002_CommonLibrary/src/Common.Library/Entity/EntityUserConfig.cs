@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows.Media;
 using System.Xml.Serialization;
-using selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.Manager;
 
 namespace Common.Library
 {

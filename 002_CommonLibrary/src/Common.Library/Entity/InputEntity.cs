@@ -1,6 +1,5 @@
 using System;
 using Common.Library.Enums;
-using LivetExtensions.Converters;
 
 namespace Common.Library
 {

@@ -1,6 +1,6 @@
 using System.Xml.Serialization;
 using System.IO;
-using selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.Manager;
 using System.Windows.Documents;
 
 namespace Common.Library

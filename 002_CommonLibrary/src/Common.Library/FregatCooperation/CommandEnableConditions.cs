@@ -1,7 +1,4 @@
-using selmeTro.Common.Core.Base;
-using selmeTro.Common.Wpf.Manager;
-using TELDANEX.RAKU2.MobileLib;
-using selmeTro.Common.Wpf.Base;
+using _selmeTro.Common.Wpf.Manager;
 
 namespace Common.Library
 {

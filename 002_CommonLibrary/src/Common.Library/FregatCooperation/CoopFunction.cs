@@ -1,8 +1,6 @@
 using System.Windows.Documents;
-using selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.Manager;
 using System.Windows;
-using Common.Library.Service;
-using Common.Library.Function;
 
 namespace Common.Library
 {

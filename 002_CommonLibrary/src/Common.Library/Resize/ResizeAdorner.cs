@@ -5,10 +5,9 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using LivetExtensions.Converters;
 using System.Reflection;
 using log4net;
-using selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.Manager;
 
 namespace Common.Library.Resize
 {

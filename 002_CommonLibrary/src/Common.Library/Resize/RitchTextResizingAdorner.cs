@@ -6,8 +6,8 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using selmeTro.Common.Wpf.Manager;
-using selmeTro.Common.Wpf.Utility;
+using _selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.Utility;
 
 namespace Common.Library.Resize
 {

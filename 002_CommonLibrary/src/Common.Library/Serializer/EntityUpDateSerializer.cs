@@ -1,5 +1,5 @@
 using System;
-using selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.Manager;
 using System.Reflection;
 using System.IO;
 

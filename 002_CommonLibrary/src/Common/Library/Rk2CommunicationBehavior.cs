@@ -3,14 +3,14 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Windows;
-using selmeTro.Common.Wpf.Utility;
+using _selmeTro.Common.Wpf.Utility;
 using Livet;
 using log4net;
 using TELDANEX.Raku2.Communication;
 using TELDANEX.Raku2.Communication.Entities;
 using TELDANEX.Raku2.Communication.Events;
 using System.Windows.Interactivity;
-using selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.Manager;
 
 namespace Common.Library
 {

@@ -943,6 +943,22 @@ namespace Common.Library
             /// ファイル
             /// </summary>
             FILE = 4,
+
+            // The same types under the spellings other callers use
+            Memo = MEMO,
+            Memopad = MEMO,
+            Text = MEMO,
+            Image = IMAGE,
+            IMAGED = IMAGE,
+            StackFile = STACK,
+            Stackfile = STACK,
+            STACKFILE = STACK,
+            STACKDUMMY = Stack_DUMMY,
+            File = FILE,
+            PDF = FILE,
+            PDFViewer = FILE,
+            ClassicPDF = FILE,
+            WebShare = FILE,
         }
 
         #endregion

@@ -10,6 +10,7 @@ using System.Globalization;
 using System.ComponentModel;
 using Rk2IOHelper = Common.Library.IOHelper;
 using TELDANEX.Raku2.Resources;
+using TELDANEX.Raku2.Setting;
 
 
 namespace TELDANEX.MagicUpdate.Update
@@ -46,8 +47,6 @@ namespace TELDANEX.MagicUpdate.Update
         private string[] _ExeName = new string[] { "MagicDesktop" };
         private static string _FilePath;
         public static Rk2IOHelper.DisposableDir UpdateDir;
-
-        private MgcUtil AppSetting = new MgcUtil();
 
         # endregion
 
@@ -182,7 +181,7 @@ namespace TELDANEX.MagicUpdate.Update
 
             string currentVersion = string.Empty;
             var existsVersion = Common.Library.External.ExternalAppHelper.GetMagicDesktopVersionRegistryKeyString(
-                        ref currentVersion);
+                        out currentVersion);
             if (!existsVersion)
             {
                 throw new Rk2UpdateException(null, TELDANEX.Raku2.Resources.Resources.ERROR_UPD_REGISTRY_KEY, Rk2UpdateException.ErrorCode.NG, Rk2MessageLevel.Error);

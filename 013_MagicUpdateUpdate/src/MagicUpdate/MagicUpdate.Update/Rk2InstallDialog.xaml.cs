@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Reflection;
 using System.Windows;
+using TELDANEX.Raku2.Setting;
 
 namespace TELDANEX.MagicUpdate.Update
 {
@@ -10,8 +11,6 @@ namespace TELDANEX.MagicUpdate.Update
     /// </summary>
     public partial class Rk2InstallDialog : Window
     {
-        private MgcUtil AppSetting = new MgcUtil();
-        
         public Rk2InstallDialog()
         {
             InitializeComponent();

@@ -1,7 +1,6 @@
 using _selmeTro.Common.Wpf.Manager;
 using _selmeTro.Common.Wpf.Utility;
 using Common.Library;
-using Desktop.Models.Data;
 using Livet;
 using Livet.Commands;
 using log4net;

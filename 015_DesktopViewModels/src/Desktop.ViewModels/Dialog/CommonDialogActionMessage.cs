@@ -4,7 +4,7 @@ using Livet;
 using System.Windows;
 using Common.Library;
 using Microsoft.Windows.Controls;
-using Common.Library.MDCommonDialog;
+using static Common.Library.MDCommonDialog;
 
 namespace Desktop.ViewModels.Dialog
 {

@@ -447,7 +447,7 @@ namespace Desktop.ViewModels.Windows
                 else
                 {
                     // 注釈がない場合は画像を読み込んだ状態で返す
-                    ret = _selmeTro.Common.Library.Utility.ImageUtility.LoadBitmapImage(Entity.ImageFilename, System.Windows.Media.Imaging.BitmapCacheOption.OnLoad, config.ImageViewerImageSizeMax, -1);
+                    ret = selmeTro.Common.Library.Utility.ImageUtility.LoadBitmapImage(Entity.ImageFilename, System.Windows.Media.Imaging.BitmapCacheOption.OnLoad, config.ImageViewerImageSizeMax, -1);
 
                     // 重くなるので、FreeZにしておく
                     if (ret.CanFreeze)
@@ -498,7 +498,7 @@ namespace Desktop.ViewModels.Windows
                 else
                 {
                     // 注釈がない場合は画像を読み込んだ状態で返す
-                    ret = _selmeTro.Common.Library.Utility.ImageUtility.LoadBitmapImage(Entity.ImageFilename, System.Windows.Media.Imaging.BitmapCacheOption.OnLoad, config.ImageViewerThumbnailImageSizeMax, -1);
+                    ret = selmeTro.Common.Library.Utility.ImageUtility.LoadBitmapImage(Entity.ImageFilename, System.Windows.Media.Imaging.BitmapCacheOption.OnLoad, config.ImageViewerThumbnailImageSizeMax, -1);
 
                     // 重くなるので、FreeZにしておく
                     if (ret.CanFreeze)
@@ -845,11 +845,11 @@ namespace Desktop.ViewModels.Windows
                     {
                         isCorrected = false;
                         // 同一キャッシュの場合、更新された前の画像を参照してしまうので上書き設定
-                        tmp = _selmeTro.Common.Library.Utility.ImageUtility.LoadBitmapImage(Entity.ImageFilename, System.Windows.Media.Imaging.BitmapCacheOption.OnLoad, BitmapCreateOptions.IgnoreColorProfile | BitmapCreateOptions.IgnoreImageCache, config.ImageViewerImageSizeMax, -1);
+                        tmp = selmeTro.Common.Library.Utility.ImageUtility.LoadBitmapImage(Entity.ImageFilename, System.Windows.Media.Imaging.BitmapCacheOption.OnLoad, BitmapCreateOptions.IgnoreColorProfile | BitmapCreateOptions.IgnoreImageCache, config.ImageViewerImageSizeMax, -1);
                     }
                     else
                     {
-                        tmp = _selmeTro.Common.Library.Utility.ImageUtility.LoadBitmapImage(Entity.ImageFilename, System.Windows.Media.Imaging.BitmapCacheOption.OnLoad, config.ImageViewerImageSizeMax, -1);
+                        tmp = selmeTro.Common.Library.Utility.ImageUtility.LoadBitmapImage(Entity.ImageFilename, System.Windows.Media.Imaging.BitmapCacheOption.OnLoad, config.ImageViewerImageSizeMax, -1);
 
                     }
 
@@ -884,7 +884,7 @@ namespace Desktop.ViewModels.Windows
                         {
                             var globalManager = GlobalVariableManager.Instance;
                             var config = globalManager.GetValue(GlobalVariableKeyEnum.Config) as EntityConfig;
-                            BitmapImage tmp = _selmeTro.Common.Library.Utility.ImageUtility.LoadBitmapImage(Entity.ImageFilename, System.Windows.Media.Imaging.BitmapCacheOption.OnLoad, config.ImageViewerImageSizeMax, -1);
+                            BitmapImage tmp = selmeTro.Common.Library.Utility.ImageUtility.LoadBitmapImage(Entity.ImageFilename, System.Windows.Media.Imaging.BitmapCacheOption.OnLoad, config.ImageViewerImageSizeMax, -1);
                             if (tmp != null)
                             {
                                 // 重くなるので、FreeZにしておく

@@ -17,17 +17,11 @@ using Desktop.ViewModels.Windows;
 using Desktop.ViewModels.WindowsListSort;
 using Group.ViewModels;
 using _selmeTro.Common.Wpf.DragAndDrop;
-using _selmeTro.Common.Wpf.File;
 using _selmeTro.Common.Wpf.Manager;
 using _selmeTro.Common.Wpf.Utility;
 using _Application.Resource.Properties;
 using Common.Library.External;
-using Desktop.Models.WindowsListSort;
 using log4net;
-using TELDANEX.Raku2.CloudMobileLib.Models;
-using TELDANEX.Raku2.CloudMobileLib.Utility;
-using TELDANEX.Raku2.Communication.Clients;
-using TELDANEX.Raku2.Communication.Server;
 using TELDANEX.Raku2.Core.WaitDataFileEdit;
 using Dorbetra.Common.Library;
 
@@ -532,7 +526,7 @@ namespace Desktop.ViewModels
                 {
                     return null;
                 }
-                IOHelper.CopyFile(srcpath, outpath);
+                IOHelper.CopyFile(srcpath, outpath, false);
                 return outpath;
             }
 
@@ -560,7 +554,7 @@ namespace Desktop.ViewModels
             }
             else
             {
-                IOHelper.CopyFile(srcpath, path1);
+                IOHelper.CopyFile(srcpath, path1, false);
             }
             return path1;
         }

@@ -9,32 +9,23 @@ using _selmeTro.Common.Wpf.Manager;
 using Common.Library;
 using Common.Library.AutoResort;
 using Common.Library.Entity;
-using Common.Library.Fiware;
-using Common.Library.Osd;
 using Desktop.ViewModels.Windows;
 using log4net;
 using Livet.Commands;
 using System.IO;
 using System.Windows;
-using Desktop.Views;
-using MagicDesktop.ExceptionHandling;
-using MagicDesktop.Messaging;
-using MagicDesktop.Extension;
 using TELDANEX.Raku2.Core.WaitDataFileEdit;
-using _selmeTro.Common.Wpf.Extension;
+using selmeTro.Common.Wpf.Extension;
 using System.Windows.Media;
 using System.Windows.Data;
 using _selmeTro.Common.Wpf.Utility;
-using Desktop.Views.Windows;
 using System.Windows.Media.Animation;
 using Point = System.Windows.Point;
 using Desktop.ViewModels.WindowsListSort;
-using Desktop.Views.WindowsListSort;
 using System.Windows.Controls;
 using TELDANEX.Raku2.CloudMobileLib;
 using _selmeTro.Common.Wpf.DragAndDrop;
 using Desktop.ViewModels.StackFile;
-using TELDANEX.Raku2.CloudMobileLib.EntityDefinition;
 
 namespace Desktop.ViewModels
 {

@@ -11,9 +11,9 @@ using Common.Library.Utility;
 using Desktop.ViewModels.Windows;
 using Desktop.ViewModels.StackFile;
 using selmeTro.Common.Wpf;
-using selmeTro.Common.Wpf.Utility;
-using selmeTro.Common.Wpf.Manager;
-using selmeTro.Common.Wpf.DragAndDrop;
+using _selmeTro.Common.Wpf.Utility;
+using _selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.DragAndDrop;
 using System.Windows.Media.Imaging;
 using System.Windows.Documents;
 
@@ -81,7 +81,7 @@ namespace Desktop.ViewModels
                 if (entry.Count == 0) return;
 
                 var indicator = (BusyCountdownIndicatorEntity)GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.COUNT_DOWN_INDICATOR);
-                indicator.CountdownIndicatorMessage = Application.Resource.Properties.Resource.busy_indicator_message + " ({0}/{1})";
+                indicator.CountdownIndicatorMessage = _Application.Resource.Properties.Resource.busy_indicator_message + " ({0}/{1})";
                 indicator.CountdownIndicatorValue = 1;
                 indicator.CountdownIndicatorMaximum = entry.Count;
                 indicator.IsBusyCountdownIndicator = true;

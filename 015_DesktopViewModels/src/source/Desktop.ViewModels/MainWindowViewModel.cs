@@ -6,71 +6,24 @@ using Livet;
 using Livet.Commands;
 using Livet.Messaging;
 using selmeTro.Common.Wpf.Extension;
-using selmeTro.Common.Wpf.DragAndDrop;
-using selmeTro.Common.Wpf.Manager;
-using selmeTro.Common.Wpf.Utility;
+using _selmeTro.Common.Wpf.DragAndDrop;
+using _selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.Utility;
 using Common.Library;
 using Common.Library.Mvvm;
 using Common.Library.AutoResort;
 using Desktop.ViewModels.Windows;
-using Desktop.ViewModels.Menu;
 using Desktop.ViewModels.StackFile;
 using Desktop.ViewModels.WindowsListSort;
 using Dorbetra.Common.Library;
 using TELDANEX.Raku2.Communication;
 using _Application.Resource.Properties;
-using Desktop.ViewModels.WindowsList;
 using Common.Library.Utility;
 
 namespace Desktop.ViewModels
 {
     public partial class MainWindowViewModel : ViewModelBase, IDropDataReceivable, IDropListReceivable, IDropStackFileDataReceivable, IDragPositionChangedReceivable
     {
-        private bool isShowDisplayLockLayer;
-        private bool isBusyCountdownIndicator;
-        private double countdownIndicatorMaximum;
-        private double countdownIndicatorValue;
-        private string messageString;
-        private string scannerMessageString;
-        private string memoFilepathString;
-        private string messageID;
-        private object layoutRoot;
-
-        private bool isWindowActive;
-
-        private WindowsListEditSortMiniDialogViewModel windowsListEditSortMiniDialogViewModel;
-
-        /// <summary>
-        /// 右クリック「すべて選択」のコマンド
-        /// </summary>
-        private ViewModelCommand selectAllCommand;
-
-        /// <summary>
-        /// 右クリック「すべて解除」のコマンド
-        /// </summary>
-        private ViewModelCommand unselectAllCommand;
-
-        /// <summary>
-        /// すべて最小化のコマンド
-        /// </summary>
-        private ViewModelCommand minimizeAllCommand;
-
-        /// <summary>
-        /// すべて最小化フラグ
-        /// </summary>
-        private bool isAllMinimized;
-
-        /// <summary>
-        /// 作業履歴にスクロールバーが表示されているかどうかの状態保持クラス。
-        /// </summary>
-        private ScrollViewerInfo windowsListPanelScrollViewerInfo;
-
-        /// <summary>
-        /// ヘルプのRSS取得プラグインのビュー
-        /// NULLの場合はヘルプメニュー自体も表示しない
-        /// </summary>
-        private IDashboardSNSPlugin dashboard;
-
         #region WindowsListPanelScrollViewerInfo変更通知プロパティ
         /// <summary>
         /// 作業履歴にスクロールバーが表示されているかどうかの状態保持プロパティ。
@@ -261,7 +214,6 @@ namespace Desktop.ViewModels
         #endregion
 
         #region OpenGroupLayerCommand
-        private ListenerCommand<bool> openGroupLayerCommand;
 
         /// <summary>
         /// グループレイヤーを開くコマンドを取得します。
@@ -292,7 +244,6 @@ namespace Desktop.ViewModels
         #endregion
 
         #region OpenWindowsListLayerCommand
-        private ListenerCommand<bool> openWindowsListLayerCommand;
 
         /// <summary>
         /// ウィンドウリストレイヤーを開くコマンドを取得します。
@@ -322,7 +273,6 @@ namespace Desktop.ViewModels
         }
         #endregion
         #region CloseWindowsListLayerCommand
-        private ListenerCommand<bool> closeWindowsListLayerCommand;
 
         /// <summary>
         /// ウィンドウリストレイヤーを閉じるコマンドを取得します。
@@ -350,7 +300,6 @@ namespace Desktop.ViewModels
 
         #region OpenMenuLayerCommand
 
-        private ListenerCommand<bool> openMenuLayerCommand;
         
         /// <summary>
         /// メニューレイヤーを開くコマンドを取得します。
@@ -382,7 +331,6 @@ namespace Desktop.ViewModels
 
         #region DashboardTestCommand
 
-        private ListenerCommand<string> dashboardTestCommand;
 
         
         public ListenerCommand<string> DashboardTestCommand
@@ -463,7 +411,6 @@ namespace Desktop.ViewModels
         /// <summary>
         /// インジケーターのテキストを取得または設定します。
         /// </summary>
-        private string countdownIndicatorMessage;
         public string CountdownIndicatorMessage
         {
             get
@@ -705,16 +652,6 @@ namespace Desktop.ViewModels
                 this.RaisePropertyChanged(() => this.MessageID);
             }
         }
-
-        /// <summary>
-        /// ロガー
-        /// </summary>
-        private static readonly ILog logger = LogManager.GetLogger(System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType);
-
-        /// <summary>
-        /// ダイアログキュー
-        /// </summary>
-        public static Queue<MessageReceiveEventArgs> dialogQueue = new Queue<MessageReceiveEventArgs>();
 
         #region 紛失ファイルの詳細メッセージ作成
 

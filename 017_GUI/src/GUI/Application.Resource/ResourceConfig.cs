@@ -20,7 +20,7 @@ namespace ApplicationResource
             config = new EntityConfig();
             seri = new EntityConfigSerializer();
 
-            if (!seri.Deserialize(ref config, CONFIGFILENAME))
+            if (!seri.Deserialize(out config, CONFIGFILENAME))
             {
                 config = new EntityConfig();
                 seri.Serialize(config, CONFIGFILENAME);

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace TELDANEX.Raku2.Core.PdfLib
 {
-internal class Rk2PdfNaPgdfile
+internal partial class Rk2PdfNaPgdfile
 {
     private const int MAX_PATH = 260;
     private const int MAX_PARAMETER = 0x10;

@@ -10,7 +10,7 @@ using System.Windows.Media;
 using Infrastracture.Library.Collections;
 using _selmeTro.Common.Library.DragAndDrop;
 using _selmeTro.Common.Library.Interactivities;
-using _selmeTro.Common.Library.Utility;
+using selmeTro.Common.Library.Utility;
 using _selmeTro.Common.Wpf.Utility;
 
 namespace _selmeTro.Common.Wpf.DragAndDrop

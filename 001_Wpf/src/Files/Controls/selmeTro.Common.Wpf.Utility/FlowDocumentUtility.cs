@@ -13,7 +13,7 @@ namespace _selmeTro.Common.Wpf.Utility
     using System.Windows.Media;
     using System.Windows.Media.Imaging;
     using System.Xml;
-    using _selmeTro.Common.Library.Utility;
+    using selmeTro.Common.Library.Utility;
 
     /// <summary>
     /// FlowDocumentを操作するユーティリティクラスです。

@@ -1,12 +1,7 @@
 using System.Collections;
 using System.Collections.ObjectModel;
-using selmeTro.Common.Wpf.Controls.LayoutPosition.DragShadow;
-using TELDANEX.RAKU2.MobileLib;
 using System.Windows.Media;
 using System;
-using TELDANEX.RAKU2.Entity;
-using Common.Library.AxisProperty;
-using TELDANEX.RAKU2.CloudMobileLib.Constant;
 
 namespace Common.Library {
     /// <summary>

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Windows.Controls;
-using selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.Manager;
 using Common.Library.Entity;
 
 namespace Common.Library.Controls

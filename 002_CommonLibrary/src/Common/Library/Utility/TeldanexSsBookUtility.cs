@@ -13,7 +13,7 @@ using Common.Library.Utility.NormalizeIni;
 using Livet;
 using log4net;
 using selmeTro.Common.Library.Utility;
-using selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.Manager;
 using TELDANEX.Raku2.Core.PdfLib;
 
 namespace Common.Library.Utility

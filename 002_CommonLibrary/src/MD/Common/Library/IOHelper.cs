@@ -16,7 +16,7 @@ namespace Common.Library
 	/// ファイル、フォルダ操作に関する静的クラスです。
 	/// </summary>
 	[Serializable]
-	public class IOHelper
+	public partial class IOHelper
 		{
 
 		#region class private field declaration
@@ -822,7 +822,7 @@ namespace Common.Library
 		/// <param name="srcfilepath">コピー元ファイルパス</param>
 		/// <param name="tgtfilepath">コピー先ファイルパス</param>
 		/// <param name="overwrite">上書きの可否</param>
-		public static void CopyFile(string srcfilepath, string tgtfilepath, bool overwrite)
+		public static void CopyFile(string srcfilepath, string tgtfilepath, bool overwrite = false)
 			{
 			int cnt = ApplicationConfig.FA_RETRY_COUNT;
 			int interval = ApplicationConfig.FA_RETRY_INTERVAL;

@@ -3,7 +3,6 @@ using System.Xml;
 using System.Xml.Serialization;
 using System.Xml.Schema;
 
-using TELDANEX.RALVIRIX.Komon;
 
 namespace Common.Library
 {

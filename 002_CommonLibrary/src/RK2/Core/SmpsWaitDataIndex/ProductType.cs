@@ -5,5 +5,11 @@ namespace Common.Library
         Domestic=0,
         FCPA=1,
         Global=2,
+        FUJ=Domestic,
+        TELDANEX=FCPA,
+        TELDANEX_EMBEDDED=Global,
+        FREE=3,
+        Depolypend=4,
+        IB=5,
     }
 }

@@ -37,6 +37,31 @@ namespace Common.Library
         /// <summary>
         /// 取り込んだファイル(ドラッグ操作で取り出し中のみ反応)
         /// </summary>
-        File
+        File,
+
+        /// <summary>
+        /// PDFViewer
+        /// </summary>
+        PDFViewer,
+
+        // 呼び出し側の別名
+        J05_Typeナンバー = Group,
+        MDGroup = SNSGroup,
+        STACKFILE = StackFile,
+        Element = StackFile,
+        MEMO_PAD_CONTAINER = MemoPAD,
+        Memopad = MemoPAD,
+        Memo = MemoPAD,
+        Txt = MemoPAD,
+        IMAGE_VIEWER_CONTAINER = ImageViewer,
+        ItemTypeTreeFolder = ImageViewer,
+        Image = ImageViewer,
+        Img = ImageViewer,
+        Material = ImageViewer,
+        FILE = File,
+        FILE_CONTAINER = File,
+        Movie = File,
+        PDF = PDFViewer,
+        Pdf = PDFViewer,
     }
 }

@@ -1,4 +1,4 @@
-using selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.Manager;
 using System;
 using System.ComponentModel;
 

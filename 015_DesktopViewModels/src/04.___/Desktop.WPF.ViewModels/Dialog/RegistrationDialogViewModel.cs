@@ -8,9 +8,7 @@ using System.Text.RegularExpressions;
 using _selmeTro.Common.Wpf.Manager;
 using Livet;
 using Livet.Commands;
-using Livet.EventListeners;
 using Livet.Messaging;
-using Livet.Messaging.IO;
 using log4net;
 using Desktop.Models;
 

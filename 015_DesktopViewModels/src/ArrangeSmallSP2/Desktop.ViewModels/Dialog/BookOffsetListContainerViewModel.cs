@@ -3,21 +3,14 @@ using System.Collections;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Media;
-using Desktop.Models.BookOffsetList;
 using Common.Library.Utility;
 using Common.Library.Mvvm;
-using Common.Library.Thumbnails;
 using Common.Library;
 using Livet;
 using Livet.Commands;
 using Livet.Messaging;
-using Livet.Messaging.IO;
-using Livet.Messaging.Windows;
 
 using System.Windows.Controls;
-using Livet.EventListeners;
-using Infrastructure.Library.Unit;
-using Desktop.ViewModels.StackDetail.Viewer;
 using Desktop.ViewModels.Dialog;
 using Desktop.ViewModels.Windows;
 

@@ -3,22 +3,14 @@ namespace Desktop.ViewModels.StackFile
 	using System;
 	using System.Linq;
 	using System.Windows;
-	using Desktop.Models.Mypc;
 	using Common.Library.Utility;
 	using Common.Library.Mvvm;
-	using Common.Library.Thumbnails;
 	using Common.Library;
 	using Livet;
 	using Livet.Commands;
 	using Livet.Messaging;
-	using Livet.Messaging.IO;
-	using Livet.Messaging.Windows;
 	
 	using System.Windows.Controls;
-	using Livet.EventListeners;
-	using Infrastructure.Library.Unit;
-	using Desktop.ViewModels.StackDetail.Viewer;
-	using Desktop.ViewModels.Main.StackList;
 	using Desktop.ViewModels.Windows;
 	
 	using Application = System.Windows.Application;

@@ -3,8 +3,6 @@ using Common.Library;
 using Common.Library.Mvvm;
 using Livet.Commands;
 using Livet.Messaging;
-using Livet.Messaging.IO;
-using Livet.Messaging.Windows;
 using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Media;

@@ -8,9 +8,10 @@ using System.Security;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media.Imaging;
-using _selmeTro.Common.Library.Utility;
+using selmeTro.Common.Library.Utility;
+using selmeTro.Common.Library.Utility.Interface;
 using _selmeTro.Common.Wpf.DragAndDrop;
-using _selmeTro.Common.Wpf.Extension;
+using selmeTro.Common.Wpf.Extension;
 using _selmeTro.Common.Wpf.Manager;
 using _selmeTro.Common.Wpf.Utility;
 using Common.Library;
@@ -741,7 +742,7 @@ namespace Desktop.ViewModels.Windows
         {
             // 進捗表示制御
             var indicator = (BusyCountdownIndicatorEntity)GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.BusyCountdownIndicatorEntity);
-            indicator.CountdownIndicatorMessage = Application.Resource.Properties.Resource.P00001;
+            indicator.CountdownIndicatorMessage = _Application.Resource.Properties.Resource.P00001;
             indicator.CountdownIndicatorValue = 1;
             indicator.CountdownIndicatorMaximum = 1;
             indicator.IsBusyCountdownIndicator = true;
@@ -818,7 +819,7 @@ namespace Desktop.ViewModels.Windows
 
                 // 進捗表示制御
                 var indicator = (BusyCountdownIndicatorEntity)GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.BusyCountdownIndicatorEntity);
-                indicator.CountdownIndicatorMessage = Application.Resource.Properties.Resource.busy_indicator_message + " ({0}/{1})";
+                indicator.CountdownIndicatorMessage = _Application.Resource.Properties.Resource.busy_indicator_message + " ({0}/{1})";
                 indicator.CountdownIndicatorValue = 1;
                 indicator.CountdownIndicatorMaximum = PageCount;
                 indicator.IsBusyCountdownIndicator = true;
@@ -875,7 +876,7 @@ namespace Desktop.ViewModels.Windows
                                 if (reflectTask == null)
                                 {
                                     pageCountForReflect = totalPage;
-                                    indicator.CountdownIndicatorMessage = Application.Resource.Properties.Resource.busy_indicator_message + " ({0}/{1})";
+                                    indicator.CountdownIndicatorMessage = _Application.Resource.Properties.Resource.busy_indicator_message + " ({0}/{1})";
                                     indicator.CountdownIndicatorValue = 1;
                                     indicator.CountdownIndicatorMaximum = totalPage;
                                     indicator.IsBusyCountdownIndicator = true;
@@ -1106,7 +1107,7 @@ namespace Desktop.ViewModels.Windows
             if (!isReadSuccessFull)
             {
                 IsLoadingError = true;
-                var errorMessage = string.Format(Application.Resource.Properties.Resource.E00014, Entity.FileFilename);
+                var errorMessage = string.Format(_Application.Resource.Properties.Resource.E00014, Entity.FileFilename);
                 var logMessage = "E00014";
 
                 logger.WarnFormat("{0}({1})", errorMessage, logMessage);

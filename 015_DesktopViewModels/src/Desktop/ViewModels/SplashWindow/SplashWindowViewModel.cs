@@ -23,7 +23,7 @@ namespace Desktop.ViewModels.SplashWindow
         using Common.Library.Mvvm;
         using Livet;
         using Livet.Commands;
-        using Application.Resource.Properties;
+        using _Application.Resource.Properties;
         using log4net;
         using _selmeTro.Common.Wpf.Manager;
         #endregion
@@ -308,10 +308,10 @@ namespace Desktop.ViewModels.SplashWindow
                     {
                         //updateを比較する
                         entityUpdate = new EntityUpDate();
-                        updateSerializer.Deserialize(ref entityUpdate, reader);
+                        updateSerializer.Deserialize(out entityUpdate, reader);
 
                         string version = String.Empty;
-                        bool result = ExternalAppHelper.GetMagicDesktopVersionRegistryKeyString(ref version);
+                        bool result = ExternalAppHelper.GetMagicDesktopVersionRegistryKeyString(out version);
                         if (!result)
                         {
                             logger.ErrorFormat("{0}", "MagicUpdateアプリケーション情報の取得に失敗しました。");

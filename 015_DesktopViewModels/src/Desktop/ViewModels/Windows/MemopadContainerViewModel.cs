@@ -15,10 +15,11 @@ using System.Windows.Markup;
 using _selmeTro.Common.Wpf.Manager;
 using _selmeTro.Common.Wpf.Utility;
 using _selmeTro.Common.Wpf.DragAndDrop;
-using _selmeTro.Common.Library.Utility;
+using selmeTro.Common.Library.Utility;
 using Common.Library;
 using _Application.Resource;
 using _Application.Resource.Properties;
+using Properties = _Application.Resource.Properties;
 
 namespace Desktop.ViewModels.Windows
 {

@@ -4,9 +4,6 @@ using System.Linq;
 using Livet;
 using Livet.Commands;
 using Livet.Messaging;
-using Livet.EventListeners;
-using Livet.Messaging.IO;
-using Livet.Messaging.Windows;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
@@ -17,7 +14,6 @@ using System.Windows.Ink;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using Common.Library.Utility;
-using Livet.Messaging.Property;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using _selmeTro.Common.Library.DragAndDrop;
@@ -27,29 +23,17 @@ using _selmeTro.Common.Wpf.Utility;
 using Common.Library;
 using Common.Library.Mvvm;
 using Common.Library.Resize;
-using Desktop.ViewModels.DragAndDrop;
 using Desktop.ViewModels.EditMaterialInfo;
-using Desktop.ViewModels.Master;
-using Desktop.ViewModels.Menu;
 using Desktop.ViewModels.StackFile;
-using Desktop.ViewModels.State;
-using Desktop.ViewModels.SubWindow.Login;
 using log4net;
 using System.Collections.ObjectModel;
-using Common.Library.Utility.DataAccess;
 using System.Drawing;
-using Application.ResourceInitialize;
 using System.Windows.Interop;
 using System.Windows.Controls.Primitives;
 using TELDANEX.Raku2.Communication;
-using _selmeTro.Common.Proxy;
-using People.ViewModels.Frame;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Drawing.Imaging;
-using TELDANEX.Raku2.Core.WaitDataFileEdit.Control;
-using WPFToolkit.Extended;
-using TELDANEX.Raku2.CloudMobileLib.Client;
 
 namespace Desktop.ViewModels.Windows
 {
@@ -75,7 +59,8 @@ namespace Desktop.ViewModels.Windows
         public enum DisplayStyleControl
         {
             OneView = 0, // 一覧上のサムネイルの表示切替え用
-            ListView
+            ListView,
+            DesktopView = OneView
         }
 
         #endregion

@@ -11,12 +11,12 @@ using System.Windows.Media.Imaging;
 
 using _selmeTro.Common.Library.DragAndDrop;
 using _selmeTro.Common.Wpf.DragAndDrop;
-using _selmeTro.Common.Wpf.Extension;
+using selmeTro.Common.Wpf.Extension;
 using _selmeTro.Common.Wpf.Manager;
 using _selmeTro.Common.Wpf.Utility;
 
 using Common.Library;
-using Common.Library.EntityMaterial;
+using static Common.Library.EntityMaterial;
 using Common.Library.Utility;
 using Infrastracture.Library.Collections;
 using Livet.Commands;

@@ -8,8 +8,8 @@ using System.Text;
 using System.Windows;
 using System.Windows.Media;
 using System.Xml;
-using selmeTro.Common.Wpf.Manager;
-using selmeTro.Common.Wpf.Utility;
+using _selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.Utility;
 using _Application.Resource;
 using _Application.Resource.Properties;
 using Common.Library;
@@ -108,7 +108,7 @@ namespace Desktop.ViewModels.Dialog
             }
             else
             {
-                ExternalAppHelper.GetMagicDesktopVersionRegistryKeyString(ref this.version);
+                ExternalAppHelper.GetMagicDesktopVersionRegistryKeyString(out this.version);
             }
 
             // リージョン毎に取得する
@@ -798,14 +798,14 @@ namespace Desktop.ViewModels.Dialog
                     using (XmlReader xr = XmlReader.Create(new StringReader(downloadstring)))
                     {
                         var upd = new EntityUpDate();
-                        sr.Deserialize(ref upd, xr);
+                        sr.Deserialize(out upd, xr);
 
                         // ポップアップ用のサイズを取得
                         GetFileSize(upd);
 
                         // 対象バージョンにMagicDesktop本体が含まれていない場合はアップデート対象ではない。
                         string version = string.Empty;
-                        ExternalAppHelper.GetMagicDesktopVersionRegistryKeyString(ref version);
+                        ExternalAppHelper.GetMagicDesktopVersionRegistryKeyString(out version);
 
                         if (upd != null && upd.VL != null)
                         {

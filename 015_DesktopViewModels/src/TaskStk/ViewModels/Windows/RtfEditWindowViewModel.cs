@@ -1,12 +1,8 @@
 using Desktop.Models;
 using Desktop.Models.Windows;
-using Desktop.Resources;
-using Desktop.ViewModels.TransferReceive;
-using Infrastructure.Library.ExLivet;
 using Livet;
 using Livet.Commands;
 using Microsoft.Win32;
-using TELDANEX.Raku2.Common.ViewModels;
 
 namespace Desktop.ViewModels.Windows
 {

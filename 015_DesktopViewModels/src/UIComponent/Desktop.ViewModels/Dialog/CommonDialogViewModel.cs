@@ -3,16 +3,12 @@ using Common.Library.Utility;
 using DialogButtonType = Common.Library.MDCommonDialog.DialogButtonType;
 using Livet;
 using Livet.Commands;
-using Livet.EventListeners;
 using Livet.Messaging;
-using Livet.Messaging.IO;
-using Livet.Messaging.Windows;
 using log4net;
 using System;
 using System.Windows;
 using _selmeTro.Common.Wpf.Manager;
 using TELDANEX.Raku2.Communication;
-using Infrastructure.Library.Navigation;
 using System.Diagnostics;
 
 namespace Desktop.ViewModels.Dialog

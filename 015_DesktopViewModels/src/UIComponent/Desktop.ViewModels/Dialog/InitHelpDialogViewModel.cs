@@ -1,11 +1,9 @@
 using Common.Library;
 using Common.Library.Utility;
 using _selmeTro.Common.Wpf.Manager;
-using Infrastructure.Library.Navigation;
 using Livet;
 using Livet.Commands;
 using Livet.Messaging;
-using Livet.Messaging.Windows;
 using log4net;
 using System;
 using System.Collections.Generic;

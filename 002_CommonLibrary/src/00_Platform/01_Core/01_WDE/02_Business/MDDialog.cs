@@ -12,6 +12,7 @@ namespace Common.Library
         {
             Open,
             Close,
+            CloseCancel = Close,
         }
 
         /// <summary>メッセージ通知用ダイアログで表示するボタンを定義した列挙型です。</summary>

@@ -8,11 +8,8 @@ using System.Windows.Media.Imaging;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
-using TELDANEX.RALVIRIX.Komon;
 using log4net;
 using Common.Library.Setting;
-using Common.Library.UI.Events;
-using Rk2MobileUtility;
 
 namespace Common.Library.Utility
 {

@@ -12,7 +12,6 @@ using Common.Library.Utility;
 using Common.Library.Setting;
 using System.Xml;
 
-using MessageBoxButton_CMN = _selmeTro.Common.Wpf.View.MessageBoxButton;
 
 namespace Common.Library
 {

@@ -8,7 +8,6 @@ using System.IO;
 using System.Reflection;
 using log4net;
 using System.Threading;
-using TELDANEX.Raku2.Mobile.Utility;
 using TELDANEX.Raku2.CloudMobileLib;
 
 namespace Common.Library.Ios

@@ -10,24 +10,19 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
-using selmeTro.Common.Wpf.DragAndDrop;
-using selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.DragAndDrop;
+using _selmeTro.Common.Wpf.Manager;
 using Common.Library;
-using Common.Library.BookEntity;
-using Common.Library.FileDataEntity;
-using Common.Library.FileDataEntity.TemporaryFileSearch;
 using Common.Library.Ios;
 using DialogInfo = Common.Library.MDCommonDialog.DialogInfo;
 using DialogButtonType = Common.Library.MDCommonDialog.DialogButtonType;
 using Common.Library.Mvvm;
-using Common.Library.PDFLIB;
 using Desktop.Models;
 using Desktop.ViewModels.Dialog;
 using Desktop.ViewModels.Windows;
 using log4net;
 using Livet.Messaging;
 using People.ViewModels;
-using Common.Library.SingleFile;
 using System.Windows.Input;
 
 namespace Desktop.ViewModels

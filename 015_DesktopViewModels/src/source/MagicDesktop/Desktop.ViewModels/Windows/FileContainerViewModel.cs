@@ -15,25 +15,19 @@ using Livet.Commands;
 using Common.Library;
 using Common.Library.Utility;
 using Desktop.Models;
-using Desktop.Models.Message;
-using _selmeTro.Common.Library.Constants;
-using _selmeTro.Common.Library.Utility;
-using _selmeTro.Common.Library.Windows.MvvmSupport;
+using selmeTro.Common.Library.Utility;
 using _selmeTro.Common.Wpf.Manager;
 using System.IO;
 using System.Windows.Controls.Primitives;
 using _selmeTro.Common.Wpf.Utility;
 using _Application.Resource.Properties;
 using TELDANEX.Raku2.Core.WaitDataFileEdit;
-using _selmeTro.Common.Wpf.Exceptions;
-using _selmeTro.Common.Library.Exceptions;
 using TELDANEX.Raku2.Communication.Entities;
 using TELDANEX.Raku2.Communication.Events;
 using System.Collections.Generic;
 using TELDANEX.Raku2.Communication;
-using TELDANEX.Raku2.Communication.Exceptions;
 using System.Threading.Tasks;
-using Group.ViewModels.Windows;
+using StackFileVisibilityEnum = System.Windows.Visibility;
 
 
 
@@ -561,7 +555,7 @@ namespace Desktop.ViewModels.Windows
                    : "/Application.Resource;component/Images/File/icon_etc.png";
             }
 
-            return ImageUtility.CreateBitmapImage(resultFilePath);
+            return selmeTro.Common.Library.Utility.ImageUtility.CreateBitmapImage(resultFilePath);
         }
 
         /// <summary>

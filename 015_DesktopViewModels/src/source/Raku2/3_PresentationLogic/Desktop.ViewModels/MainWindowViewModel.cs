@@ -282,7 +282,7 @@ namespace Desktop.ViewModels
                         {
                             try
                             {
-                                EntityUtility.GetNewScanResultPath(param.ScanResultFilePath, param.FileNumber, VmWindowContainer.Entity, imageFileName, ref containerRawSettingUpdateRequest);
+                                EntityUtility.GetNewScanResultPath(param.ScanResultFilePath, param.FileNumber, VmWindowContainer.Entity, imageFileName, out containerRawSettingUpdateRequest);
                             }
                             catch (Exception ex)
                             {
@@ -365,7 +365,7 @@ namespace Desktop.ViewModels
                     {
                         try
                         {
-                            EntityUtility.GetNewScanResultPath(param.ScanResultFilePath, param.FileNumber, VmWindowContainer.Entity, fileFileName, ref containerRawSettingUpdateRequest);
+                            EntityUtility.GetNewScanResultPath(param.ScanResultFilePath, param.FileNumber, VmWindowContainer.Entity, fileFileName, out containerRawSettingUpdateRequest);
                         }
                         catch (Exception ex)
                         {
@@ -400,7 +400,7 @@ namespace Desktop.ViewModels
 
                     ((FileContainerViewModel)(VmWindowContainer)).Title = Path.GetFileNameWithoutExtension(param.FilePath);
                     // サポートを取得
-                    ((FileContainerViewModel)(VmWindowContainer)).IsSupportPDF = _selmeTro.Common.Library.Utility.PdfUtility.CheckSupportPDF(fileFileName);
+                    ((FileContainerViewModel)(VmWindowContainer)).IsSupportPDF = selmeTro.Common.Library.Utility.PdfUtility.CheckSupportPDF(fileFileName);
 
                     // 生データがついていた場合はSettingFileを紐づけする
                     if (containerRawSettingUpdateRequest != null)

@@ -46,6 +46,10 @@ namespace Common.Library.External
             Domestic = 0,
             /// <summary>UL-CA版</summary>
             Global = 1,
+            /// <summary>国内版 (別名)</summary>
+            DOMESTIC = Domestic,
+            MagicDesktop = Domestic,
+            Standard = Domestic,
         }
 
         /// <summary>

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Specialized;
 using System.Diagnostics.CodeAnalysis;
-using pelreFen.Common.Library.Mvvm;
-using selmeTro.Common.Wpf.Utility;
+using _pelreFen.Common.Library.Mvvm;
+using _selmeTro.Common.Wpf.Utility;
 using log4net;
 using System.Reflection;
 

@@ -917,6 +917,8 @@ namespace Common.Library.Utility
             Update = 2,
             /// <summary>画像削除</summary>
             Delete = 3,
+            /// <summary>未設定 (別名)</summary>
+            Empty = Unset,
         }
         /// <summary>
         /// Raw画像№
