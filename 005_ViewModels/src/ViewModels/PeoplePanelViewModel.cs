@@ -20,7 +20,7 @@ namespace People.ViewModels
         private readonly ILog logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         private PeopleModel peopleModel = null;
-        public enum DisplayMode { Normal, Add, Edit }
+        public enum DisplayMode { Normal, Add, Edit, Update = Edit }
         private DisplayMode mode;
         private ViewModelCommand peoplePanelUserListCommand;
         private ViewModelCommand peoplePanelCloseCommand;
@@ -42,6 +42,12 @@ namespace People.ViewModels
             this.IsNormalMode = true;
             this.IsEditMode = false;
             this.IsAddMode = false;
+            this.peopleModel = new PeopleModel();
+            List<EntityPeople> entityList;
+            if (this.peopleModel.Deserialize(out entityList))
+            {
+                this.peopleEntityList = entityList;
+            }
             this.UpdatePeopleListForUserList();
         }
         #region プロパティ

@@ -1,5 +1,5 @@
 using _selmeTro.Common.Wpf.DragAndDrop;
-using _selmeTro.Common.Wpf.Extension;
+using selmeTro.Common.Wpf.Extension;
 using _selmeTro.Common.Wpf.Manager;
 using _selmeTro.Common.Wpf.Utility;
 using _Application.Resource.Properties;
@@ -310,7 +310,7 @@ namespace Group.ViewModels
         {
             // グループ一覧取得
             List<EntityGroup> entityGroups = null;
-            if (this.groupModel.Deserialize(ref entityGroups))
+            if (this.groupModel.Deserialize(out entityGroups))
             {
                 // グループ項目作成
                 if (entityGroups != null)
@@ -469,7 +469,7 @@ namespace Group.ViewModels
                 }
                 if (this.itemEditMode != ItemEditMode.None)
                 {
-                    MDCommonDialog.ShowDialog(msgId, MDCommonDialog.DialogButtonType.OK, (o) =>  { return;}, config.GroupSettingMax.ToString());
+                    MDCommonDialog.ShowDialog(msgId, MDCommonDialog.DialogButtonType.OK, (o) =>  { return;}, new[] { config.GroupSettingMax.ToString() });
                     logger.WarnFormat("{0}({1})", msg, msgId);
                 }
             }
@@ -639,7 +639,7 @@ namespace Group.ViewModels
             {
                 string msg = string.Format(_Application.Resource.Properties.Resource.W00001, groupMax);
                 string msgId = "W00001";
-                MDCommonDialog.ShowDialog(msgId, MDCommonDialog.DialogButtonType.OK, (o) =>  { return; }, groupMax.ToString());
+                MDCommonDialog.ShowDialog(msgId, MDCommonDialog.DialogButtonType.OK, (o) =>  { return; }, new[] { groupMax.ToString() });
                 logger.WarnFormat("{0}({1})", msg, msgId);
                 return;
             }

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Common.Library;
-using selmeTro.Common.Wpf.Manager;
-using selmeTro.Common.Wpf.Utility;
+using _selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.Utility;
 
 namespace Desktop.Models
 {
@@ -78,7 +78,7 @@ namespace Desktop.Models
             raws = null;
 
             XmlMaterialroot root = new XmlMaterialroot();
-            bool ret = serializer.Deserialize(ref root, file);
+            bool ret = serializer.Deserialize(out root, file);
             if (ret)
             {
                 var entlist = root.List;
@@ -347,7 +347,7 @@ namespace Desktop.Models
                             "W00038",
                             MDCommonDialog.DialogButtonType.OK,
                             new Action<Common.Library.DialogButtonEnum>((result) => { logger.Info("OP:OKボタン押下 [W00038]"); }),
-                            string.Join(Environment.NewLine, buf.ToArray()));
+                            new[] { string.Join(Environment.NewLine, buf.ToArray()) });
                     }
                 };
 
@@ -450,7 +450,7 @@ namespace Desktop.Models
                             "W00043",
                             MDCommonDialog.DialogButtonType.OK,
                             new Action<DialogButtonEnum>((result) => { logger.Info("OP:OKボタン押下 [W00043]"); }),
-                            string.Join(Environment.NewLine, buf.ToArray()));
+                            new[] { string.Join(Environment.NewLine, buf.ToArray()) });
                     }
                     else
                     {
@@ -458,7 +458,7 @@ namespace Desktop.Models
                             "W00038",
                             MDCommonDialog.DialogButtonType.OK,
                             new Action<DialogButtonEnum>((result) => { logger.Info("OP:OKボタン押下 [W00038]"); }),
-                            string.Join(Environment.NewLine, buf.ToArray()));
+                            new[] { string.Join(Environment.NewLine, buf.ToArray()) });
                     }
                 }
             };

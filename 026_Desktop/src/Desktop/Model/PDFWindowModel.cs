@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Media.Imaging;
 using Common.Library;
 using selmeTro.Common.Library.Utility;
-using selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.Manager;
 using selmeTro.Common.Library.Utility.Interface;
 
 namespace Desktop.Models.Windows

@@ -1,14 +1,13 @@
 using Livet.Commands;
 using System;
 using System.Collections.Generic;
-using _selmeTro.Common.Library.Extensions;
 using Common.Library;
 using Common.Library.Extension;
 using Common.Library.External;
 using Common.Library.Mvvm;
 using System.IO;
 using _selmeTro.Common.Wpf.Manager;
-using Application.Resource.Properties;
+using _Application.Resource.Properties;
 
 namespace Menu.ViewModels
 {
@@ -223,7 +222,7 @@ namespace Menu.ViewModels
             var response = Messenger.GetResponse(new Common.Library.Extension.OpeningFileMultiSelectionMessage("OpenPictureDialog")
             {
                 MultiSelect = true,
-                Filter = Application.Resource.Properties.Resource.file_filter,
+                Filter = _Application.Resource.Properties.Resource.file_filter,
             });
 
             if (response.Response != null)

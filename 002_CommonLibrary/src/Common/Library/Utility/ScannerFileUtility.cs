@@ -63,7 +63,8 @@ namespace Common.Library.Utility
         {
             ADF_BOTH_SIDE = 1,
             ADF_ONE_SIDE = 2,
-            OVERHEAD = 3
+            OVERHEAD = 3,
+            SV600 = OVERHEAD
         }
 
         public ScannerTypes GetScannerType()

@@ -46,7 +46,7 @@ namespace People.Models
 		{
 			ent = null;
 			XmlPeopleroot ser = new XmlPeopleroot();
-			bool isdeserial = this.serializer.Deserialize(ref ser, this.groupfile);
+			bool isdeserial = this.serializer.Deserialize(out ser, this.groupfile);
 			if (isdeserial)
 			{
 				ent = ser.List;

@@ -1527,6 +1527,9 @@ namespace Desktop.ViewModels.Windows
             Right = 2,
             First = 3,
             Last = 4,
+            none = None,
+            prev = Left,
+            next = Right,
         }
     }
 }

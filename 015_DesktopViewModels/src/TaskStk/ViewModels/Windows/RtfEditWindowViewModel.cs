@@ -45,5 +45,9 @@ namespace Desktop.ViewModels.Windows
         /// フォント変更
         /// </summary>
         Font,
+
+        TextBold = ToggleBold,
+        TextItalic = ToggleItalic,
+        TextUnderline = ToggleUnderline,
     }
 }

@@ -7,8 +7,7 @@ using System.Windows;
 using Livet;
 
 using Common.Library;
-using Common.Exception;
-using selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.Manager;
 
 namespace Group.Models
 {

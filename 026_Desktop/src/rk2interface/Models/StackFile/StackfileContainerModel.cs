@@ -1,6 +1,6 @@
 using selmeTro.Common.Library;
 using Common.Library;
-using selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.Manager;
 
 namespace Desktop.Models.StackFile
 {

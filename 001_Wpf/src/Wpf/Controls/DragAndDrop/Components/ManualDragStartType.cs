@@ -10,6 +10,10 @@ namespace _selmeTro.Common.Wpf.DragAndDrop
         MouseButton,
 
         /// <summary>タッチ</summary>
-        Touch
+        Touch,
+
+        MouseMove = MouseButton,
+
+        TouchMove = Touch
     }
 }

@@ -7,5 +7,6 @@ namespace Common.Library.Enums
     {
         Rk2CommunicationBehavior = 0,
         IosReceiveBehavior = 1,
+        CreateByIos = IosReceiveBehavior,
     }
 }

@@ -43,7 +43,11 @@ namespace Common.Library.Ios
             /// <summary>
             /// 排他処理エラー
             /// </summary>
-            Exclusive 
+            Exclusive,
+            /// <summary>
+            /// 初期化エラー (別名)
+            /// </summary>
+            Error = Initialization
         }
 
         /// <summary>
