@@ -20,6 +20,11 @@ namespace _selmeTro.Common.Wpf.Utility
             var timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(milliseconds) };
             timer.Tick += (sender, e) =>
             {
+                // 停止（取り消し）後に届いた Tick では実行しない
+                if (!timer.IsEnabled)
+                {
+                    return;
+                }
                 timer.Stop();
                 action();
             };

@@ -2,8 +2,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
 
-using selmeTro.Common.Wpf.Manager;
-using selmeTro.Common.Wpf.Utility;
+using _selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.Utility;
 
 using Common.Library;
 using Group.Views.Controls;

@@ -97,7 +97,7 @@ namespace Facebook.ViewModels
                 if (this.updateTime == value)
                     return;
                 this.updateTime = value;
-                UpdateTimeString = updateTime.ToTitleString();
+                UpdateTimeString = DateTimeUtility.ToTitleString(updateTime);
                 RaisePropertyChanged(() => UpdateTime);
             }
         }

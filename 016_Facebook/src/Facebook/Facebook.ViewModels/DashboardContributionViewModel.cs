@@ -4,7 +4,6 @@ using System.ComponentModel;
 using _selmeTro.Common.Wpf.Manager;
 using _selmeTro.Common.Wpf.Utility;
 using Common.Library;
-using Common.Library.Log;
 using Common.Library.Mvvm;
 using Common.Library.Utility;
 using Facebook.Models;
@@ -468,7 +467,7 @@ namespace Facebook.ViewModels
                 if (this.updateTime == value)
                     return;
                 this.updateTime = value;
-                UpdateTimeString = updateTime.ToTitleString();
+                UpdateTimeString = DateTimeUtility.ToTitleString(updateTime);
                 RaisePropertyChanged(() => UpdateTime);
             }
         }

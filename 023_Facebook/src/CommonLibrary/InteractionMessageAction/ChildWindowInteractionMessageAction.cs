@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Windows.Controls;
 using Facebook.ViewModels;
-using Microsoft.Windows.Controls.Primitives;
 using Livet.Messaging;
 using Livet.Behaviors.Messaging;
 

@@ -54,7 +54,6 @@ namespace Common.Library
         OpenViewArea,
         PRODUCT_SETTINGS_DATAMODEL,
         SOFTWARE_RESTING,
-        StartFunctionSelectDashboard,
         StartFunctionSelectPeoplePanel,
         ViewArea,
 
@@ -127,6 +126,7 @@ namespace Common.Library
         DESKTOP_CONTAINER_COUNT = MATERIAL_ALL_COUNT,
         MATERIAL_MEMOS_COUNT = MATERIAL_ALL_COUNT,
         IS_OPEN_DASHBOARD = DASHBOARD_VISIBILITY_STATUS,
+        StartFunctionSelectDashboard = DASHBOARD_VISIBILITY_STATUS,
         IS_DISPLAY_HELP_SENARI = HELP_DASHBOARD_SHOW
     }
 }

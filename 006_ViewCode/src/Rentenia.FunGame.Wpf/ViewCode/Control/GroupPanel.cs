@@ -5,8 +5,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 
-using selmeTro.Common.Wpf.Manager;
-using selmeTro.Common.Wpf.Utility;
+using _selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.Utility;
 
 using Common.Library;
 using Common.Library.Controls;

@@ -11,7 +11,6 @@ using Common.Library.Mvvm;
 using Facebook.Models;
 using Livet.Commands;
 using Livet.Messaging;
-using Livet.Messaging.IO;
 
 namespace Facebook.ViewModels
 {

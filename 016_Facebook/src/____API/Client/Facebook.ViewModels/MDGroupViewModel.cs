@@ -4,7 +4,6 @@ using Common.Library.Mvvm;
 using Facebook.Models;
 using Livet.Commands;
 using Livet.Messaging;
-using Livet.Messaging.IO;
 using System.Windows.Threading;
 
 using System.Windows;

@@ -4,9 +4,7 @@ using Desktop.ViewModels.Windows;
 using Artefact;
 
 using _selmeTro.Common.Wpf.Manager;
-using Desktop.ViewModels.Mediator;
 using People.ViewModels;
-using People.ViewModels.Mediator;
 using log4net;
 
 namespace Desktop.Views

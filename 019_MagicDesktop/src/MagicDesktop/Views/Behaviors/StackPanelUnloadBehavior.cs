@@ -4,8 +4,8 @@ using System.Windows.Interactivity;
 using System.Windows.Controls;
 using Common.Library;
 using Desktop.ViewModels.Windows;
-using selmeTro.Common.Wpf.Utility;
-using selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.Utility;
+using _selmeTro.Common.Wpf.Manager;
 using Desktop.Views.StackFile;
 
 namespace Desktop.Views.Behaviors

@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.Manager;
 using Microsoft.Windows.Controls;
 using Common.Library;
 using Desktop.ViewModels.Dialog;

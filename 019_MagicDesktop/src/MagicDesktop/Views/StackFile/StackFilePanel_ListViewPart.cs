@@ -4,8 +4,8 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Interactivity;
 using System.Windows.Controls;
-using selmeTro.Common.Wpf.Utility;
-using selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.Utility;
+using _selmeTro.Common.Wpf.Manager;
 using Common.Library;
 using Common.Library.Controls;
 

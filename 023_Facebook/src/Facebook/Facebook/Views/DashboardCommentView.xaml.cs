@@ -4,7 +4,6 @@ using System.Windows.Media.Animation;
 using Common.Library.External;
 using Common.Library;
 using Microsoft.Win32;
-using Facebook.Common;
 
 namespace Facebook.Views
 {

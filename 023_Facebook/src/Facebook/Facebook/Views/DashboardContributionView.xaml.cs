@@ -5,8 +5,6 @@ using System.Windows.Documents;
 using _selmeTro.Common.Wpf.Manager;
 
 using _selmeTro.Common.Wpf.Utility;
-using Common.Library.UIControls;
-using Common.Library.Managers;
 using System.Diagnostics;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;

@@ -2,17 +2,12 @@ using System.Windows;
 using System.Windows.Controls;
 using _selmeTro.Common.Wpf.Manager;
 
-using Common.Library.Managers;
 using _selmeTro.Common.Wpf.Utility;
-using _selmeTro.Common.Wpf.Transition;
 
 using Common.Library;
-using _selmeTro.Common.Wpf.Framework;
 using Facebook.ViewModels;
-using Common.Library.UIControls;
 using Common.Library.External;
 using System.IO.Compression;
-using _selmeTro.View.Dialog;
 
 using Microsoft.Win32;
 using System.Windows.Interop;

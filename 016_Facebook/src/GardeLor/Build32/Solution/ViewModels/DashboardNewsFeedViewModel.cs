@@ -1,5 +1,4 @@
 using Common.Library;
-using Common.Library.Logger;
 using Common.Library.Mvvm;
 using Common.Library.Utility;
 using Facebook;

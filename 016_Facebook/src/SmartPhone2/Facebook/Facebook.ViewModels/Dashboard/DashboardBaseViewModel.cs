@@ -1,5 +1,4 @@
 using _selmeTro.Common.Wpf.DragAndDrop;
-using _selmeTro.Common.Wpf.ExceptionHandling;
 using _selmeTro.Common.Wpf.Manager;
 using _selmeTro.Common.Wpf.Utility;
 using Common.Library;
@@ -9,9 +8,7 @@ using Facebook.Resource;
 using Facebook.ViewModels;
 using Livet;
 using Livet.Commands;
-using Livet.EventListeners;
 using Livet.Messaging;
-using Livet.Messaging.IO;
 using Microsoft.Windows.Controls;
 using System;
 using System.Collections.Generic;
@@ -299,7 +296,7 @@ namespace Facebook.ViewModels
             try
             {
                 // SNSグループ一覧のインスタンスを生成
-                if (GroupBaseViewModel.dashboardGroupModel.snsSerializer.Deserialize(ref FacebookCommonModel.snsGroupXml, "SNSGroup.XML") == false && (bool)GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.SOFTWARE_RESTING) == false)
+                if (GroupBaseViewModel.dashboardGroupModel.snsSerializer.Deserialize(out FacebookCommonModel.snsGroupXml, "SNSGroup.XML") == false && (bool)GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.SOFTWARE_RESTING) == false)
                 {
                     EntitySNSGroup entitySNSGroup = new EntitySNSGroup();
                     XmlSNSGrouproot xmlSNSGroup = new XmlSNSGrouproot();
@@ -308,7 +305,7 @@ namespace Facebook.ViewModels
                     GroupBaseViewModel.dashboardGroupModel.snsSerializer.SerializeWithoutDelay(xmlSNSGroup, "SNSGroup.XML");
                 }
 
-                bool isDeserialized = newsFeedViewModel.dashboardNewsFeedModel.serializer.Deserialize(ref FacebookCommonModel.dashboardXml, DashBoardFileName);
+                bool isDeserialized = newsFeedViewModel.dashboardNewsFeedModel.serializer.Deserialize(out FacebookCommonModel.dashboardXml, DashBoardFileName);
                 if (isDeserialized == false && (bool)GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.SOFTWARE_RESTING) == false)
                 {
                     # region ダッシュボード用XMLがない時に生成

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using Common.Library.Controls;
 
 using Desktop.ViewModels.Windows;
-using Desktop.ViewModels.Windows.Operation;
 using _selmeTro.Common.Wpf.Manager;
 using Common.Library;
 using _selmeTro.Common.Wpf.Utility;

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using _selmeTro.Common.Wpf.Utility;
-using Common.Library.Mediator.Mordal;
 
 namespace Desktop.Views.WindowsListSort
 {

@@ -8,7 +8,7 @@ using System.Windows;
 using System.Windows.Interactivity;
 using Microsoft.Win32;
 using _selmeTro.Common.Wpf.Utility;
-using _selmeTro.Common.Library.Utility;
+using selmeTro.Common.Library.Utility;
 using _Application.Resource.Properties;
 using _selmeTro.Common.Wpf.Manager;
 using Common.Library;

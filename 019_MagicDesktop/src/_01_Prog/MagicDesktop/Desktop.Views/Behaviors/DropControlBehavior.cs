@@ -1,10 +1,10 @@
 using System;
 using System.Windows;
 using System.Windows.Media.Imaging;
-using selmeTro.Common.Wpf.DragAndDrop;
-using selmeTro.Common.Wpf.Utility;
+using _selmeTro.Common.Wpf.DragAndDrop;
+using _selmeTro.Common.Wpf.Utility;
 using selmeTro.Common.Library.Utility;
-using selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.Manager;
 using Common.Library;
 using System.Collections.Generic;
 

@@ -20,10 +20,10 @@ namespace Desktop.Views.Behaviors
 
         #region フィールド
 
-		selmeTro.Common.Wpf.Utility.EventSweep esweep = new selmeTro.Common.Wpf.Utility.EventSweep();
-		selmeTro.Common.Wpf.Utility.EventSweep esweepUnload = new selmeTro.Common.Wpf.Utility.EventSweep();
+		_selmeTro.Common.Wpf.Utility.EventSweep esweep = new _selmeTro.Common.Wpf.Utility.EventSweep();
+		_selmeTro.Common.Wpf.Utility.EventSweep esweepUnload = new _selmeTro.Common.Wpf.Utility.EventSweep();
 		selmeTro.Common.Wpf.Input.ImeChecker imeChecker = new selmeTro.Common.Wpf.Input.ImeChecker();
-		selmeTro.Common.Wpf.Utility.DelayTimer delayTimer = new selmeTro.Common.Wpf.Utility.DelayTimer();
+		_selmeTro.Common.Wpf.Utility.DelayTimer delayTimer = new _selmeTro.Common.Wpf.Utility.DelayTimer();
 
 		#endregion
 
@@ -317,7 +317,7 @@ namespace Desktop.Views.Behaviors
 		{
 			if( stream != null )
 			{
-				((RichTextBox)this.AssociatedObject).Document = selmeTro.Common.Wpf.Utility.FlowDocumentUtility.GetFlowDocument( stream );
+				((RichTextBox)this.AssociatedObject).Document = _selmeTro.Common.Wpf.Utility.FlowDocumentUtility.GetFlowDocument( stream );
 				this.IsLoadCompleted = this.DocumentRtfFilename == null ? true : false;
 				this.BindableDocument = ((RichTextBox)this.AssociatedObject).Document;
 			}
@@ -337,7 +337,7 @@ namespace Desktop.Views.Behaviors
 					{
 						((RichTextBox)this.AssociatedObject).Selection.Load( savestream, System.Windows.DataFormats.Rtf );
 
-						selmeTro.Common.Wpf.Manager.CommunicationProxy.Instance.PostMessage( Common.Library.CommunicationKeyEnum.VIEW_PIN_JUST_NOW_MEMO, filename );
+						_selmeTro.Common.Wpf.Manager.CommunicationProxy.Instance.PostMessage( Common.Library.CommunicationKeyEnum.VIEW_PIN_JUST_NOW_MEMO, filename );
 					}
 				}
 				catch( Exception ex )
@@ -346,7 +346,7 @@ namespace Desktop.Views.Behaviors
 					Common.Library.MDCommonDialog.ShowDialog( "E00011", Common.Library.MDCommonDialog.DialogButtonType.OK, ( result )=>
 					{
 						logger.Info( "OP:OKボタン押下 [E00011]" );
-					}, filename );
+					}, new string[] { filename } );
 				}
 			}
 		}

@@ -2,14 +2,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using selmeTro.Common.Library.Utility;
-using selmeTro.Common.Wpf.Behaviors;
-using selmeTro.Common.Wpf.Manager;
-using selmeTro.Common.Wpf.Utility;
+using _selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.Utility;
 using Common.Library;
-using Desktop.Views.Resources;
 using Desktop.ViewModels;
 using Desktop.ViewModels.Windows;
-using Desktop.Views.Views;
 using System.Windows.Interactivity;
 
 namespace Desktop.Views.Windows

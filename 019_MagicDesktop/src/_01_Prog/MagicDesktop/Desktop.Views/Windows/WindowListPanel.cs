@@ -9,11 +9,11 @@ using System.Windows.Media.Animation;
 
 using Desktop.ViewModels;
 using Desktop.ViewModels.Windows;
-using selmeTro.Common.Wpf.DragAndDrop;
+using _selmeTro.Common.Wpf.DragAndDrop;
 using Common.Library.Controls;
-using selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.Manager;
 using selmeTro.Common.Library.Utility;
-using selmeTro.Common.Wpf.Utility;
+using _selmeTro.Common.Wpf.Utility;
 using Common.Library;
 
 namespace Desktop.Views.Windows
@@ -22,7 +22,7 @@ namespace Desktop.Views.Windows
 	{
 		private List<UIElement> contentList = new List<UIElement>();
 
-        private selmeTro.Common.Wpf.Utility.EventSweep esweep = new selmeTro.Common.Wpf.Utility.EventSweep();
+        private _selmeTro.Common.Wpf.Utility.EventSweep esweep = new _selmeTro.Common.Wpf.Utility.EventSweep();
 
 		/// <summary>
 		/// log4net logger

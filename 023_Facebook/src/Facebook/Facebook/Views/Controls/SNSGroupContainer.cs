@@ -1,13 +1,10 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Common.Library.UIControls;
 using _selmeTro.Common.Wpf.Utility;
-using _selmeTro.Common.Wpf.Transition;
 using System.Windows.Input;
 using Common.Library.External;
 using Facebook.ViewModels;
-using Facebook.Common;
 using System.Windows.Media.Effects;
 using _selmeTro.Common.Wpf.Manager;
 namespace Facebook.Views.Controls

@@ -1,19 +1,11 @@
 using System;
-using Common.Library.UIControls;
 using System.Windows.Media.Animation;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows;
-using _selmeTro.Common.Wpf.Framework;
 using System.Windows.Interactivity;
-using Common.Library.Behaviors;
-using _selmeTro.Common.Wpf.Transition;
-using Facebook.Common;
 using _selmeTro.Common.Wpf.Converter;
-using Common.Library.Converters;
-using _selmeTro.Framework.Collections;
 using _selmeTro.Common.Wpf.Manager;
-using Facebook.Common.Enums;
 using Facebook.ViewModels;
 using _selmeTro.Common.Wpf.Utility;
 using System.Windows.Media.Effects;
@@ -21,13 +13,8 @@ using Common.Library.External;
 using System.Windows.Threading;
 using Common.Library;
 using Common.Library.Controls;
-using _selmeTro.Common.Wpf.Behaviors;
 using System.Collections.Specialized;
 using System.Windows.Controls.Primitives;
-using Common.Library.Managers;
-using Common.Library.Datas;
-using System.Windows.Controls.Template;
-using System.Windows.Controls.Theming;
 namespace Facebook.Views.Controls
 {
 	/// <summary>

@@ -9,8 +9,8 @@ using Common.Library.Resize;
 using log4net;
 using System.Windows.Interactivity;
 using System.Windows.Controls;
-using selmeTro.Common.Wpf.Utility;
-using selmeTro.Common.Wpf.Manager;
+using _selmeTro.Common.Wpf.Utility;
+using _selmeTro.Common.Wpf.Manager;
 using CommonLib = Common.Library;
 namespace Desktop.Views.Behaviors
 {

@@ -10,10 +10,8 @@ using System.Windows.Interactivity;
 using Common.Library;
 using log4net;
 using selmeTro.Common.Wpf.Input;
-using selmeTro.Common.Wpf.Utility;
-using selmeTro.Common.Wpf.Manager;
-using selmeTro.Common.Wpf.Threading;
-using selmeTro.Common.Wpf.Desktop;
+using _selmeTro.Common.Wpf.Utility;
+using _selmeTro.Common.Wpf.Manager;
 namespace Desktop.Views.Behaviors
 {
     /// <summary>
@@ -164,7 +162,7 @@ namespace Desktop.Views.Behaviors
           }
 
           //Ver4.0 画像が上限を超えているか
-          int count = selmeTro.Common.Wpf.Utility.FlowDocumentUtility.ImageCount(this.document);
+          int count = _selmeTro.Common.Wpf.Utility.FlowDocumentUtility.ImageCount(this.document);
           if (count > this.memopadImageCountMax)
           {
               RichTextBoxMaxCheckBehavior.logger.Debug("画像数オーバーチェック");
@@ -237,7 +235,7 @@ namespace Desktop.Views.Behaviors
         }
 
         //テキスト変更よりも、常に古い状態を保持しておけばいい
-        this.undoDocument = selmeTro.Common.Wpf.Utility.FlowDocumentUtility.GetFlowDocumentStream(this.document);
+        this.undoDocument = _selmeTro.Common.Wpf.Utility.FlowDocumentUtility.GetFlowDocumentStream(this.document);
         this.undoDocument.Seek(0, SeekOrigin.Begin);
       }
 

@@ -8,11 +8,8 @@ namespace Desktop.Views.Dialog
   using System.Windows.Interactivity;
   using System.Windows;
   using System.Windows.Controls.Primitives;
-  using selmeTro.Common.Wpf.Manager;
-  using selmeTro.Common.Wpf.Utility;
-  using selmeTro.Common.Wpf.Threading;
-  using selmeTro.Common.Wpf.Attached;
-  using selmeTro.Common.Wpf.Desktop;
+  using _selmeTro.Common.Wpf.Manager;
+  using _selmeTro.Common.Wpf.Utility;
   public partial class BookOffsetDialogView : ChildWindow
   {
     /// <summary>
