@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -11,17 +10,14 @@ using Xunit;
 namespace Program.Tests
 {
     // Rk2MSmart's Main (022 Rk2MobileMain) and its checks, up to the connection to the transfer program.
-    // Main starts WinForms, which needs an X display under Mono: without DISPLAY, an Xvfb of our own is started,
-    // which ends with the test process (-terminate: when its last client leaves).
+    // Main starts WinForms, which needs an X display under Mono: the tests run under xvfb-run.
     public class Rk2MSmartTests : IDisposable
     {
         private const string SettingsKey = @"Software\TELDANEX\Raku2Smart\Rk2Mobile";
-        private static readonly object displayLock = new object();
         private readonly string dir = Path.Combine(Path.GetTempPath(), "Rk2MSmartTests-" + Guid.NewGuid().ToString("N"));
 
         public Rk2MSmartTests()
         {
-            EnsureDisplay();
             Directory.CreateDirectory(dir);
         }
 
@@ -157,23 +153,6 @@ namespace Program.Tests
             File.WriteAllLines(path, new[] { "[FILES]", "FileCount=" + files.Length }
                 .Concat(files.Select((file, i) => "File" + (i + 1) + "=" + file)));
             return path;
-        }
-
-        private static void EnsureDisplay()
-        {
-            lock (displayLock)
-            {
-                if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
-                {
-                    return;
-                }
-                Process xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp -terminate")
-                {
-                    UseShellExecute = false,
-                    RedirectStandardOutput = true
-                });
-                Environment.SetEnvironmentVariable("DISPLAY", ":" + xvfb.StandardOutput.ReadLine());
-            }
         }
     }
 }
