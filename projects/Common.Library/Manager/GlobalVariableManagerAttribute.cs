@@ -6,7 +6,7 @@ namespace _selmeTro.Common.Wpf.Manager
     /// <summary>
     /// GlobalVariableManager のキーの変更通知を受け取るメソッドに付ける（void Method(object sender, PropertyChangeEventArgs e)）
     /// </summary>
-    [AttributeUsage(AttributeTargets.Method)]
+    [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
     public sealed class GlobalVariableManagerAttribute : Attribute
     {
         /// <param name="key">キー（列挙値）</param>
