@@ -119,7 +119,7 @@ namespace Common.Library
         /// <param name="messageKey">メッセージ本文取得キー</param>
         /// <param name="button">表示するボタンの種類</param>
         /// <param name="callback">ダイアログの結果を受けとる</param>
-        public static void ShowDialog(string messageKey, DialogButtonType button, System.Action<DialogButtonEnum> callback, string[] messageParameter = null)
+        public static void ShowDialog(string messageKey, DialogButtonType button, System.Action<DialogButtonEnum> callback, params string[] messageParameter)
         {
             DialogInfo info = new DialogInfo();
             info.CallBack = callback;
@@ -139,7 +139,7 @@ namespace Common.Library
         /// <param name="button">表示するボタンの種類</param>
         /// <param name="callback">ダイアログの結果を受けとる</param>
         /// <param name="messageParameter">メッセージ本文の内部パラメ－タ</param>
-        public static void ShowWindowsDialog(string messageKey, DialogButtonType button, System.Action<DialogButtonEnum> callback, string[] messageParameter = null)
+        public static void ShowWindowsDialog(string messageKey, DialogButtonType button, System.Action<DialogButtonEnum> callback, params string[] messageParameter)
         {
             DialogInfo info = new DialogInfo();
             info.CallBack = callback;

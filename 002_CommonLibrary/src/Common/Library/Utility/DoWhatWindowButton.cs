@@ -11,6 +11,14 @@ namespace Common.Library
         YES = 5 ,
         NO = 6 ,
         CHECK = 7 ,
-        UNCHECK = 8
+        UNCHECK = 8 ,
+        Left = OK ,
+        Ok = OK ,
+        Open = OK ,
+        Yes = YES ,
+        No = NO ,
+        Cancel = CANCEL ,
+        OK_CHECK_ON = CHECK ,
+        OK_CHECK_NG = UNCHECK
     }
 }

@@ -387,7 +387,7 @@ namespace Desktop.ViewModels
 					if (itemList[i].IsChecked)
 					{
 						//IDが同じものを検索
-						var material = MaterialWindowViewModelList.Where(o => o.RawID != null && o.RawID.Id == itemList[i].RawID.Id).FirstOrDefault();
+						var material = MaterialWindowViewModelList.Where(o => o.RawID != null && o.RawID == itemList[i].RawID).FirstOrDefault();
 
 						if (material != null)
 						{
