@@ -54,10 +54,10 @@ namespace Common.Library
         OpenViewArea,
         PRODUCT_SETTINGS_DATAMODEL,
         SOFTWARE_RESTING,
-        StartFunctionSelectPeoplePanel,
         ViewArea,
 
         // The same keys under the other spelling that writer or reader uses
+        StartFunctionSelectPeoplePanel = PEOPLE_VISIBILITY_STATUS,
         AppConfig = APPLICATION_CONFIG,
         APPINFO_DATA = APPLICATION_CONFIG,
         CLASS_ENTITY_CONFIG = APPLICATION_CONFIG,
