@@ -346,7 +346,7 @@ namespace Desktop.Views.Behaviors
 					Common.Library.MDCommonDialog.ShowDialog( "E00011", Common.Library.MDCommonDialog.DialogButtonType.OK, ( result )=>
 					{
 						logger.Info( "OP:OKボタン押下 [E00011]" );
-					}, new string[] { filename } );
+					}, filename );
 				}
 			}
 		}
