@@ -53,10 +53,10 @@ namespace Artefact.Animation
         private static readonly ConditionalWeakTable<DependencyObject, Dictionary<DependencyProperty, AnimationTimeline>> Current =
             new ConditionalWeakTable<DependencyObject, Dictionary<DependencyProperty, AnimationTimeline>>();
 
-        public static EaseObject AddEase(DependencyObject target, DependencyProperty property, object value, double time, IEasingFunction ease = null, double delay = 0)
+        public static EaseObject AddEase(DependencyObject target, DependencyProperty property, object value, double time)
         {
             var easeObject = new EaseObject();
-            Ease(easeObject, target, property, value, time, ease, delay);
+            Ease(easeObject, target, property, value, time, null, 0);
             return easeObject;
         }
 
@@ -69,8 +69,6 @@ namespace Artefact.Animation
             var duration = new Duration(TimeSpan.FromSeconds(time));
             if (value is Point)
                 animation = new PointAnimation((Point)value, duration) { EasingFunction = ease };
-            else if (value is Color)
-                animation = new ColorAnimation((Color)value, duration) { EasingFunction = ease };
             else
             {
                 value = Convert.ToDouble(value);
@@ -110,7 +108,7 @@ namespace Artefact.Animation
             return easeObject;
         }
 
-        public static EaseObject ScaleTo(this UIElement element, double scaleX, double scaleY, double time = 1.0, IEasingFunction ease = null, double delay = 0)
+        public static EaseObject ScaleTo(this UIElement element, double scaleX, double scaleY, double time, IEasingFunction ease, double delay)
         {
             var group = element.NormalizeTransformGroup();
             var easeObject = new EaseObject();

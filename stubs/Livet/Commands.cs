@@ -77,7 +77,7 @@ namespace Livet.Commands
             this.canExecute = canExecute;
         }
 
-        public bool CanExecute
+        private bool CanExecute
         {
             get { return canExecute == null || canExecute(); }
         }

@@ -41,7 +41,6 @@ namespace Livet
         public InteractionMessenger Messenger
         {
             get { return messenger ?? (messenger = new InteractionMessenger()); }
-            set { messenger = value; }
         }
     }
 

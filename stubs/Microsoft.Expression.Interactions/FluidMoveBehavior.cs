@@ -15,8 +15,7 @@ namespace Microsoft.Expression.Interactivity.Layout
         public static readonly DependencyProperty IsActiveProperty =
             DependencyProperty.Register("IsActive", typeof(bool), typeof(FluidMoveBehavior), new PropertyMetadata(true));
 
-        public static readonly DependencyProperty DurationProperty =
-            DependencyProperty.Register("Duration", typeof(Duration), typeof(FluidMoveBehavior), new PropertyMetadata(new Duration(TimeSpan.FromSeconds(1))));
+        private static readonly Duration Duration = new Duration(TimeSpan.FromSeconds(1));
 
         private readonly Dictionary<UIElement, Point> positions = new Dictionary<UIElement, Point>();
 
@@ -24,12 +23,6 @@ namespace Microsoft.Expression.Interactivity.Layout
         {
             get { return (bool)GetValue(IsActiveProperty); }
             set { SetValue(IsActiveProperty, value); }
-        }
-
-        public Duration Duration
-        {
-            get { return (Duration)GetValue(DurationProperty); }
-            set { SetValue(DurationProperty, value); }
         }
 
         protected override void OnAttached()

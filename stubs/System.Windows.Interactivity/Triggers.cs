@@ -7,21 +7,12 @@ namespace System.Windows.Interactivity
     /// <summary>An action run by a trigger.</summary>
     public abstract class TriggerAction : Animatable, IAttachedObject
     {
-        public static readonly DependencyProperty IsEnabledProperty =
-            DependencyProperty.Register("IsEnabled", typeof(bool), typeof(TriggerAction), new FrameworkPropertyMetadata(true));
-
         private readonly Type associatedType;
         private DependencyObject associatedObject;
 
         internal TriggerAction(Type associatedType)
         {
             this.associatedType = associatedType;
-        }
-
-        public bool IsEnabled
-        {
-            get { return (bool)GetValue(IsEnabledProperty); }
-            set { SetValue(IsEnabledProperty, value); }
         }
 
         protected DependencyObject AssociatedObject
@@ -36,8 +27,7 @@ namespace System.Windows.Interactivity
 
         internal void CallInvoke(object parameter)
         {
-            if (IsEnabled)
-                Invoke(parameter);
+            Invoke(parameter);
         }
 
         protected abstract void Invoke(object parameter);
@@ -91,7 +81,7 @@ namespace System.Windows.Interactivity
         private static readonly DependencyPropertyKey ActionsPropertyKey =
             DependencyProperty.RegisterReadOnly("Actions", typeof(TriggerActionCollection), typeof(TriggerBase), new FrameworkPropertyMetadata());
 
-        public static readonly DependencyProperty ActionsProperty = ActionsPropertyKey.DependencyProperty;
+        private static readonly DependencyProperty ActionsProperty = ActionsPropertyKey.DependencyProperty;
 
         private readonly Type associatedType;
         private DependencyObject associatedObject;

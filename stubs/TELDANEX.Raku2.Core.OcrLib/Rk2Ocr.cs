@@ -31,7 +31,6 @@ namespace TELDANEX.Raku2.Core.OcrLib
         [Flags]
         public enum Rk2RecogInfo
         {
-            None = 0,
             EnableDetectImageDirectionLR = 1,
         }
 

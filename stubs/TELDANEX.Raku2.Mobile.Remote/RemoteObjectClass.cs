@@ -14,7 +14,7 @@ namespace TELDANEX.Raku2.Mobile.Remote
         private const long TRANS_ERR = -1;
 
         // The folder standing for the phone.
-        public static readonly string PhoneFolder = Path.Combine(
+        private static readonly string PhoneFolder = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TELDANEX", "Raku2Smart", "Phone");
 
         private string lastErrorMessage = string.Empty;

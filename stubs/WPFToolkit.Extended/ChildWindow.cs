@@ -4,7 +4,7 @@ using System.Windows.Controls;
 
 namespace Microsoft.Windows.Controls
 {
-    /// <summary>Whether a ChildWindow is shown.</summary>
+    /// <summary>Whether a ChildWindow is to be shown (the state the product's dialog messages carry).</summary>
     public enum WindowState
     {
         Closed,
@@ -18,13 +18,9 @@ namespace Microsoft.Windows.Controls
         Manual
     }
 
-    /// <summary>A window shown inside its parent element: visible while WindowState is Open.</summary>
+    /// <summary>A window shown inside its parent element: visible from Show to Close.</summary>
     public class ChildWindow : ContentControl
     {
-        public static readonly DependencyProperty WindowStateProperty =
-            DependencyProperty.Register("WindowState", typeof(WindowState), typeof(ChildWindow),
-            new FrameworkPropertyMetadata(WindowState.Closed, OnWindowStateChanged));
-
         public static readonly DependencyProperty WindowStartupLocationProperty =
             DependencyProperty.Register("WindowStartupLocation", typeof(WindowStartupLocation), typeof(ChildWindow),
             new FrameworkPropertyMetadata(WindowStartupLocation.Manual));
@@ -35,12 +31,6 @@ namespace Microsoft.Windows.Controls
             VisibilityProperty.OverrideMetadata(typeof(ChildWindow), new FrameworkPropertyMetadata(Visibility.Collapsed));
         }
 
-        public WindowState WindowState
-        {
-            get { return (WindowState)GetValue(WindowStateProperty); }
-            set { SetValue(WindowStateProperty, value); }
-        }
-
         public WindowStartupLocation WindowStartupLocation
         {
             get { return (WindowStartupLocation)GetValue(WindowStartupLocationProperty); }
@@ -49,26 +39,13 @@ namespace Microsoft.Windows.Controls
 
         public void Show()
         {
-            WindowState = WindowState.Open;
+            Visibility = Visibility.Visible;
+            Focus();
         }
 
         public void Close()
         {
-            WindowState = WindowState.Closed;
-        }
-
-        private static void OnWindowStateChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
-        {
-            var window = (ChildWindow)obj;
-            if ((WindowState)e.NewValue == WindowState.Open)
-            {
-                window.Visibility = Visibility.Visible;
-                window.Focus();
-            }
-            else
-            {
-                window.Visibility = Visibility.Collapsed;
-            }
+            Visibility = Visibility.Collapsed;
         }
     }
 }

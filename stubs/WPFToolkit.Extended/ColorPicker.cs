@@ -16,7 +16,7 @@ namespace Microsoft.Windows.Controls
             Name = name;
         }
 
-        public Color Color { get; set; }
+        public Color Color { get; private set; }
 
         public string Name { get; set; }
     }
@@ -35,15 +35,6 @@ namespace Microsoft.Windows.Controls
 
         public static readonly DependencyProperty ShowRecentColorsProperty =
             DependencyProperty.Register("ShowRecentColors", typeof(bool), typeof(ColorPicker), new FrameworkPropertyMetadata(false));
-
-        public static readonly DependencyProperty AvailableColorsProperty =
-            DependencyProperty.Register("AvailableColors", typeof(ObservableCollection<ColorItem>), typeof(ColorPicker), new FrameworkPropertyMetadata(null));
-
-        public static readonly DependencyProperty StandardColorsProperty =
-            DependencyProperty.Register("StandardColors", typeof(ObservableCollection<ColorItem>), typeof(ColorPicker), new FrameworkPropertyMetadata(null));
-
-        public static readonly DependencyProperty RecentColorsProperty =
-            DependencyProperty.Register("RecentColors", typeof(ObservableCollection<ColorItem>), typeof(ColorPicker), new FrameworkPropertyMetadata(null));
 
         public static readonly RoutedEvent SelectedColorChangedEvent =
             EventManager.RegisterRoutedEvent("SelectedColorChanged", RoutingStrategy.Bubble, typeof(RoutedPropertyChangedEventHandler<Color>), typeof(ColorPicker));
@@ -86,23 +77,11 @@ namespace Microsoft.Windows.Controls
             set { SetValue(ShowRecentColorsProperty, value); }
         }
 
-        public ObservableCollection<ColorItem> AvailableColors
-        {
-            get { return (ObservableCollection<ColorItem>)GetValue(AvailableColorsProperty); }
-            set { SetValue(AvailableColorsProperty, value); }
-        }
+        public ObservableCollection<ColorItem> AvailableColors { get; }
 
-        public ObservableCollection<ColorItem> StandardColors
-        {
-            get { return (ObservableCollection<ColorItem>)GetValue(StandardColorsProperty); }
-            set { SetValue(StandardColorsProperty, value); }
-        }
+        public ObservableCollection<ColorItem> StandardColors { get; }
 
-        public ObservableCollection<ColorItem> RecentColors
-        {
-            get { return (ObservableCollection<ColorItem>)GetValue(RecentColorsProperty); }
-            set { SetValue(RecentColorsProperty, value); }
-        }
+        public ObservableCollection<ColorItem> RecentColors { get; }
 
         public override void OnApplyTemplate()
         {
