@@ -27,9 +27,6 @@ namespace TELDANEX.MagicUpdate.Update
                 case Rk2MessageLevel.Warning:
                     image = MessageBoxImage.Warning;
                     break;
-                case Rk2MessageLevel.Information:
-                    image = MessageBoxImage.Information;
-                    break;
             }
 
             MessageBox.Show(message, TELDANEX.Raku2.Resources.Resources.UPD_WINDOW_TITLE, MessageBoxButton.OK, image);

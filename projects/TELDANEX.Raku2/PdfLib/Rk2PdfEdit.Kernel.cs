@@ -72,18 +72,12 @@ namespace TELDANEX.Raku2.Core.PdfLib
 
         public void Dispose()
         {
-            Dispose(true);
-            GC.SuppressFinalize(this);
-        }
-
-        protected virtual void Dispose(bool disposing)
-        {
             if (m_Disposed)
             {
                 return;
             }
             m_Disposed = true;
-            if (disposing && m_OpenFilePath != null)
+            if (m_OpenFilePath != null)
             {
                 ClosePDF();
             }

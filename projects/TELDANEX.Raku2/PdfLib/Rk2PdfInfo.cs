@@ -28,19 +28,13 @@ namespace TELDANEX.Raku2.Core.PdfLib
     {
         public Rk2PdfPageImage(Rect area, int resolution, int depth, int colorType, int compression)
         {
-            Area = area;
             Resolution = resolution;
-            Depth = depth;
             ColorType = colorType;
-            Compression = compression;
         }
 
-        public Rect Area { get; private set; }
         public int Resolution { get; private set; }
-        public int Depth { get; private set; }
         /// <summary>1: カラー、2: グレー、3: 白黒</summary>
         public int ColorType { get; private set; }
-        public int Compression { get; private set; }
     }
 
     /// <summary>PDFのパーミッション情報</summary>

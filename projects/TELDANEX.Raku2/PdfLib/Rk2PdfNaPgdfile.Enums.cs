@@ -15,21 +15,18 @@ namespace TELDANEX.Raku2.Core.PdfLib
         /// <summary>FILE_INFO.z_mode : 変倍の指定方法</summary>
         public enum eZmode
         {
-            eZmode_NONE = 0,
             eZmode_RATIO = 1,
         }
 
         /// <summary>SAVE_FILE.mode : 保存元バッファ</summary>
         public enum eBufferType
         {
-            FILE_TO_FILE = 0,
             MEM_1_TO_FILE = 1,
         }
 
         /// <summary>SAVE_FILE.over_write : 上書き方法</summary>
         public enum eOverWriteMode
         {
-            NOT_OVERWRITE = 0,
             ONE_PAGE_OVERWRITE = 1,
         }
 

@@ -15,8 +15,6 @@ namespace TELDANEX.Raku2.Core.PdfLib
         public enum SendMessageTimeoutFlags : uint
         {
             SMTO_NORMAL = 0x0,
-            SMTO_BLOCK = 0x1,
-            SMTO_ABORTIFHUNG = 0x2,
         }
 
         [StructLayout(LayoutKind.Sequential, Pack = 2)]
