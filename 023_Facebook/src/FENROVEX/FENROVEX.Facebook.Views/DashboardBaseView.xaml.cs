@@ -45,6 +45,7 @@ namespace Facebook.Views
         }
         private void userControl_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {
+            (this.DataContext as DashboardBaseViewModel).LoadedCommand.Execute(null);
         }
         private void webBrowser_Navigated(object sender, System.Windows.Forms.WebBrowserNavigatedEventArgs e)
         {

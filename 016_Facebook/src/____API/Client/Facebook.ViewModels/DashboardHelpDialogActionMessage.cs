@@ -20,7 +20,7 @@ namespace Facebook.ViewModels
             DependencyProperty.Register("WindowState",
             typeof(Microsoft.Windows.Controls.WindowState),
             typeof(DashboardHelpDialogActionMessage),
-            new UIPropertyMetadata(null));
+            new UIPropertyMetadata(Microsoft.Windows.Controls.WindowState.Closed));
         /// <summary>
         /// コールバックを取得または設定する
         /// </summary>
