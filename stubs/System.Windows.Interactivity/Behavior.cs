@@ -11,15 +11,17 @@ namespace System.Windows.Interactivity
         void Detach();
     }
 
-    /// <summary>Base of the behaviors: attaches to one object and hooks it in OnAttached, unhooks in OnDetaching.</summary>
-    public abstract class Behavior : Animatable, IAttachedObject
+    /// <summary>Base of behaviors, triggers and actions: attaches to one object of the associated type and hooks it in OnAttached, unhooks in OnDetaching.</summary>
+    public abstract class AttachableObject : Animatable, IAttachedObject
     {
         private readonly Type associatedType;
+        private readonly string kind;
         private DependencyObject associatedObject;
 
-        internal Behavior(Type associatedType)
+        internal AttachableObject(Type associatedType, string kind)
         {
             this.associatedType = associatedType;
+            this.kind = kind;
         }
 
         protected DependencyObject AssociatedObject
@@ -32,6 +34,12 @@ namespace System.Windows.Interactivity
             get { return associatedObject; }
         }
 
+        /// <summary>What is attached and detached along with this object (a trigger's actions).</summary>
+        internal virtual IAttachedObject Parts
+        {
+            get { return null; }
+        }
+
         protected virtual void OnAttached() { }
 
         protected virtual void OnDetaching() { }
@@ -41,12 +49,12 @@ namespace System.Windows.Interactivity
             if (dependencyObject == associatedObject)
                 return;
             if (associatedObject != null)
-                throw new InvalidOperationException("The behavior is already attached to another object.");
+                throw new InvalidOperationException("The " + kind + " is already attached to another object.");
             if (dependencyObject != null && !associatedType.IsInstanceOfType(dependencyObject))
-                throw new InvalidOperationException("The behavior cannot be attached to " + dependencyObject.GetType().Name + ".");
+                throw new InvalidOperationException("The " + kind + " cannot be attached to " + dependencyObject.GetType().Name + ".");
             associatedObject = dependencyObject;
-            if (dependencyObject != null)
-                OnAttached();
+            Parts?.Attach(dependencyObject);
+            OnAttached();
         }
 
         public void Detach()
@@ -55,12 +63,19 @@ namespace System.Windows.Interactivity
                 return;
             OnDetaching();
             associatedObject = null;
+            Parts?.Detach();
         }
 
         protected override Freezable CreateInstanceCore()
         {
             return (Freezable)Activator.CreateInstance(GetType());
         }
+    }
+
+    /// <summary>Base of the behaviors.</summary>
+    public abstract class Behavior : AttachableObject
+    {
+        internal Behavior(Type associatedType) : base(associatedType, "behavior") { }
     }
 
     /// <summary>A behavior for objects of type T.</summary>

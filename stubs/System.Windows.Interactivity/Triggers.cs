@@ -1,29 +1,12 @@
 // Stand-in for System.Windows.Interactivity (Blend SDK, not served by NuGet): only the members Program calls.
 using System.Windows.Markup;
-using System.Windows.Media.Animation;
 
 namespace System.Windows.Interactivity
 {
     /// <summary>An action run by a trigger.</summary>
-    public abstract class TriggerAction : Animatable, IAttachedObject
+    public abstract class TriggerAction : AttachableObject
     {
-        private readonly Type associatedType;
-        private DependencyObject associatedObject;
-
-        internal TriggerAction(Type associatedType)
-        {
-            this.associatedType = associatedType;
-        }
-
-        protected DependencyObject AssociatedObject
-        {
-            get { return associatedObject; }
-        }
-
-        DependencyObject IAttachedObject.AssociatedObject
-        {
-            get { return associatedObject; }
-        }
+        internal TriggerAction(Type associatedType) : base(associatedType, "action") { }
 
         internal void CallInvoke(object parameter)
         {
@@ -31,36 +14,6 @@ namespace System.Windows.Interactivity
         }
 
         protected abstract void Invoke(object parameter);
-
-        protected virtual void OnAttached() { }
-
-        protected virtual void OnDetaching() { }
-
-        public void Attach(DependencyObject dependencyObject)
-        {
-            if (dependencyObject == associatedObject)
-                return;
-            if (associatedObject != null)
-                throw new InvalidOperationException("The action is already attached to another object.");
-            if (dependencyObject != null && !associatedType.IsInstanceOfType(dependencyObject))
-                throw new InvalidOperationException("The action cannot be attached to " + dependencyObject.GetType().Name + ".");
-            associatedObject = dependencyObject;
-            if (dependencyObject != null)
-                OnAttached();
-        }
-
-        public void Detach()
-        {
-            if (associatedObject == null)
-                return;
-            OnDetaching();
-            associatedObject = null;
-        }
-
-        protected override Freezable CreateInstanceCore()
-        {
-            return (Freezable)Activator.CreateInstance(GetType());
-        }
     }
 
     /// <summary>An action for objects of type T.</summary>
@@ -76,19 +29,15 @@ namespace System.Windows.Interactivity
 
     /// <summary>A trigger: runs its actions when InvokeActions is called.</summary>
     [ContentProperty("Actions")]
-    public abstract class TriggerBase : Animatable, IAttachedObject
+    public abstract class TriggerBase : AttachableObject
     {
         private static readonly DependencyPropertyKey ActionsPropertyKey =
             DependencyProperty.RegisterReadOnly("Actions", typeof(TriggerActionCollection), typeof(TriggerBase), new FrameworkPropertyMetadata());
 
         private static readonly DependencyProperty ActionsProperty = ActionsPropertyKey.DependencyProperty;
 
-        private readonly Type associatedType;
-        private DependencyObject associatedObject;
-
-        internal TriggerBase(Type associatedType)
+        internal TriggerBase(Type associatedType) : base(associatedType, "trigger")
         {
-            this.associatedType = associatedType;
             SetValue(ActionsPropertyKey, new TriggerActionCollection());
         }
 
@@ -97,51 +46,15 @@ namespace System.Windows.Interactivity
             get { return (TriggerActionCollection)GetValue(ActionsProperty); }
         }
 
-        protected DependencyObject AssociatedObject
+        internal override IAttachedObject Parts
         {
-            get { return associatedObject; }
-        }
-
-        DependencyObject IAttachedObject.AssociatedObject
-        {
-            get { return associatedObject; }
+            get { return Actions; }
         }
 
         protected void InvokeActions(object parameter)
         {
             foreach (TriggerAction action in Actions)
                 action.CallInvoke(parameter);
-        }
-
-        protected virtual void OnAttached() { }
-
-        protected virtual void OnDetaching() { }
-
-        public void Attach(DependencyObject dependencyObject)
-        {
-            if (dependencyObject == associatedObject)
-                return;
-            if (associatedObject != null)
-                throw new InvalidOperationException("The trigger is already attached to another object.");
-            if (dependencyObject != null && !associatedType.IsInstanceOfType(dependencyObject))
-                throw new InvalidOperationException("The trigger cannot be attached to " + dependencyObject.GetType().Name + ".");
-            associatedObject = dependencyObject;
-            Actions.Attach(dependencyObject);
-            OnAttached();
-        }
-
-        public void Detach()
-        {
-            if (associatedObject == null)
-                return;
-            OnDetaching();
-            associatedObject = null;
-            Actions.Detach();
-        }
-
-        protected override Freezable CreateInstanceCore()
-        {
-            return (Freezable)Activator.CreateInstance(GetType());
         }
     }
 

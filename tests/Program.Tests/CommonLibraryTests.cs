@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using Common.Library;
@@ -12,25 +11,8 @@ namespace Program.Tests
     // (TELDANEX_RAKU2_COMMUNICATION_DIR). EntitySerializer is not tested here: under Mono no EntitySerializer<T> can be
     // made, its constructor names EntityConfig, whose Color[] field needs PresentationCore.
     [Collection("Raku2Communication")]
-    public class CommonLibraryTests : IDisposable
+    public class CommonLibraryTests : CommunicationFolderTests
     {
-        private const string RegistrationFolderVariable = "TELDANEX_RAKU2_COMMUNICATION_DIR";
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "CommonLibraryTests-" + Guid.NewGuid().ToString("N"));
-        private readonly string previousFolder = Environment.GetEnvironmentVariable(RegistrationFolderVariable);
-
-        public CommonLibraryTests()
-        {
-            Directory.CreateDirectory(dir);
-            Environment.SetEnvironmentVariable(RegistrationFolderVariable, dir);
-        }
-
-        public void Dispose()
-        {
-            ApplicationCommunicator.ClientClose();
-            Environment.SetEnvironmentVariable(RegistrationFolderVariable, previousFolder);
-            Directory.Delete(dir, true);
-        }
-
         // MagicDesktop's receiving side as Rk2CommunicationBehavior and StartCommunicationBehavior join it:
         // communicator made first, then ClientOpen hands its ReceivedMessageAction to the client.
         [Fact]

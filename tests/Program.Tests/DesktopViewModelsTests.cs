@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -12,13 +11,6 @@ using Xunit;
 
 namespace Program.Tests
 {
-    // These tests post on the message bus and set GlobalVariableManager keys other classes use (COMMOM_DIALOG, Registry):
-    // they run alone, after the parallel classes.
-    [CollectionDefinition("DesktopMessageBus", DisableParallelization = true)]
-    public class DesktopMessageBusCollection
-    {
-    }
-
     /// <summary>
     /// The desktop's menu (028) as the program joins it, and the Cabinet hand-off XML of a stack file.
     /// Not run under Mono (no PresentationCore/PresentationFramework): MainWindowViewModel (field
@@ -26,19 +18,12 @@ namespace Program.Tests
     /// MaterialWindowFactory.Create (field visibilityStackFileItem is a Visibility), EntityMaterial (FlowDocument),
     /// DesktopModel, GroupModel and the stack-file export (EntityConfig's Color[]).
     /// </summary>
-    [Collection("DesktopMessageBus")]
-    public class DesktopViewModelsTests : IDisposable
+    public class DesktopViewModelsTests : TempFolderTests
     {
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "DesktopViewModelsTests-" + Guid.NewGuid().ToString("N"));
         private readonly string lastPath = LastDirectoryFile.Instance().LastPath();
         private readonly bool lastWasDirectory = LastDirectoryFile.Instance().IsDirectory;
 
-        public DesktopViewModelsTests()
-        {
-            Directory.CreateDirectory(dir);
-        }
-
-        public void Dispose()
+        public override void Dispose()
         {
             if (lastWasDirectory)
             {
@@ -48,7 +33,7 @@ namespace Program.Tests
             {
                 LastDirectoryFile.Instance().SetFile(lastPath);
             }
-            Directory.Delete(dir, true);
+            base.Dispose();
         }
 
         /// <summary>Listens as MainWindowViewModel does, under the keys its handlers name.</summary>

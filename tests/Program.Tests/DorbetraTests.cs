@@ -14,14 +14,8 @@ using Xunit;
 namespace Program.Tests
 {
     // Dorbetra.Common.Library (021): XML entities, stack export, iOS memo exchange, JPG maker.
-    public class DorbetraTests : IDisposable
+    public class DorbetraTests : TempFolderTests
     {
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "DorbetraTests_" + Guid.NewGuid().ToString("N"));
-
-        public DorbetraTests() { Directory.CreateDirectory(dir); }
-
-        public void Dispose() { Directory.Delete(dir, true); }
-
         // rk_memoData.zip as the iOS app sends it: one request XML per memo, beside its files.
         private string RequestZip(string content)
         {

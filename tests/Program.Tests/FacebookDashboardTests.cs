@@ -16,19 +16,12 @@ using Xunit;
 
 namespace Program.Tests
 {
-    /// <summary>Runs alone: the loopback Graph server and the HTTP calls on pool threads slow the timing tests running beside them.</summary>
-    [CollectionDefinition("FacebookGraph", DisableParallelization = true)]
-    public class FacebookGraphCollection
-    {
-    }
-
     /// <summary>
     /// The Facebook dashboard's models (004) against a Graph address served on loopback by the test (FACEBOOK_GRAPH_URL).
     /// DashboardNewsFeedModel, DashboardGroupModel and the Dashboard.XML / SNSGroup.XML serializers cannot be made under
     /// Mono (EntitySerializer names EntityConfig, whose Color[] field needs PresentationCore): the feed, posting and the
     /// token are tested through FacebookCommonModel, which those models call.
     /// </summary>
-    [Collection("FacebookGraph")]
     public class FacebookDashboardTests : IDisposable
     {
         private readonly string previousGraphUrl = Environment.GetEnvironmentVariable(FacebookClient.GraphUrlVariable);

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using Common.Library;
 using Desktop.ViewModels;
 using TELDANEX.Raku2.Communication;
@@ -13,25 +11,8 @@ namespace Program.Tests
     // is played by a plain client of type MAGICDESKTOP: its receiver in the program, SelfCommunicationBehavior, is a WPF
     // behavior. The rest of the start (ResourceConfig, EntityConfig, the windows) needs PresentationCore, absent under Mono.
     [Collection("Raku2Communication")]
-    public class MagicDesktopTests : IDisposable
+    public class MagicDesktopTests : CommunicationFolderTests
     {
-        private const string RegistrationFolderVariable = "TELDANEX_RAKU2_COMMUNICATION_DIR";
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "MagicDesktopTests-" + Guid.NewGuid().ToString("N"));
-        private readonly string previousFolder = Environment.GetEnvironmentVariable(RegistrationFolderVariable);
-
-        public MagicDesktopTests()
-        {
-            Directory.CreateDirectory(dir);
-            Environment.SetEnvironmentVariable(RegistrationFolderVariable, dir);
-        }
-
-        public void Dispose()
-        {
-            ApplicationCommunicator.ClientClose();
-            Environment.SetEnvironmentVariable(RegistrationFolderVariable, previousFolder);
-            Directory.Delete(dir, true);
-        }
-
         [Fact]
         public void SecondLaunch_HandsItsFilesToTheRunningInstance()
         {

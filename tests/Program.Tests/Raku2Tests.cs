@@ -9,14 +9,8 @@ using Xunit;
 namespace Program.Tests
 {
     // TELDANEX.Raku2: zip (020), binder password (020), product type (012), PDF kernel checks (027).
-    public class Raku2Tests : IDisposable
+    public class Raku2Tests : TempFolderTests
     {
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "Raku2Tests_" + Guid.NewGuid().ToString("N"));
-
-        public Raku2Tests() { Directory.CreateDirectory(dir); }
-
-        public void Dispose() { Directory.Delete(dir, true); }
-
         [Fact]
         public void ZipAndUnzipOfAFolderKeepsNamesAndContents()
         {

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using Common.Library;
 using ScanToDesktop;
@@ -12,24 +11,8 @@ namespace Program.Tests
     // new mediator, ClientOpen, SendToMagicDestkop(ini), ClientClose. The communication stand-in registers the
     // clients in a folder of this test only (TELDANEX_RAKU2_COMMUNICATION_DIR).
     [Collection("Raku2Communication")]
-    public class ScanToDesktopTests : IDisposable
+    public class ScanToDesktopTests : CommunicationFolderTests
     {
-        private const string RegistrationFolderVariable = "TELDANEX_RAKU2_COMMUNICATION_DIR";
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "ScanToDesktopTests-" + Guid.NewGuid().ToString("N"));
-        private readonly string previousFolder = Environment.GetEnvironmentVariable(RegistrationFolderVariable);
-
-        public ScanToDesktopTests()
-        {
-            Directory.CreateDirectory(dir);
-            Environment.SetEnvironmentVariable(RegistrationFolderVariable, dir);
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable(RegistrationFolderVariable, previousFolder);
-            Directory.Delete(dir, true);
-        }
-
         [Fact]
         public void SendsTheIniPathToMagicDesktopAndSucceeds()
         {
