@@ -21,8 +21,8 @@ namespace Desktop.ViewModels.Dialog
 		public static readonly DependencyProperty DefaultButtonProperty =
 			DependencyProperty.Register("DefaultButton",
 			typeof(DialogButtonEnum),
-			typeof(CommonDialogMessage),
-			new UIPropertyMetadata(null));
+			typeof(CommonDialogActionMessage),
+			new UIPropertyMetadata());
 
 		/// <summary>
 		/// ダイアログのデフォルトフォーカス解除
@@ -39,8 +39,8 @@ namespace Desktop.ViewModels.Dialog
 		public static readonly DependencyProperty WindowStateProperty =
 			DependencyProperty.Register("WindowState",
 			typeof(Microsoft.Windows.Controls.WindowState),
-			typeof(CommonDialogMessage),
-			new UIPropertyMetadata(null));
+			typeof(CommonDialogActionMessage),
+			new UIPropertyMetadata());
 
 		/// <summary>
 		/// 指定したウインドウの状態設定
@@ -57,7 +57,7 @@ namespace Desktop.ViewModels.Dialog
 		public static readonly DependencyProperty CallBackProperty =
 			DependencyProperty.Register("CallBack",
 			typeof(Action<DialogButtonEnum>),
-			typeof(CommonDialogMessage),
+			typeof(CommonDialogActionMessage),
 			new UIPropertyMetadata(null));
 
 		/// <summary>
@@ -75,7 +75,7 @@ namespace Desktop.ViewModels.Dialog
 		public static readonly DependencyProperty MessageTextProperty =
 			DependencyProperty.Register("MessageText",
 			typeof(string),
-			typeof(CommonDialogMessage),
+			typeof(CommonDialogActionMessage),
 			new UIPropertyMetadata(null));
 
 		/// <summary>
@@ -93,8 +93,8 @@ namespace Desktop.ViewModels.Dialog
 		public static readonly DependencyProperty ButtonTypetProperty =
 			DependencyProperty.Register("ButtonType",
 			typeof(DialogButtonType),
-			typeof(CommonDialogMessage),
-			new UIPropertyMetadata(null));
+			typeof(CommonDialogActionMessage),
+			new UIPropertyMetadata());
 
 		/// <summary>
 		/// ボタンの種類
