@@ -126,6 +126,12 @@ namespace Desktop.Views.Windows
         {
             // コンテナを保持
             containers.Add(itemContainer);
+            // 選択状態・位置・サイズをビューモデルと結ぶ（ドラッグでの移動、リサイズが EntityExport で保存される）
+            itemContainer.SetBinding(ListBoxItem.IsSelectedProperty, new Binding("IsSelected") { Mode = BindingMode.TwoWay });
+            itemContainer.SetBinding(Canvas.LeftProperty, new Binding("X") { Mode = BindingMode.TwoWay });
+            itemContainer.SetBinding(Canvas.TopProperty, new Binding("Y") { Mode = BindingMode.TwoWay });
+            itemContainer.SetBinding(FrameworkElement.WidthProperty, new Binding("Width") { Mode = BindingMode.TwoWay });
+            itemContainer.SetBinding(FrameworkElement.HeightProperty, new Binding("Height") { Mode = BindingMode.TwoWay });
 
             itemContainer.EventSweep.EntryEventListener(
                 itemContainer, "Loaded",

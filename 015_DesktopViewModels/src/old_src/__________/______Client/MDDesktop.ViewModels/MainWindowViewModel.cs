@@ -537,6 +537,7 @@ namespace Desktop.ViewModels
 		/// <param name="e"></param>
 		[GlobalVariableManager(GlobalVariableKeyEnum.IsDragDialogFlag)]
 		[GlobalVariableManager(GlobalVariableKeyEnum.IsMaterialSelectJumping)]
+		[GlobalVariableManager(GlobalVariableKeyEnum.WINDOW_DRAGOWN_FLAG)]
 		public void OpenDeleteLayer(object sender, PropertyChangeEventArgs e)
 		{
 			if (e.Latest is bool)
