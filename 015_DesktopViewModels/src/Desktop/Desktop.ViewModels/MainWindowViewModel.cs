@@ -704,7 +704,8 @@ namespace Desktop.ViewModels
                 if (dragItem != null)
                 {
                     if (dragItem.ItemType == MDDragItemType.Image || dragItem.ItemType == MDDragItemType.PDF ||
-                        dragItem.ItemType == MDDragItemType.Memo || dragItem.ItemType == MDDragItemType.StackFile)
+                        dragItem.ItemType == MDDragItemType.Memo || dragItem.ItemType == MDDragItemType.StackFile ||
+                        dragItem.ItemType == MDDragItemType.FILE)
                     {
                         var fileViewModel = data as FileContainerViewModel;
                         if (fileViewModel != null && fileViewModel.IsSupportPDF)
