@@ -506,6 +506,7 @@ namespace Group.ViewModels
             IMDDragItem draggedItem = item as IMDDragItem;
             //指定型であるかを判定
             if (draggedItem.ItemType == MDDragItemType.Element
+                || draggedItem.ItemType == MDDragItemType.MDGroup
                 || draggedItem.ItemType == MDDragItemType.Pdf
                 || draggedItem.ItemType == MDDragItemType.Img
                 || draggedItem.ItemType == MDDragItemType.Movie
@@ -524,7 +525,7 @@ namespace Group.ViewModels
                             addedCount++;
                         }
                     }
-                    else if (draggedItem.ItemType == MDDragItemType.Element)
+                    else if (draggedItem.ItemType == MDDragItemType.Element || draggedItem.ItemType == MDDragItemType.MDGroup)
                     {
                         updateRequest.GroupIdFrom.Add(draggedItem.Id);
                         addedCount++;
