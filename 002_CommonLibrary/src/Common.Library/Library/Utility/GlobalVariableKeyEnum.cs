@@ -44,12 +44,10 @@ namespace Common.Library
         GLOBAL_IOS_CONNECT,
         GlobalWindowUserManagerInitTarget,
         GROUP_PANEL_LOADED,
-        IS_CLOSED,
         IsCommunication,
         IsEnableLinkToMobile,
         IsMaterialSelectJumping,
         IsOpenNotTakenNoConfimationDialog,
-        MenuPanelIsOpen,
         OorcUserInterfaceRawIDList,
         OpenViewArea,
         PRODUCT_SETTINGS_DATAMODEL,
@@ -58,6 +56,8 @@ namespace Common.Library
 
         // The same keys under the other spelling that writer or reader uses
         StartFunctionSelectPeoplePanel = PEOPLE_VISIBILITY_STATUS,
+        MenuPanelIsOpen = MENU_VISIBILITY_STATUS,
+        IS_CLOSED = GROUP_VISIBILITY_STATUS,
         AppConfig = APPLICATION_CONFIG,
         APPINFO_DATA = APPLICATION_CONFIG,
         CLASS_ENTITY_CONFIG = APPLICATION_CONFIG,
