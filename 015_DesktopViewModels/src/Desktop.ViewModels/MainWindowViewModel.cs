@@ -522,6 +522,20 @@ namespace Desktop.ViewModels
         #region 素材画像イメージ作成
 
         /// <summary>
+        /// iOSから受信したファイルの出力先（IosReceiveBehavior.SendFilesDirectory）。設定されたフォルダーのファイルを素材にする
+        /// </summary>
+        public string SendFilesDirectory
+        {
+            get { return this.sendFilesDirectory; }
+            set
+            {
+                this.sendFilesDirectory = value;
+                this.CreateImageList(value);
+            }
+        }
+        private string sendFilesDirectory;
+
+        /// <summary>
         /// 新規画像素材画像イメージ作成
         /// </summary>
         /// <param name="path">素材あるフォルダーのパス</param>

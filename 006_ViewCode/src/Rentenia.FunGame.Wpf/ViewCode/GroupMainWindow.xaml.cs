@@ -16,6 +16,14 @@ namespace Group.Views
         {
             this.InitializeComponent();
         }
+
+        /// <summary>
+        /// 表示時にグループ一覧を読み込む（GroupMainWindowViewModel.LoadedCommand）
+        /// </summary>
+        private void userControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            ((Group.ViewModels.GroupMainWindowViewModel)this.DataContext).LoadedCommand.Execute();
+        }
     }
 
     public class NamespaceDoc

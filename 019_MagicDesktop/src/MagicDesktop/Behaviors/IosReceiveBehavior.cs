@@ -423,7 +423,7 @@ namespace Desktop.Views.Behaviors
                 this.tmpDir = IOHelper.CreateTempDir("ios", "tmp");
 
                 RequestIosMemos requests = e.RequestMemos;
-                var items = (int)GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.MATERIAL_MEMOS_COUNT);
+                var items = GlobalVariableManager.Instance.GetValue<int>(GlobalVariableKeyEnum.MATERIAL_MEMOS_COUNT);
                 logger.Info($"[IosReceiveBehavior]現在のすべての素材数 = {items}");
                 logger.Info($"[IosReceiveBehavior]iOSから連携された素材数 = {requests.Memos.Count}");
                 logger.Info($"[IosReceiveBehavior]素材最大数 = {this.materialMax}");
