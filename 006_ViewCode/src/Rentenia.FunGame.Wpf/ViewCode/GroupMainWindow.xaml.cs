@@ -24,6 +24,19 @@ namespace Group.Views
         {
             ((Group.ViewModels.GroupMainWindowViewModel)this.DataContext).LoadedCommand.Execute();
         }
+
+        /// <summary>
+        /// グループの並べ替え中（GroupMainWindowViewModel.DragCommand）
+        /// </summary>
+        private void groupPanel_DragEnter(object sender, DragEventArgs e)
+        {
+            ((Group.ViewModels.GroupMainWindowViewModel)this.DataContext).DragCommand.Execute(true);
+        }
+
+        private void groupPanel_DragLeave(object sender, DragEventArgs e)
+        {
+            ((Group.ViewModels.GroupMainWindowViewModel)this.DataContext).DragCommand.Execute(false);
+        }
     }
 
     public class NamespaceDoc
