@@ -5,8 +5,10 @@ namespace Desktop.Views
     using System.Reflection;
     using System.Threading;
     using System.Windows;
+    using System.Windows.Data;
     using System.Windows.Media;
 
+    using _Application.Resource;
     using _selmeTro.Common.Wpf.Manager;
     using ApplicationResource;
     using Common.Library;
@@ -59,6 +61,7 @@ namespace Desktop.Views
             }
 
             var app = new Dorbetra.Common.Library.App { ShutdownMode = ShutdownMode.OnMainWindowClose };
+            app.Resources["ResourcesInstance"] = new ObjectDataProvider { ObjectType = typeof(CultureResources), MethodName = "GetResourceInstance" };
             DispatcherHelper.UIDispatcher = app.Dispatcher;
             SetGlobalVariables(args);
 
@@ -83,7 +86,7 @@ namespace Desktop.Views
 
             // ユーザー設定（%APPDATA%\TELDANEX\MagicDesktop\UserConfig.XML、初回は既定値）
             EntityUserConfig userConfig;
-            if (!new EntityUserConfigSerializer().Deserialize(out userConfig, config.UserConfigXMLFilename))
+            if (!new EntityUserConfigSerializer().Deserialize(out userConfig, config.UserConfigXMLFilename) || userConfig == null)
             {
                 logger.Info("ユーザー設定無し");
                 userConfig = new EntityUserConfig { BackGroundColor = (Color)ColorConverter.ConvertFromString(config.DefaultBackGroundColor) };
