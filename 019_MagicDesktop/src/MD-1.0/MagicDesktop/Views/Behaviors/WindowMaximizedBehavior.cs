@@ -38,6 +38,9 @@ namespace Desktop.Views.Behaviors
 			{
 				Screen screen = this.SerchCurrentScreen(new System.Drawing.Rectangle((int)window.Left, (int)window.Top, (int)window.Width, (int)window.Height));
 
+				// 素材の復元が使う作業領域
+				GlobalVariableManager.Instance.SetValue(GlobalVariableKeyEnum.Display_WH, screen.WorkingArea);
+
 				// デスクトップ画面とアプリの画面サイズが異なるのを矯正するメッセージ。
 				CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.MAXIMIZED_WINDOW, screen.WorkingArea);
 			}
