@@ -88,6 +88,8 @@ namespace Desktop.ViewModels
                         },
                         () =>
                         {
+                            // 素材ウィンドウ全体更新通知（復元した素材ウィンドウを表示する）
+                            CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.MATERIAL_WINDOW_UPDATE_DISPLAY);
 
                             // レイアウトを保存
                             CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.SAVE_REQUEST);
@@ -402,7 +404,7 @@ namespace Desktop.ViewModels
 
             //プラグインの検索パスを作る
             var config = _selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.Config) as EntityConfig;
-            string pluginPath = config.Plugin;
+            string pluginPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, config.Plugin);
             DirectoryInfo pluginDir = new DirectoryInfo(pluginPath);
             if (!pluginDir.Exists == true)
             {

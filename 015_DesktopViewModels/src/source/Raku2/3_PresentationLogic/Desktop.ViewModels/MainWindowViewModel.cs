@@ -80,6 +80,9 @@ namespace Desktop.ViewModels
             // 素材のサーフェスを再描写
             CommunicationProxy.Instance.PostMessage((CommunicationKeyEnum)CommunicationKeyEnum.UPDATE_MATERIAL);
 
+            // 素材情報を保存
+            CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.SAVE_MATERIAL_DATA);
+
             // 付箋ボタンのメニューを再構築
             CommunicationProxy.Instance.PostMessage((CommunicationKeyEnum)CommunicationKeyEnum.CREATE_REFRESHED_TAG_BUTTON_MENU);
         }
@@ -116,6 +119,9 @@ namespace Desktop.ViewModels
                     }
                 }
             }
+
+            // 素材情報を保存
+            CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.SAVE_MATERIAL_DATA);
 
             // 付箋ボタンのメニューを再構築
             CommunicationProxy.Instance.PostMessage((CommunicationKeyEnum)CommunicationKeyEnum.CREATE_REFRESHED_TAG_BUTTON_MENU);
@@ -444,6 +450,10 @@ namespace Desktop.ViewModels
 
                 // 素材ウインドウビューモデルリストに追加
                 this.MaterialWindowViewModelList.Add(VmWindowContainer);
+
+                // 素材ウィンドウ全体更新通知（作成した素材ウィンドウを表示する）と素材情報の保存
+                CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.MATERIAL_WINDOW_UPDATE_DISPLAY);
+                CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.SAVE_MATERIAL_DATA);
 
                 isSuccess = true;
             }
