@@ -78,6 +78,7 @@ namespace Program.Tests
             var receiver = new Receiver(sweep);
             var entity = new BusyCountdownIndicatorEntity();
             GlobalVariableManager.Instance.SetValue(GlobalVariableKeyEnum.BUSY_INDICATOR, entity);
+            receiver.Changes.Clear();
 
             entity.CountdownIndicatorValue = 3;
 

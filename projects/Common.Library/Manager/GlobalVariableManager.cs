@@ -102,7 +102,7 @@ namespace _selmeTro.Common.Wpf.Manager
                 ((INotifyPropertyChanged)value).PropertyChanged += newHandler;
             }
 
-            this.OnPropertyChange(new PropertyChangeEventArgs(key, value, null, null));
+            this.OnPropertyChange(new PropertyChangeEventArgs(key, value, value, null));
         }
 
         private void OnPropertyChange(PropertyChangeEventArgs e)

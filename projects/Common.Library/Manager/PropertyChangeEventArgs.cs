@@ -24,7 +24,7 @@ namespace _selmeTro.Common.Wpf.Manager
         /// <summary>キーに格納されている最新の値</summary>
         public object Latest { get; private set; }
 
-        /// <summary>プロパティが変更されたエンティティ（値そのものの設定時は null）</summary>
+        /// <summary>プロパティが変更されたエンティティ（値そのものの設定時は設定された値）</summary>
         public object Parent { get; private set; }
 
         /// <summary>
