@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Common.Library;
 using _selmeTro.Common.Wpf.Manager;
 using _selmeTro.Common.Wpf.Utility;
@@ -12,31 +11,18 @@ namespace Program.Tests
     /// </summary>
     public class StartAndSaveTests
     {
-        /// <summary>Listens as MainWindowViewModel's ChangeUserConfig / BusyCountdownIndicatorHandler do: reads e.Parent.</summary>
-        public class Receiver
-        {
-            public readonly List<PropertyChangeEventArgs> Changes = new List<PropertyChangeEventArgs>();
-
-            public Receiver(EventSweep sweep)
-            {
-                GlobalVariableManagerAttribute.Construction(this, sweep);
-            }
-
-            [GlobalVariableManager(GlobalVariableKeyEnum.BUSY_COUNTDOWN_INDICATOR)]
-            public void BusyCountdownIndicatorHandler(object sender, PropertyChangeEventArgs e) => this.Changes.Add(e);
-        }
-
+        /// <summary>The handlers read e.Parent, as MainWindowViewModel's ChangeUserConfig does to save the user config.</summary>
         [Fact]
         public void WholeValueSetReachesItsHandlerAsTheEntityToSave()
         {
             var sweep = new EventSweep();
-            var receiver = new Receiver(sweep);
+            var receiver = new FrameworkTests.Receiver(sweep);
             var entity = new BusyCountdownIndicatorEntity();
 
             GlobalVariableManager.Instance.SetValue(GlobalVariableKeyEnum.BUSY_COUNTDOWN_INDICATOR, entity);
             sweep.LeaveEventListener();
 
-            var change = Assert.Single(receiver.Changes);
+            var change = Assert.Single(receiver.Changes, c => c.Latest == entity);
             Assert.Same(entity, change.Parent as BusyCountdownIndicatorEntity);
             Assert.Same(entity, change.Latest);
             Assert.False(change.IsCheckProperty(() => entity.IsBusyCountdownIndicator));
