@@ -576,6 +576,8 @@ namespace Desktop.ViewModels.Windows
             this.ListViewThumbnailImage = this.CreateListViewThumbnailImage();
             // リストViewはコマンドが実行された時、一覧を更新する
             CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.REFRESH_LIST_COMMAND);
+            // 素材情報を保存
+            CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.SAVE_MATERIAL_DATA);
         }
         #endregion
 

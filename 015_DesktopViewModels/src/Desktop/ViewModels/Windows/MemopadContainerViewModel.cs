@@ -551,7 +551,7 @@ namespace Desktop.ViewModels.Windows
             if (this.DesktopContainerVisibility == Visibility.Visible && displayMemoDocument != null)
             {
                 this.Entity.MemoObject = this.DisplayMemoDocument;
-                if (isMemoEdited == true)
+                if (isMemoEdited == true || this.Entity.MemoDocumentString != FlowDocumentUtility.GetXamlString(this.DisplayMemoDocument))
                 {
                     if (this.Entity.MemoDocumentString != FlowDocumentUtility.GetXamlString(this.DisplayMemoDocument))
                     {
