@@ -441,6 +441,9 @@ namespace Desktop.ViewModels
                 }
             }
 
+            // 素材情報を保存し、保存の終了を待ってから終了する
+            CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.SAVE_MATERIAL_DATA);
+
             int count = 0;
             if (GlobalVariableManager.Instance.ContainsKey(GlobalVariableKeyEnum.SerializingCount))
             {
@@ -589,6 +592,17 @@ namespace Desktop.ViewModels
         {
             return GlobalVariableManager.Instance.ContainsKey(GlobalVariableKeyEnum.IsCloseCancelEnd)
                 && (bool)GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.IsCloseCancelEnd);
+        }
+
+        /// <summary>
+        /// 強制終了（保存に致命的な失敗があり、通知した後）
+        /// </summary>
+        [CommunicationProxy(CommunicationKeyEnum.ForceShutdown)]
+        public void ForceShutdownHandler(object sender, MessageReceiveEventArgs e)
+        {
+            logger.Info(this.ToString() + "：CommunicationKeyEnum.ForceShutdown受信");
+            Application.Current.Shutdown();
+            GlobalVariableManager.Instance.SetValue(GlobalVariableKeyEnum.IsCloseCancelEnd, true);
         }
     }
 }

@@ -17,6 +17,20 @@ namespace Desktop.Views
         public MainWindow()
         {
             InitializeComponent();
+            this.Closing += this.MainWindow_Closing;
+        }
+
+        /// <summary>
+        /// 閉じる操作は終了処理（CloseCancelCommand）に任せ、終了処理が完了するまでは閉じない
+        /// </summary>
+        private void MainWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            var viewModel = this.DataContext as Desktop.ViewModels.MainWindowViewModel;
+            if (viewModel != null && !GlobalVariableManager.Instance.GetValue<bool>(Common.Library.GlobalVariableKeyEnum.IsCloseCancelEnd))
+            {
+                e.Cancel = true;
+                viewModel.CloseCancelCommand.Execute();
+            }
         }
     }
 
