@@ -41,7 +41,7 @@ namespace Common.Library
         private DateTime confirmLastUpdateTime = DateTime.MinValue;
 
         /// <summary> MagicDesktopDLリンク </summary>
-        private string urlMagicDesktopDown = string.Empty;
+        private string urlMagicDesktopDown = _Application.Resource.Properties.Resource.MagicDesktopUpdateXml;
 
         ///<summary> MaterialWindow初期サイズ横 </summary>
         int materialWindowBaseWidth = 300;
