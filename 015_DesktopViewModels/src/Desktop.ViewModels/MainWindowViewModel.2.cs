@@ -387,7 +387,7 @@ namespace Desktop.ViewModels
         /// </summary>
         private void ToastDisplayMaterialMax()
         {
-            EntityConfig config = GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.USER_CONFIG) as EntityConfig;
+            EntityConfig config = GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.APPLICATION_CONFIG) as EntityConfig;
 
             List<string> keylist = GlobalVariableManager.Instance.GetValue<List<string>>(GlobalVariableKeyEnum.TOASTPOPUP_MESSAGE_LIST);
 
