@@ -893,6 +893,12 @@ namespace Common.Library
                 type = EntityMaterial.MaterialTypes.IMAGE;
                 return true;
             }
+            else if (importSourceType == ImportSourceTypeEnum.Pdf && extension.EndsWith(".pdf"))
+            {
+                // PDFから取り出したページは画像素材
+                type = EntityMaterial.MaterialTypes.IMAGE;
+                return true;
+            }
             else
             {
                 // ここからファイル

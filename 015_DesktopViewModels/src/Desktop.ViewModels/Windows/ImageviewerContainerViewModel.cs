@@ -50,6 +50,8 @@ namespace Desktop.ViewModels.Windows
         private Size imageContainerSize = new Size();
         /// <summary> 編集中フラグ </summary>
         private bool isEditing;
+        /// <summary> 注記キャンバスの編集モード（ペン・消しゴム） </summary>
+        private System.Windows.Controls.InkCanvasEditingMode editingMode = System.Windows.Controls.InkCanvasEditingMode.Ink;
 
         /// <summary> 補正済み </summary>
         private bool isCorrected;
@@ -161,6 +163,11 @@ namespace Desktop.ViewModels.Windows
                     return;
                 }
                 this.viewImage = value;
+                if (value != null)
+                {
+                    // 注記キャンバスは画像の大きさに合わせる
+                    this.ImageContainerSize = new Size(value.Width, value.Height);
+                }
                 // この場合は直接描写できるのでこちらにアタッチする
                 this.RaisePropertyChanged("ViewImage");
             }
@@ -406,6 +413,28 @@ namespace Desktop.ViewModels.Windows
         }
 
         /// <summary>
+        /// 注記キャンバスの編集モードを取得・設定する
+        /// </summary>
+        public System.Windows.Controls.InkCanvasEditingMode EditingMode
+        {
+            get
+            {
+                return this.editingMode;
+            }
+
+            set
+            {
+                if (this.editingMode == value)
+                {
+                    return;
+                }
+
+                this.editingMode = value;
+                this.RaisePropertyChanged(() => this.EditingMode);
+            }
+        }
+
+        /// <summary>
         /// シリアライズ時のアクションを指定
         /// </summary>
         /// <param name="info">SerializationInfoオブジェクト</param>
@@ -586,6 +615,7 @@ namespace Desktop.ViewModels.Windows
         private void Edit()
         {
             logger.Info("OP:イメージビューワ 編集ボタン押下");
+            this.IsEditing = !this.IsEditing;
         }
 
         /// <summary>
@@ -602,6 +632,7 @@ namespace Desktop.ViewModels.Windows
         public void Eraser()
         {
             logger.Info("OP:イメージビューワ 消しゴムツールボタン押下");
+            this.EditingMode = System.Windows.Controls.InkCanvasEditingMode.EraseByStroke;
 
         }
 
@@ -611,6 +642,7 @@ namespace Desktop.ViewModels.Windows
         public void Pen()
         {
             logger.Info("OP:イメージビューワ ペンツールボタン押下");
+            this.EditingMode = System.Windows.Controls.InkCanvasEditingMode.Ink;
 
         }
 
@@ -619,6 +651,20 @@ namespace Desktop.ViewModels.Windows
         /// </summary>
         public void Rotation()
         {
+            logger.Info("OP:イメージビューワ 回転ボタン押下");
+            if (this.ViewImage == null)
+            {
+                return;
+            }
+            // 画像ファイルを右に90度回して保存し、注記も同じだけ回す
+            var size = this.ImageContainerSize;
+            var turned = new TransformedBitmap(selmeTro.Common.Library.Utility.ImageUtility.LoadBitmapImage(Entity.ImageFilename, BitmapCacheOption.OnLoad), new System.Windows.Media.RotateTransform(90));
+            RawImageUtility.SaveImageData(RawImageUtility.GetEncodedImageData(turned, Path.GetExtension(Entity.ImageFilename)), Entity.ImageFilename);
+            this.ImageStrokes.Transform(new System.Windows.Media.Matrix(0, 1, -1, 0, size.Height, 0), false);
+            this.isCorrected = true;
+            this.LoadPicture();
+            this.ChangeEditDate();
+            CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.MaterialStateChange);
         }
 
         /// <summary>

@@ -1372,6 +1372,28 @@ namespace Desktop.ViewModels.Windows
             model.DeleteCache(Entity);
         }
 
+        /// <summary>
+        /// 編集で書き換えられたファイルの通知受信：ページのキャッシュとページ数を捨てて表示し直す
+        /// </summary>
+        [CommunicationProxy(CommunicationKeyEnum.REFRESH_DESKTOP_ITEM_FILE_THUMBNAIL)]
+        public void FileUpdatedHandler(object sender, MessageReceiveEventArgs e)
+        {
+            if (e.Parameter == null || e.Parameter != fileContainerViewModel)
+            {
+                return;
+            }
+
+            pagecount = -1;
+            DeleteCache();
+            if (PageIndex >= PageCount)
+            {
+                PageIndex = 0;
+            }
+
+            RaisePropertyChanged(() => PageCount);
+            ChangeVisibilityCheck();
+        }
+
         protected override void ViewUnloaded()
         {
             base.ViewUnloaded();

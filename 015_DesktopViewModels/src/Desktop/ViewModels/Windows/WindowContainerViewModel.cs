@@ -1055,7 +1055,7 @@ namespace Desktop.ViewModels.Windows
                 {
                     if (!String.IsNullOrEmpty(EditMaterialInfoViewModel.EditedMaterialInfoTitleName))
                     {
-                        if (this.Entity.MaterialType == EntityMaterial.MaterialTypes.PDF)
+                        if (this is PDFViewerViewModel)
                         {
                             if (this.Entity.IsSupportPDF)
                             {
