@@ -660,9 +660,11 @@ namespace Desktop.ViewModels.Windows
             var size = this.ImageContainerSize;
             var turned = new TransformedBitmap(selmeTro.Common.Library.Utility.ImageUtility.LoadBitmapImage(Entity.ImageFilename, BitmapCacheOption.OnLoad), new System.Windows.Media.RotateTransform(90));
             RawImageUtility.SaveImageData(RawImageUtility.GetEncodedImageData(turned, Path.GetExtension(Entity.ImageFilename)), Entity.ImageFilename);
-            this.ImageStrokes.Transform(new System.Windows.Media.Matrix(0, 1, -1, 0, size.Height, 0), false);
             this.isCorrected = true;
             this.LoadPicture();
+            // 読み直した画像は表示幅に縮められるので、注記も同じ割合で合わせる
+            var scale = this.ImageContainerSize.Width / size.Height;
+            this.ImageStrokes.Transform(new System.Windows.Media.Matrix(0, scale, -scale, 0, size.Height * scale, 0), false);
             this.ChangeEditDate();
             CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.MaterialStateChange);
         }
