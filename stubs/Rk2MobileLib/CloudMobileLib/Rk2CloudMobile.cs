@@ -1,6 +1,8 @@
 // Stand-in for TELDANEX.Raku2.CloudMobileLib.Rk2CloudMobile (the maker's cloud/Wi-Fi mobile settings library,
-// not in this repository). The settings saved are kept in memory for the life of the process.
+// not in this repository). The settings saved are kept per user, in %APPDATA%\TELDANEX\Rk2CloudMobile\<kind>.txt
+// (the port on the first line, the password on the second).
 using System;
+using System.IO;
 using Rk2MobileLib;
 
 namespace TELDANEX.Raku2.CloudMobileLib
@@ -29,9 +31,7 @@ namespace TELDANEX.Raku2.CloudMobileLib
         private const int MinPort = 1024;
         private const int MaxPort = 65535;
 
-        private static readonly object sync = new object();
-        private static int savedPort = InitialPort;
-        private static string savedPassword = string.Empty;
+        private readonly string settingsPath;
 
         /// <summary>
         /// Reads the settings of the given kind: Initial gives the initial settings, the others the saved ones.
@@ -43,18 +43,14 @@ namespace TELDANEX.Raku2.CloudMobileLib
         public Rk2CloudMobile(IntPtr ownerHwnd, Rk2CloudMobileKind kind, object reserved, Rk2CloudMobileSettingsKind settingsKind)
         {
             this.SettingsKind = settingsKind;
-            if (settingsKind == Rk2CloudMobileSettingsKind.Initial)
+            this.settingsPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "TELDANEX", "Rk2CloudMobile", kind + ".txt");
+            this.Port = InitialPort;
+            this.Password = string.Empty;
+            if (settingsKind != Rk2CloudMobileSettingsKind.Initial && File.Exists(this.settingsPath))
             {
-                this.Port = InitialPort;
-                this.Password = string.Empty;
-            }
-            else
-            {
-                lock (sync)
-                {
-                    this.Port = savedPort;
-                    this.Password = savedPassword;
-                }
+                string[] saved = File.ReadAllLines(this.settingsPath);
+                this.Port = int.Parse(saved[0]);
+                this.Password = saved[1];
             }
         }
 
@@ -83,11 +79,8 @@ namespace TELDANEX.Raku2.CloudMobileLib
             {
                 return;
             }
-            lock (sync)
-            {
-                savedPort = this.Port;
-                savedPassword = this.Password;
-            }
+            Directory.CreateDirectory(Path.GetDirectoryName(this.settingsPath));
+            File.WriteAllLines(this.settingsPath, new[] { this.Port.ToString(), this.Password });
         }
 
         /// <summary>

@@ -455,7 +455,7 @@ namespace Desktop.ViewModels.Dialog
             logger.Info("OP:ブック補正確定画面内確定ボタン押下");
             Action<DialogButtonEnum> callback = new Action<DialogButtonEnum>((DialogButtonEnum result) =>
             {
-                if (result == DialogButtonEnum.Ok)
+                if (result == DialogButtonEnum.Yes)
                 {
                     logger.Info("OP:ブック補正確定確認メッセージOKボタン押下[W00036]");
                     FinishBookOffset();

@@ -21,7 +21,7 @@ namespace Desktop.ViewModels.Dialog
                     "WindowState",
                     typeof(Microsoft.Windows.Controls.WindowState),
                     typeof(RegistrationDialogActionMessage),
-                    new UIPropertyMetadata(null));
+                    new UIPropertyMetadata());
 
         /// <summary>
         /// ウィンドウのサイズ変更プロパティ

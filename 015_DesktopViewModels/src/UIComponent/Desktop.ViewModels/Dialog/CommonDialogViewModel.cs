@@ -308,6 +308,7 @@ namespace Desktop.ViewModels.Dialog
 
                 // YES_NO
                 case DialogButtonType.YES_NO:
+                case DialogButtonType.YesNoHelp:
                     VisibilityOKButton = Visibility.Collapsed;
                     VisibilityCancelButton = Visibility.Collapsed;
                     VisibilityYesButton = Visibility.Visible;
@@ -347,6 +348,13 @@ namespace Desktop.ViewModels.Dialog
                     VisibilityCloseButton = Visibility.Collapsed;
                     VisibilityLink = Visibility.Collapsed;
                     VisibilityCheckBox = Visibility.Visible;
+                    break;
+
+                // ボタンなし: only the Close button stays, as the dialog's "×" (the one way to close it)
+                case DialogButtonType.HideAllButton:
+                    ButtonVisibility(DialogButtonType.OK);
+                    VisibilityOKButton = Visibility.Collapsed;
+                    VisibilityCloseButton = Visibility.Visible;
                     break;
                 default:
                     break;
