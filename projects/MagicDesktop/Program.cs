@@ -60,6 +60,7 @@ namespace Desktop.Views
 
             var app = new Dorbetra.Common.Library.App { ShutdownMode = ShutdownMode.OnMainWindowClose };
             DispatcherHelper.UIDispatcher = app.Dispatcher;
+            TELDANEX.Raku2.Core.PdfLib.Rk2PdfEdit.Init(); // PDF エンジン（このスレッドで初期化し、終了時に Exit）
             SetGlobalVariables(args);
 
             // スプラッシュで更新を確認し、終わったらメインウインドウを開く
@@ -69,6 +70,7 @@ namespace Desktop.Views
             splash.ContentRendered += (sender, e) => splashViewModel.ConfirmUpdateFromConfig();
             splash.Show();
             app.Run();
+            TELDANEX.Raku2.Core.PdfLib.Rk2PdfEdit.Exit();
         }
 
         /// <summary>
