@@ -720,19 +720,19 @@ int CIPFileLoad_LoadPage_Free(PDF_PAGE_IMG *img, PDF_PAGE_TXT *txt)
 
 /* ---------------------------------------------------------------- CSECUPDF.dll */
 
-/* 0 when not a PDF; else 1 (no open password, unless encrypted) and the prohibited operations
- * (the bits 4..2048 cleared in the encryption dictionary's /P). */
+/* 0 when not a PDF; else 2 (read), 1 (no open password, unless encrypted) and the prohibited
+ * operations (the bits 4..2048 cleared in the encryption dictionary's /P). */
 int SecurityGetPermitValue(const char *path)
 {
     pdf_doc d;
     if (!pdf_open(path, &d))
         return 0;
-    int value = 1;
+    int value = 2 | 1;
     const char *enc = d.trailer ? dict_get(&d, d.trailer, "Encrypt") : NULL;
     if (enc != NULL) {
         const char *p = dict_get(&d, enc, "P");
         long perm = p ? (long)num_at(&d, &p) : -1;
-        value = (int)(~perm & 0xF3C);
+        value = 2 | (int)(~perm & 0xF3C);
     }
     pdf_close(&d);
     return value;

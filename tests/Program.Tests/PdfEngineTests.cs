@@ -25,8 +25,9 @@ namespace Program.Tests
             base.Dispose();
         }
 
-        /// <summary>Writes a PDF whose pages have the sizes given (points, width and height in turn).</summary>
-        private string MakePdf(string name, string extra, params int[] sizes)
+        /// <summary>Writes a PDF whose pages have the sizes given (points, width and height in turn), with more objects
+        /// and trailer entries.</summary>
+        private string MakePdf(string name, string extra, string trailer, params int[] sizes)
         {
             StringBuilder pdf = new StringBuilder("%PDF-1.4\n1 0 obj\n<< /Type /Catalog /Pages 2 0 R >>\nendobj\n2 0 obj\n<< /Type /Pages /Kids [");
             for (int i = 0; i < sizes.Length / 2; i++)
@@ -38,7 +39,7 @@ namespace Program.Tests
             {
                 pdf.AppendFormat("{0} 0 obj\n<< /Type /Page /Parent 2 0 R /MediaBox [0 0 {1} {2}] >>\nendobj\n", i + 3, sizes[2 * i], sizes[2 * i + 1]);
             }
-            pdf.Append(extra).Append("trailer\n<< /Root 1 0 R >>\n%%EOF\n");
+            pdf.Append(extra).Append("trailer\n<< /Root 1 0 R ").Append(trailer).Append(" >>\n%%EOF\n");
             string path = Path.Combine(dir, name);
             File.WriteAllText(path, pdf.ToString());
             return path;
@@ -47,7 +48,7 @@ namespace Program.Tests
         [Fact]
         public void Viewer_PageCountAndAPageImageOfItsPageSize()
         {
-            string pdf = MakePdf("a.pdf", "", 200, 300, 400, 250);
+            string pdf = MakePdf("a.pdf", "", "", 200, 300, 400, 250);
             string jpg = Path.Combine(dir, "a_c_2");
 
             bool isShrink;
@@ -64,7 +65,7 @@ namespace Program.Tests
         [Fact]
         public void BookCorrection_SplitsIntoOneFileAPageAndMergesBack()
         {
-            string pdf = MakePdf("book.pdf", "", 200, 300, 400, 250, 100, 100);
+            string pdf = MakePdf("book.pdf", "", "", 200, 300, 400, 250, 100, 100);
 
             string[] pages = PDFUtility.DivideFile(pdf, dir);
             string merged = Path.Combine(dir, "merged.pdf");
@@ -85,10 +86,21 @@ namespace Program.Tests
         [Fact]
         public void EditWarning_TellsPdfAFromOtherPdf()
         {
-            string pdfA = MakePdf("a.pdf", "9 0 obj\n<< /Type /Metadata >>\nstream\n<pdfaid:part>2</pdfaid:part>\nendstream\nendobj\n", 100, 100);
+            string pdfA = MakePdf("a.pdf", "9 0 obj\n<< /Type /Metadata >>\nstream\n<pdfaid:part>2</pdfaid:part>\nendstream\nendobj\n", "", 100, 100);
 
             Assert.True(PdfUtility.IsPDFAFormat(pdfA));
-            Assert.False(PdfUtility.IsPDFAFormat(MakePdf("b.pdf", "", 100, 100)));
+            Assert.False(PdfUtility.IsPDFAFormat(MakePdf("b.pdf", "", "", 100, 100)));
+        }
+
+        [Fact]
+        public void Import_SupportedPdfAndTheOpenPasswordOfAnEncryptedOne()
+        {
+            string plain = MakePdf("a.pdf", "", "", 100, 100);
+            string locked = MakePdf("b.pdf", "9 0 obj\n<< /Filter /Standard /V 1 /R 2 /P -4 >>\nendobj\n", "/Encrypt 9 0 R", 100, 100);
+
+            Assert.True(PdfUtility.CheckSupportPDF(plain));
+            Assert.False(PDFUtility.IsPasswordPdf(plain));
+            Assert.True(PDFUtility.IsPasswordPdf(locked));
         }
 
         [Fact]
