@@ -8,8 +8,9 @@
  * gdi32 GetDeviceCaps). TELDANEX.Raku2.dll.config maps those DLL names to this library under Mono.
  *
  * It answers from its input: page count, page sizes, creator, encryption and the PDF/A claim are
- * read from the PDF file itself (plain objects and Flate-compressed object streams). A page is rendered as a blank
- * white page of the size and depth asked, as a bottom-up DIB with rows padded to 4 bytes; no text.
+ * read from the PDF file itself (plain objects and Flate-compressed object streams). A page is
+ * rendered as a blank white page of the size and depth asked, as a bottom-up DIB with rows padded
+ * to 4 bytes; no text.
  * A saved page is a blank one-page PDF of the page's size.
  *
  * The kernel was written for 32-bit Windows and casts pointers to int: GlobalAlloc hands out
