@@ -44,7 +44,7 @@ namespace Program.Tests
             Assert.Throws<ApplicationCommunicatorTargetExecutionFailedException>(() => Send(Path.Combine(dir, "ScanResult.ini")));
         }
 
-        private static MagicDesktopMediator Send(string ini)
+        internal static MagicDesktopMediator Send(string ini)
         {
             MagicDesktopMediator mediator = new MagicDesktopMediator();
             ApplicationCommunicator.ClientOpen();
