@@ -18,12 +18,13 @@ namespace Program.Tests
     [Collection("Raku2Communication")]
     public class BusKeyTests : CommunicationFolderTests
     {
-        /// <summary>Listens as Rk2CommunicationBehavior.ImageLoaded does.</summary>
+        /// <summary>Listens as Rk2CommunicationBehavior.ImageLoaded and GroupItemViewModel.UpdateBelongContentNum do.</summary>
         public class Receivers
         {
             public readonly EventSweep Sweep = new EventSweep();
             public readonly AutoResetEvent Loaded = new AutoResetEvent(false);
             public string LoadedPath;
+            public int CountRequests;
 
             public Receivers(string path)
             {
@@ -39,6 +40,9 @@ namespace Program.Tests
                     Loaded.Set();
                 }
             }
+
+            [CommunicationProxy(CommunicationKeyEnum.GROUP_BELONG_CONTENT_NUM_UPDATE_REQUEST)]
+            public void UpdateBelongContentNum(object sender, MessageReceiveEventArgs e) => CountRequests++;
         }
 
         // Job 23: MagicDesktop's receive waits until the scanned file's window is made; the end of
@@ -67,6 +71,22 @@ namespace Program.Tests
                 magicDesktop.Close(-1);
                 receivers.Sweep.LeaveEventListener();
             }
+        }
+
+        // Jobs 33, 34: after a tag is set or released the handlers ask each group item to recount its materials.
+        [Fact]
+        public void GroupDisplayUpdateAsksTheGroupItemsForTheirCount()
+        {
+            var receivers = new Receivers(null);
+            try
+            {
+                CommunicationProxy.Instance.PostMessage((CommunicationKeyEnum)CommunicationKeyEnum.UPDATE_GROUP_DISPLAY_TEXTBOX);
+            }
+            finally
+            {
+                receivers.Sweep.LeaveEventListener();
+            }
+            Assert.Equal(1, receivers.CountRequests);
         }
     }
 }

@@ -82,6 +82,9 @@ namespace Desktop.ViewModels
 
             // 付箋ボタンのメニューを再構築
             CommunicationProxy.Instance.PostMessage((CommunicationKeyEnum)CommunicationKeyEnum.CREATE_REFRESHED_TAG_BUTTON_MENU);
+
+            // 素材情報を保存
+            CommunicationProxy.Instance.PostMessage((CommunicationKeyEnum)CommunicationKeyEnum.SAVE_MATERIAL_DATA);
         }
 
         #endregion
@@ -117,8 +120,15 @@ namespace Desktop.ViewModels
                 }
             }
 
+            // グループの所属素材数と素材の表示を更新
+            CommunicationProxy.Instance.PostMessage((CommunicationKeyEnum)CommunicationKeyEnum.UPDATE_GROUP_DISPLAY_TEXTBOX);
+            CommunicationProxy.Instance.PostMessage((CommunicationKeyEnum)CommunicationKeyEnum.UPDATE_MATERIAL);
+
             // 付箋ボタンのメニューを再構築
             CommunicationProxy.Instance.PostMessage((CommunicationKeyEnum)CommunicationKeyEnum.CREATE_REFRESHED_TAG_BUTTON_MENU);
+
+            // 素材情報を保存
+            CommunicationProxy.Instance.PostMessage((CommunicationKeyEnum)CommunicationKeyEnum.SAVE_MATERIAL_DATA);
         }
 
         #endregion
