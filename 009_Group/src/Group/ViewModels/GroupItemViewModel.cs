@@ -301,6 +301,7 @@ namespace Group.ViewModels
         public void Selected()
         {
             logger.Info("OP:グループパネル グループ表示切り替えボタン押下");
+            IsSelected = !IsSelected;
 
             // グループ一覧を開いている場合は画面を閉じる
             CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.GROUP_WINDOW_CLOSE_REQUEST, string.Empty);
