@@ -82,9 +82,6 @@ namespace Desktop.ViewModels
 
             // 付箋ボタンのメニューを再構築
             CommunicationProxy.Instance.PostMessage((CommunicationKeyEnum)CommunicationKeyEnum.CREATE_REFRESHED_TAG_BUTTON_MENU);
-
-            // 素材情報を保存
-            CommunicationProxy.Instance.PostMessage((CommunicationKeyEnum)CommunicationKeyEnum.SAVE_MATERIAL_DATA);
         }
 
         #endregion
@@ -126,9 +123,6 @@ namespace Desktop.ViewModels
 
             // 付箋ボタンのメニューを再構築
             CommunicationProxy.Instance.PostMessage((CommunicationKeyEnum)CommunicationKeyEnum.CREATE_REFRESHED_TAG_BUTTON_MENU);
-
-            // 素材情報を保存
-            CommunicationProxy.Instance.PostMessage((CommunicationKeyEnum)CommunicationKeyEnum.SAVE_MATERIAL_DATA);
         }
 
         #endregion
