@@ -120,6 +120,9 @@ namespace Desktop.ViewModels
                 }
             }
 
+            // グループの所属素材数と素材の表示を更新
+            CommunicationProxy.Instance.PostMessage((CommunicationKeyEnum)CommunicationKeyEnum.UPDATE_GROUP_DISPLAY_TEXTBOX);
+            CommunicationProxy.Instance.PostMessage((CommunicationKeyEnum)CommunicationKeyEnum.UPDATE_MATERIAL);
             // 素材情報を保存
             CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.SAVE_MATERIAL_DATA);
 
