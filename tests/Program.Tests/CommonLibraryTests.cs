@@ -20,7 +20,7 @@ namespace Program.Tests
         {
             ClientInfo from = null;
             object received = null;
-            new ApplicationCommunicator(new ApplicationCommunicatorInfo
+            var communicator = new ApplicationCommunicator(new ApplicationCommunicatorInfo
             {
                 user = Rk2ComClientType.MobileApp,
                 target = Rk2ComClientType.Magic,
@@ -46,6 +46,7 @@ namespace Program.Tests
             }
             Assert.Equal("ScanResult.ini", received);
             Assert.Equal(Rk2ComClientType.Magic, from.Type);
+            System.GC.KeepAlive(communicator);
         }
 
         [Fact]

@@ -36,6 +36,9 @@ namespace Program.Tests
         public override void Dispose()
         {
             ApplicationCommunicator.ClientClose();
+            // A communicator's finalizer closes the shared client: let this test's run now, not in the next test.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             Environment.SetEnvironmentVariable(RegistrationFolderVariable, previousFolder);
             base.Dispose();
         }
