@@ -948,6 +948,15 @@ namespace Desktop.ViewModels
                 this.Messenger.RaiseAsync(new InteractionMessage(animationName));
             }
         }
+
+        /// <summary>
+        /// 操作後にメニューを閉じる要求（MenuPanelViewModel）
+        /// </summary>
+        [CommunicationProxy(CommunicationKeyEnum.CloseOperateMenuPanel)]
+        public void CloseOperateMenuPanelHandler(object sender, MessageReceiveEventArgs e)
+        {
+            GlobalVariableManager.Instance.SetValue(GlobalVariableKeyEnum.MENU_VISIBILITY_STATUS, true);
+        }
         #endregion
 
         #region 連絡先の表示を制御

@@ -325,6 +325,7 @@ namespace Desktop.Views.Windows
                     context.IsActivated = false;
                 }
             }
+            element.IsActivated = true;
             AdjustZIndex(sender as WindowContainer);
 
             FrameworkElement targetEl = sender as FrameworkElement;
