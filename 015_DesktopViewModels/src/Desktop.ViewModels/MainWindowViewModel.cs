@@ -91,6 +91,9 @@ namespace Desktop.ViewModels
                             // 素材ウィンドウ全体更新通知（復元した素材ウィンドウを表示する）
                             CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.MATERIAL_WINDOW_UPDATE_DISPLAY);
 
+                            // グループの所属素材数を更新
+                            CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.UPDATE_GROUP_DISPLAY_TEXTBOX);
+
                             // レイアウトを保存
                             CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.SAVE_REQUEST);
 

@@ -288,6 +288,7 @@ namespace Desktop.ViewModels
                     MaterialWindowShowingViewModelList.Remove(windowVM);
                     MaterialWindowViewModelList.Remove(windowVM);
                 }
+                CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.UPDATE_GROUP_DISPLAY_TEXTBOX);
                 CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.SAVE_MATERIAL_DATA);
             }
             CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.WINDOW_ARRANGE_SAVE_REQUEST);
