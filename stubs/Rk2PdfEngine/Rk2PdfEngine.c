@@ -11,7 +11,8 @@
  * read from the PDF file itself (plain objects and Flate-compressed object streams). A page is
  * rendered as a blank white page of the size and depth asked, as a bottom-up DIB with rows padded
  * to 4 bytes; no text.
- * A saved page is a blank one-page PDF of the page's size.
+ * A saved page is a blank one-page PDF of the page's size, with an empty image of the pixel size, depth and
+ * colour of the page's first image.
  *
  * The kernel was written for 32-bit Windows and casts pointers to int: GlobalAlloc hands out
  * addresses below 2 GiB.
@@ -90,7 +91,7 @@ int GetDeviceCaps(void *hdc, int index) { (void)hdc; return (index == 88 || inde
 typedef struct {
     double w, h;          /* MediaBox, points */
     int images;           /* image XObjects on the page */
-    int imgBits, imgColor, imgDpi; /* of the first image */
+    int imgBits, imgColor, imgDpi, imgWidth, imgHeight; /* of the first image */
 } pdf_page;
 
 typedef struct {
@@ -275,6 +276,9 @@ static void read_images(const pdf_doc *d, const char *resources, pdf_page *pg)
             const char *v = dict_get(d, x, "Width");
             const char *bits = dict_get(d, x, "BitsPerComponent");
             const char *cs = dict_get(d, x, "ColorSpace");
+            const char *ht = dict_get(d, x, "Height");
+            pg->imgWidth = v ? atoi(v) : 0;
+            pg->imgHeight = ht ? atoi(ht) : 0;
             pg->imgDpi = (v && pg->w > 0) ? (int)(num_at(d, &v) * 72.0 / pg->w + 0.5) : 72;
             pg->imgBits = bits ? (int)num_at(d, &bits) : 8;
             pg->imgColor = name_is(cs, "DeviceRGB") ? 2 : name_is(cs, "DeviceCMYK") ? 3 : 1;
@@ -684,7 +688,8 @@ int CIPFileLoad_LoadPage(const char *path, CIPDOCINFO *doc, PDF_PAGE_IMG *img, P
         return 0;
     int depth = img->nDepth > 0 ? img->nDepth : 24;
     int bpl = (img->nWidth * depth + 31) / 32 * 4;
-    unsigned char *pixels = malloc((size_t)bpl * (size_t)img->nHeight);
+    /* a row more: libgdiplus's JPEG encoder reads a 24-bit row as 4 bytes a pixel, past the last row's end */
+    unsigned char *pixels = malloc((size_t)bpl * (size_t)(img->nHeight + 1));
     if (pixels == NULL)
         return 0;
     memset(pixels, 0xFF, (size_t)bpl * (size_t)img->nHeight);  /* white; the palette's last entry is white */
@@ -825,13 +830,13 @@ static void plugin(FUNC_INFO *f, int id, int multi, const char *type, const char
     strcpy(f->typestring, type);
 }
 
-/* Writes the pages (their sizes in points) as a PDF of blank pages. */
-static int write_pdf(const char *path, const double *w, const double *h, int n)
+/* Writes the pages as a PDF of blank pages of their sizes; objects n+3.. are the images of the pages that had one. */
+static int write_pdf(const char *path, const pdf_page *pg, int n)
 {
     FILE *f = fopen(path, "wb");
     if (f == NULL)
         return 0;
-    long *off = malloc(sizeof(long) * (size_t)(n + 3));
+    long *off = calloc((size_t)(2 * n + 3), sizeof(long));
     fprintf(f, "%%PDF-1.4\n");
     off[1] = ftell(f);
     fprintf(f, "1 0 obj\n<< /Type /Catalog /Pages 2 0 R >>\nendobj\n");
@@ -842,13 +847,22 @@ static int write_pdf(const char *path, const double *w, const double *h, int n)
     fprintf(f, " ] >>\nendobj\n");
     for (int i = 0; i < n; i++) {
         off[i + 3] = ftell(f);
-        fprintf(f, "%d 0 obj\n<< /Type /Page /Parent 2 0 R /MediaBox [0 0 %g %g] >>\nendobj\n", i + 3, w[i], h[i]);
+        fprintf(f, "%d 0 obj\n<< /Type /Page /Parent 2 0 R /MediaBox [0 0 %g %g] ", i + 3, pg[i].w, pg[i].h);
+        if (pg[i].images > 0)
+            fprintf(f, "/Resources << /XObject << /Im0 %d 0 R >> >> ", n + 3 + i);
+        fprintf(f, ">>\nendobj\n");
+        if (pg[i].images > 0) {
+            off[n + 3 + i] = ftell(f);
+            fprintf(f, "%d 0 obj\n<< /Type /XObject /Subtype /Image /Width %d /Height %d /ColorSpace /%s /BitsPerComponent %d /Length 0 >>\nstream\n\nendstream\nendobj\n",
+                    n + 3 + i, pg[i].imgWidth, pg[i].imgHeight,
+                    pg[i].imgColor == 2 ? "DeviceRGB" : pg[i].imgColor == 3 ? "DeviceCMYK" : "DeviceGray", pg[i].imgBits);
+        }
     }
     long xref = ftell(f);
-    fprintf(f, "xref\n0 %d\n0000000000 65535 f \n", n + 3);
-    for (int i = 1; i < n + 3; i++)
-        fprintf(f, "%010ld 00000 n \n", off[i]);
-    fprintf(f, "trailer\n<< /Size %d /Root 1 0 R >>\nstartxref\n%ld\n%%%%EOF\n", n + 3, xref);
+    fprintf(f, "xref\n0 %d\n0000000000 65535 f \n", 2 * n + 3);
+    for (int i = 1; i < 2 * n + 3; i++)
+        fprintf(f, off[i] ? "%010ld 00000 n \n" : "%010ld 65535 f \n", off[i]);
+    fprintf(f, "trailer\n<< /Size %d /Root 1 0 R >>\nstartxref\n%ld\n%%%%EOF\n", 2 * n + 3, xref);
     free(off);
     return fclose(f) == 0;
 }
@@ -858,7 +872,7 @@ static int write_pdf(const char *path, const double *w, const double *h, int n)
 static int save_file(SAVE_FILE *s)
 {
     int n = s->num;
-    double *w = calloc((size_t)(n > 0 ? n : 1), sizeof(double)), *h = calloc((size_t)(n > 0 ? n : 1), sizeof(double));
+    pdf_page *pg = calloc((size_t)(n > 0 ? n : 1), sizeof(pdf_page));
     int ok = n > 0 && s->funcinfo.id == 50;
     last_error = ok ? 0 : PGDF_ERR_NO_SUPPORTED;
     for (int i = 0; ok && i < n; i++) {
@@ -870,8 +884,7 @@ static int save_file(SAVE_FILE *s)
             last_error = PGDF_ERR_OPEN_FILE;
             break;
         }
-        w[i] = d.pages[fi->page - 1].w;
-        h[i] = d.pages[fi->page - 1].h;
+        pg[i] = d.pages[fi->page - 1];
         pdf_close(&d);
     }
     s->enumfile = NULL;
@@ -886,17 +899,16 @@ static int save_file(SAVE_FILE *s)
             snprintf(ext, sizeof(ext), "%s", s->filename + cut);
         for (int i = 0; ok && i < n; i++) {
             snprintf(name, sizeof(name), "%s_%0*d%s", base, s->seqinfo.keta, s->seqinfo.start_num + i * s->seqinfo.increment, ext);
-            ok = write_pdf(name, &w[i], &h[i], 1);
+            ok = write_pdf(name, &pg[i], 1);
             s->result_num += ok;
         }
     } else if (ok) {
-        ok = write_pdf(s->filename, w, h, n);
+        ok = write_pdf(s->filename, pg, n);
         s->result_num = ok;
     }
     if (!ok && last_error == 0)
         last_error = PGDF_ERR_SAVE_FILE;
-    free(w);
-    free(h);
+    free(pg);
     return ok;
 }
 

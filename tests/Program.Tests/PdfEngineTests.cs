@@ -84,6 +84,24 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void BookCorrection_APageSplitFromAScanKeepsItsImage()
+        {
+            // its page again, with a 300 dpi image (a later definition, as an update of the file writes it)
+            string pdf = MakePdf("scan.pdf", "3 0 obj\n<< /Type /Page /Parent 2 0 R /MediaBox [0 0 144 216] /Resources << /XObject << /Im0 9 0 R >> >> >>\nendobj\n"
+                + "9 0 obj\n<< /Type /XObject /Subtype /Image /Width 600 /Height 900 /ColorSpace /DeviceRGB /BitsPerComponent 8 /Length 0 >>\nstream\n\nendstream\nendobj\n", "", 144, 216);
+
+            string page = PDFUtility.DivideFile(pdf, dir)[0];
+            PDFUtility.CreateRequestEntity request = new PDFUtility.CreateRequestEntity { OpenFilePath = page, SaveFilePath = Path.Combine(dir, "scan_div_0001_correct.jpg"), PageNumber = 1 };
+            PDFUtility.CreateImageFromSupportPdf(request);
+
+            using (Image image = Image.FromFile(request.SaveFilePath))
+            {
+                Assert.Equal(System.Drawing.Imaging.ImageFormat.Jpeg, image.RawFormat);
+                Assert.Equal(new Size(600, 900), image.Size);
+            }
+        }
+
+        [Fact]
         public void EditWarning_TellsPdfAFromOtherPdf()
         {
             string pdfA = MakePdf("a.pdf", "9 0 obj\n<< /Type /Metadata >>\nstream\n<pdfaid:part>2</pdfaid:part>\nendstream\nendobj\n", "", 100, 100);
