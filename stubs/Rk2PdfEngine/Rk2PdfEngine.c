@@ -456,7 +456,8 @@ static void find_trailer(pdf_doc *d)
     char *end = d->buf + d->len;
     const char *last = NULL;
     for (char *p = d->buf; (p = memmem(p, (size_t)(end - p), "trailer", 7)) != NULL; p += 7)
-        last = p + 7;
+        if (last == NULL || dict_get(d, skip_ws(d, p + 7), "Root") != NULL)
+            last = p + 7;   /* a linearized file's last trailer has no /Root */
     if (last != NULL) {
         d->trailer = skip_ws(d, last);
         return;
