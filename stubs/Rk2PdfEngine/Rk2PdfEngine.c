@@ -13,6 +13,7 @@
  * to 4 bytes; no text.
  * A saved page is a blank one-page PDF of the page's size, with an empty image of the pixel size, depth and
  * colour of the page's first image.
+ * Not done: an encrypted PDF with only an owner password is reported as needing an open password.
  *
  * The kernel was written for 32-bit Windows and casts pointers to int: GlobalAlloc hands out
  * addresses below 2 GiB.
