@@ -588,7 +588,7 @@ namespace Desktop.ViewModels
         /// <summary>
         /// 終了処理が完了しているか
         /// </summary>
-        private bool GetIsCloseCancelEnd()
+        public bool GetIsCloseCancelEnd()
         {
             return GlobalVariableManager.Instance.ContainsKey(GlobalVariableKeyEnum.IsCloseCancelEnd)
                 && (bool)GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.IsCloseCancelEnd);

@@ -551,9 +551,10 @@ namespace Desktop.ViewModels.Windows
             if (this.DesktopContainerVisibility == Visibility.Visible && displayMemoDocument != null)
             {
                 this.Entity.MemoObject = this.DisplayMemoDocument;
-                if (isMemoEdited == true || this.Entity.MemoDocumentString != FlowDocumentUtility.GetXamlString(this.DisplayMemoDocument))
+                string memoDocumentString = FlowDocumentUtility.GetXamlString(this.DisplayMemoDocument);
+                if (isMemoEdited == true || this.Entity.MemoDocumentString != memoDocumentString)
                 {
-                    if (this.Entity.MemoDocumentString != FlowDocumentUtility.GetXamlString(this.DisplayMemoDocument))
+                    if (this.Entity.MemoDocumentString != memoDocumentString)
                     {
                         if (canUpdateEditDate == true)
                         {
@@ -562,7 +563,7 @@ namespace Desktop.ViewModels.Windows
 
                         canUpdateEditDate = false;
                     }
-                    this.Entity.MemoDocumentString = FlowDocumentUtility.GetXamlString(this.DisplayMemoDocument);
+                    this.Entity.MemoDocumentString = memoDocumentString;
                     isMemoEdited = false;
                 }
             }

@@ -26,7 +26,7 @@ namespace Desktop.Views
         private void MainWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             var viewModel = this.DataContext as Desktop.ViewModels.MainWindowViewModel;
-            if (viewModel != null && !GlobalVariableManager.Instance.GetValue<bool>(Common.Library.GlobalVariableKeyEnum.IsCloseCancelEnd))
+            if (viewModel != null && !viewModel.GetIsCloseCancelEnd())
             {
                 e.Cancel = true;
                 viewModel.CloseCancelCommand.Execute();
