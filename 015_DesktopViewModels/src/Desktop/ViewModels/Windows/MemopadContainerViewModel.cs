@@ -548,7 +548,18 @@ namespace Desktop.ViewModels.Windows
         protected override void EntityExport()
         {
             base.EntityExport();
-            if (this.DesktopContainerVisibility == Visibility.Visible && displayMemoDocument != null)
+            if (this.DesktopContainerVisibility == Visibility.Visible)
+            {
+                ExportMemoDocument();
+            }
+        }
+
+        /// <summary>
+        /// 表示中の文書を素材情報へ書き出す
+        /// </summary>
+        private void ExportMemoDocument()
+        {
+            if (displayMemoDocument != null)
             {
                 this.Entity.MemoObject = this.DisplayMemoDocument;
                 string memoDocumentString = FlowDocumentUtility.GetXamlString(this.DisplayMemoDocument);
@@ -622,6 +633,8 @@ namespace Desktop.ViewModels.Windows
 
         protected override void DisposeDesktopViewData()
         {
+            // 文書を破棄する前に入力された本文を素材情報へ残す（非表示にする前に送られた保存で書き出される）
+            ExportMemoDocument();
             DisposeMemoData();
         }
 

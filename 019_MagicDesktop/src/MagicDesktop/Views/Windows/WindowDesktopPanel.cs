@@ -132,6 +132,8 @@ namespace Desktop.Views.Windows
             itemContainer.SetBinding(Canvas.TopProperty, new Binding("Y") { Mode = BindingMode.TwoWay });
             itemContainer.SetBinding(FrameworkElement.WidthProperty, new Binding("Width") { Mode = BindingMode.TwoWay });
             itemContainer.SetBinding(FrameworkElement.HeightProperty, new Binding("Height") { Mode = BindingMode.TwoWay });
+            // 非表示の素材（最小化・スタックイン・グループ・表示上限）はコンテナごと隠し、下のウィンドウへのクリックを妨げない
+            itemContainer.SetBinding(UIElement.VisibilityProperty, new Binding("DesktopContainerVisibility"));
 
             itemContainer.EventSweep.EntryEventListener(
                 itemContainer, "Loaded",

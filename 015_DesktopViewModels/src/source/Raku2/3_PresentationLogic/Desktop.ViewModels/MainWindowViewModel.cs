@@ -140,6 +140,8 @@ namespace Desktop.ViewModels
         public void StackFileInOutNotificationHandler(object sender, MessageReceiveEventArgs e)
         {
             logger.Info(this.ToString() + "：CommunicationKeyEnum.STACKFILE_INOUT_NOTIFICATION受信");
+            // スタックインした素材ウインドウをデスクトップから隠す
+            CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.MATERIAL_WINDOW_UPDATE_DISPLAY);
             CommunicationProxy.Instance.PostMessage((CommunicationKeyEnum)CommunicationKeyEnum.UPDATE_GROUP_DISPLAY_TEXTBOX);
         }
 
@@ -570,6 +572,8 @@ namespace Desktop.ViewModels
 
             // スタックファイルから出す文書を選択する。
             CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.SELECT_ITEM_FROM_STACKFILE, materialWindowViewModel.Entity.GUID);
+            // 取り出した素材ウインドウをデスクトップに表示する
+            CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.MATERIAL_WINDOW_UPDATE_DISPLAY);
 
             // 付箋ボタンのメニューを再構築
             CommunicationProxy.Instance.PostMessage((CommunicationKeyEnum)CommunicationKeyEnum.CREATE_REFRESHED_TAG_BUTTON_MENU);

@@ -170,6 +170,36 @@ namespace Desktop.Views.StackFile
         }
 
         /// <summary>
+        /// ページ上のマウスオーバー中はスタックファイルウィンドウ自体をドラッグさせず、ページの素材を取り出せるようにする
+        /// </summary>
+        protected override void OnMouseEnter(MouseEventArgs e)
+        {
+            base.OnMouseEnter(e);
+            this.SetStackfileMouseOver(true);
+        }
+
+        /// <summary>
+        /// マウスがページから離れたらスタックファイルウィンドウのドラッグを戻す
+        /// </summary>
+        protected override void OnMouseLeave(MouseEventArgs e)
+        {
+            base.OnMouseLeave(e);
+            this.SetStackfileMouseOver(false);
+        }
+
+        /// <summary>
+        /// スタックファイルのマウスオーバー判定を設定する
+        /// </summary>
+        private void SetStackfileMouseOver(bool isMouseOver)
+        {
+            WindowContainerViewModel stackfile = this.DataContext as WindowContainerViewModel;
+            if (stackfile != null)
+            {
+                stackfile.IsMouseOver = isMouseOver;
+            }
+        }
+
+        /// <summary>
         /// コンストラクタ
         /// </summary>
         public StackFilePanel()
