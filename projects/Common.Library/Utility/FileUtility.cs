@@ -13,10 +13,11 @@ namespace _selmeTro.Common.Wpf.Utility
         /// フォルダ内で重複しないファイルパスを返す（name.ext、name(2).ext、name(3).ext …）
         /// </summary>
         /// <param name="directory">フォルダ</param>
-        /// <param name="name">ファイル名（拡張子なし）</param>
+        /// <param name="name">ファイル名（拡張子なし。ファイル名に使えない文字は "_" に置き換える）</param>
         /// <param name="extension">拡張子（"." 付き）</param>
         public static string GetUniquePath(DirectoryInfo directory, string name, string extension)
         {
+            CheckValidFileName(ref name);
             string path = Path.Combine(directory.FullName, name + extension);
             for (int i = 2; File.Exists(path) || Directory.Exists(path); i++)
             {
