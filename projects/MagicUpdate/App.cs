@@ -1,5 +1,4 @@
-// The updater's start, missing from the first commit: reads the arguments into Mode / DownloadFilePath
-// (which MainWindow reads) and opens MainWindow.
+// アップデーターの起動：引数を Mode / DownloadFilePath（MainWindow が読む）に読み込み、MainWindow を開く
 using System;
 using System.Windows;
 
@@ -11,13 +10,13 @@ namespace TELDANEX.MagicUpdate.Update
     public static class App
     {
         /// <summary>
-        /// 0: silent check (/silentMode), 1: interactive check (no argument),
-        /// 2: update prepared by MagicDesktop (/splashMode "&lt;folder of MagicUpdate.XML&gt;")
+        /// 0：サイレント確認（/silentMode）、1：対話での確認（引数なし）、
+        /// 2：MagicDesktop が準備した更新（/splashMode "&lt;MagicUpdate.XML のフォルダ&gt;"）
         /// </summary>
         public static int Mode { get; private set; }
 
         /// <summary>
-        /// Folder holding the update XML that MagicDesktop saved (Mode 2).
+        /// MagicDesktop が保存した更新 XML のフォルダ（Mode 2）
         /// </summary>
         public static string DownloadFilePath { get; private set; }
 

@@ -1,4 +1,4 @@
-// Missing from the first commit: shows the updater's error and warning messages (and logs the exception given).
+// アップデーターのエラー・警告メッセージを表示する（渡された例外はログに残す）
 using System;
 using System.Reflection;
 using System.Windows;

@@ -1,4 +1,4 @@
-// Missing from the first commit: the updater's error, carrying the message to show, the exit code and the level.
+// アップデーターの例外：表示するメッセージ、終了コード、レベルを持つ
 using System;
 
 namespace TELDANEX.MagicUpdate.Update

@@ -81,7 +81,7 @@ namespace Common.Library
             /// </summary>
             HideAllButton,
 
-            // The same button sets under the spellings other callers use
+            // 他の呼び出し側が別の綴りで使う同じボタン構成
             Ok = OK,
             DBT_Ok = OK,
             OKOnly = OK,

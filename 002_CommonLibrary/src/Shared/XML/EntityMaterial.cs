@@ -950,7 +950,7 @@ namespace Common.Library
             /// </summary>
             FILE = 4,
 
-            // The same types under the spellings other callers use
+            // 他の呼び出し側が別の綴りで使う同じ種別
             Memo = MEMO,
             Memopad = MEMO,
             Text = MEMO,

@@ -38,7 +38,7 @@ namespace Common.Library
         HELP_DASHBOARD_SHOW,
         CLOSE_CANCEL_TASK_LIST,
 
-        // Keys used by callers with no counterpart under another name
+        // 別名の対応先がなく、呼び出し側だけが使うキー
         DISPLAYED_PROJECT_COUNT,
         DOING_PROCESSING_CHANGE_CURSOR,
         GLOBAL_IOS_CONNECT,
@@ -53,7 +53,7 @@ namespace Common.Library
         SOFTWARE_RESTING,
         ViewArea,
 
-        // The same keys under the other spelling that writer or reader uses
+        // 書き込み側・読み込み側が別の綴りで使う同じキー
         StartFunctionSelectPeoplePanel = PEOPLE_VISIBILITY_STATUS,
         MenuPanelIsOpen = MENU_VISIBILITY_STATUS,
         IS_CLOSED = GROUP_VISIBILITY_STATUS,

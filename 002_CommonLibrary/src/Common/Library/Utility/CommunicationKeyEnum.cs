@@ -55,7 +55,7 @@ namespace Common.Library
         DELETE_RAWDATA_REQUEST,
         IMPORT_SCANNER_FILE,
 
-        // Keys used by callers with no counterpart under another name
+        // 別名の対応先がなく、呼び出し側だけが使うキー
         CLEAN_UP_TEMP_FILE,
         CREATE_REFRESHED_TAG_BUTTON_MENU,
         CloseOperateMenuPanel,
@@ -81,7 +81,7 @@ namespace Common.Library
         visibleConfirmScanMaterials,
         WINDOW_ARRANGE_SAVE_REQUEST,
 
-        // The same keys under the other spelling that sender or receiver uses
+        // 送信側・受信側が別の綴りで使う同じキー
         EditMaterialInfoDialogHandler = PresentationToSyncMaster,
         ApplicationDialog = APPLICATON_DIALOG,
         OpenSettingDialog = APPLICATON_DIALOG,

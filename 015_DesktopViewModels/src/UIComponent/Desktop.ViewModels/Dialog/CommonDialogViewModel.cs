@@ -350,7 +350,7 @@ namespace Desktop.ViewModels.Dialog
                     VisibilityCheckBox = Visibility.Visible;
                     break;
 
-                // ボタンなし: only the Close button stays, as the dialog's "×" (the one way to close it)
+                // ボタンなし：ダイアログを閉じる唯一の手段として、閉じる（×）ボタンのみ表示する
                 case DialogButtonType.HideAllButton:
                     ButtonVisibility(DialogButtonType.OK);
                     VisibilityOKButton = Visibility.Collapsed;
