@@ -633,8 +633,13 @@ namespace Desktop.ViewModels.Windows
 
         protected override void DisposeDesktopViewData()
         {
-            // 文書を破棄する前に入力された本文を素材情報へ残す（非表示にする前に送られた保存で書き出される）
-            ExportMemoDocument();
+            // 文書を破棄する前に、貼り付けた画像を保存して入力された本文を素材情報へ残す（非表示にする前に送られた保存で書き出される）
+            if (displayMemoDocument != null)
+            {
+                FlowDocumentUtility.DownSizedImage(displayMemoDocument, this.memopadImageSizeMax);
+                EntityUtility.FlowDocumentInnerPictureFileSave(displayMemoDocument, Entity.GUID);
+                ExportMemoDocument();
+            }
             DisposeMemoData();
         }
 

@@ -90,6 +90,17 @@ namespace Desktop.Views.Windows
                 this, "SizeChanged",
                 new SizeChangedEventHandler(WindowDesktopPanel_SizeChangedEventHandler)
                 );
+            esweep.EntryEventListener(
+                this, "DataContextChanged",
+                new DependencyPropertyChangedEventHandler(WindowDesktopPanel_DataContextChanged));
+        }
+
+        /// <summary>
+        /// DataContext（MainWindowViewModel）が後から設定されたときもレイアウトルートを渡す
+        /// </summary>
+        private void WindowDesktopPanel_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            OnLayoutRootChanged(this, new DependencyPropertyChangedEventArgs(LayoutRootProperty, null, this.LayoutRoot));
         }
 
         public object LayoutRoot

@@ -188,6 +188,24 @@ namespace Desktop.Views.StackFile
         }
 
         /// <summary>
+        /// タッチ操作でもページの素材を取り出せるようにする
+        /// </summary>
+        protected override void OnTouchEnter(TouchEventArgs e)
+        {
+            base.OnTouchEnter(e);
+            this.SetStackfileMouseOver(true);
+        }
+
+        /// <summary>
+        /// タッチがページから離れたらスタックファイルウィンドウのドラッグを戻す
+        /// </summary>
+        protected override void OnTouchLeave(TouchEventArgs e)
+        {
+            base.OnTouchLeave(e);
+            this.SetStackfileMouseOver(false);
+        }
+
+        /// <summary>
         /// スタックファイルのマウスオーバー判定を設定する
         /// </summary>
         private void SetStackfileMouseOver(bool isMouseOver)
