@@ -282,6 +282,8 @@ namespace Desktop.ViewModels
                 savepath = GetExportPath();
                 if (!string.IsNullOrEmpty(savepath))
                 {
+                    // 表示中のメモの本文を素材情報へ保存してから書き出す
+                    CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.SAVE_MATERIAL_DATA);
                     ExportMaterials(droppedList, savepath, ref exportpaths, ref errors);
                     if (errors != null && errors.Length > 0)
                     {
