@@ -9,19 +9,8 @@ using Xunit;
 
 namespace Program.Tests
 {
-    public class CommonLibraryResourceTests : IDisposable
+    public class CommonLibraryResourceTests : TempFolderTests
     {
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "CommonLibraryResourceTests." + Guid.NewGuid().ToString("N"));
-
-        public CommonLibraryResourceTests()
-        {
-            Directory.CreateDirectory(dir);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
-        }
 
         private string Ini(string text)
         {
@@ -119,23 +108,11 @@ namespace Program.Tests
             Assert.True(Directory.Exists(kept.FullName));
         }
 
-        public class DialogListener
-        {
-            public MessageReceiveEventArgs Received;
-
-            [CommunicationProxy(CommunicationKeyEnum.COMMOM_DIALOG)]
-            public void OnDialog(object sender, MessageReceiveEventArgs e)
-            {
-                Received = e;
-            }
-        }
-
         [Fact]
         public void MDCommonDialog_ShowDialog_PostsTheRequestOnTheBus()
         {
-            var listener = new DialogListener();
             var sweep = new EventSweep();
-            CommunicationProxyAttribute.Construction(listener, sweep);
+            var listener = new DialogRecorder(sweep);
             DialogButtonEnum answer = default(DialogButtonEnum);
             try
             {
@@ -146,8 +123,9 @@ namespace Program.Tests
                 sweep.LeaveEventListener();
             }
 
-            Assert.Equal("open", listener.Received.Message);
-            var info = (MDCommonDialog.DialogInfo)listener.Received.Parameter;
+            var received = listener.Received[listener.Received.Count - 1];
+            Assert.Equal("open", received.Message);
+            var info = (MDCommonDialog.DialogInfo)received.Parameter;
             Assert.Equal("E00014", info.MessageKey);
             Assert.Equal(MDCommonDialog.DialogButtonType.OK, info.Button);
             Assert.Equal(new[] { "a.pdf" }, info.MessageParameter);

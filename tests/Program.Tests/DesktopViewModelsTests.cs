@@ -41,11 +41,12 @@ namespace Program.Tests
         {
             public readonly EventSweep Sweep = new EventSweep();
             public readonly List<MessageReceiveEventArgs> Received = new List<MessageReceiveEventArgs>();
-            public readonly List<MessageReceiveEventArgs> Dialogs = new List<MessageReceiveEventArgs>();
+            public readonly DialogRecorder Dialogs;
 
             public Listener()
             {
                 CommunicationProxyAttribute.Construction(this, this.Sweep);
+                this.Dialogs = new DialogRecorder(this.Sweep);
             }
 
             [CommunicationProxy(CommunicationKeyEnum.CREATE_MATERIAL_WINDOW_COMMON)]
@@ -53,9 +54,6 @@ namespace Program.Tests
 
             [CommunicationProxy(CommunicationKeyEnum.CloseOperateMenuPanel)]
             public void CloseMenuHandler(object sender, MessageReceiveEventArgs e) => this.Received.Add(e);
-
-            [CommunicationProxy(CommunicationKeyEnum.COMMOM_DIALOG)]
-            public void CommonDialogHandler(object sender, MessageReceiveEventArgs e) => this.Dialogs.Add(e);
         }
 
         [Fact]
@@ -121,7 +119,7 @@ namespace Program.Tests
                 listener.Sweep.LeaveEventListener();
             }
 
-            var shown = listener.Dialogs.ConvertAll(e => (MDCommonDialog.DialogInfo)e.Parameter);
+            var shown = listener.Dialogs.Received.ConvertAll(e => (MDCommonDialog.DialogInfo)e.Parameter);
             Assert.Equal(2, shown.Count);
             Assert.All(shown, info => Assert.Equal("M00001", info.MessageKey));
             Assert.Equal(MDCommonDialog.DialogButtonType.OKOnly, shown[0].Button);

@@ -112,10 +112,10 @@ namespace Program.Tests
             graph.Answers["/1_2/likes"] = "!400{\"error\":{\"message\":\"expired\",\"type\":\"OAuthException\"}}";
             var model = new DashboardContributionModel();
             var sweep = new EventSweep();
-            var dialogs = new DialogReceiver(sweep);
+            var dialogs = new DialogRecorder(sweep);
             try
             {
-                Run(() => model.GetLikesSummary("1_2"), () => dialogs.Opened.Contains(DashboardMessageResources.DB_ERROR_GET_LIKE_INFO));
+                Run(() => model.GetLikesSummary("1_2"), () => dialogs.Received.Exists(e => ((MDCommonDialog.DialogInfo)e.Parameter).MessageText == DashboardMessageResources.DB_ERROR_GET_LIKE_INFO));
             }
             finally
             {
@@ -123,20 +123,6 @@ namespace Program.Tests
             }
 
             Assert.Equal(0, model.LikesTotalCount);
-        }
-
-        /// <summary>Receives the texts of the common dialog requests (MDCommonDialog.OpenDialog); other tests may post some too.</summary>
-        public class DialogReceiver
-        {
-            public readonly List<string> Opened = new List<string>();
-
-            public DialogReceiver(EventSweep sweep)
-            {
-                CommunicationProxyAttribute.Construction(this, sweep);
-            }
-
-            [CommunicationProxy(CommunicationKeyEnum.COMMOM_DIALOG)]
-            public void DialogHandler(object sender, MessageReceiveEventArgs e) => Opened.Add(((MDCommonDialog.DialogInfo)e.Parameter).MessageText);
         }
 
         /// <summary>Posts to this thread's dispatcher (Mono's WindowsBase has no DispatcherSynchronizationContext).</summary>
@@ -156,12 +142,7 @@ namespace Program.Tests
             try
             {
                 start();
-                var deadline = DateTime.UtcNow.AddSeconds(10);
-                while (!condition() && DateTime.UtcNow < deadline)
-                {
-                    DisplayUtility.UpdateView();
-                    Thread.Sleep(5);
-                }
+                TestDispatcher.RunUntil(condition);
             }
             finally
             {

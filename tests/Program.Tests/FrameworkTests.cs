@@ -142,7 +142,7 @@ namespace Program.Tests
             le.Complete += (sender, e) => completed = e;
 
             le.Execution();
-            RunDispatcherUntil(() => completed != null);
+            TestDispatcher.RunUntil(() => completed != null);
 
             Assert.Equal(new[] { "a", "b", "c" }, seen);
             Assert.False(completed.IsAbort);
@@ -182,25 +182,14 @@ namespace Program.Tests
                 return ++keystrokes < 25;
             });
 
-            RunDispatcherUntil(() => keystrokes == 25 && runs > 0);
+            TestDispatcher.RunUntil(() => keystrokes == 25 && runs > 0);
             bool done = false;
             TimerUtility.DelayAction(400, () => done = true);
-            RunDispatcherUntil(() => done);
+            TestDispatcher.RunUntil(() => done);
             timer.Dispose();
 
             Assert.Equal(0, runsWhileTyping);
             Assert.Equal(1, runs);
-        }
-
-        /// <summary>Pumps this thread's dispatcher (the program's DisplayUtility.UpdateView) until the condition holds (at most 10 seconds).</summary>
-        private static void RunDispatcherUntil(Func<bool> condition)
-        {
-            var deadline = DateTime.UtcNow.AddSeconds(10);
-            while (!condition() && DateTime.UtcNow < deadline)
-            {
-                DisplayUtility.UpdateView();
-                Thread.Sleep(5);
-            }
         }
     }
 }

@@ -11,20 +11,9 @@ namespace Program.Tests
 {
     // Rk2MSmart's Main (022 Rk2MobileMain) and its checks, up to the connection to the transfer program.
     // Main starts WinForms, which needs an X display under Mono: the tests run under xvfb-run.
-    public class Rk2MSmartTests : IDisposable
+    public class Rk2MSmartTests : TempFolderTests
     {
         private const string SettingsKey = @"Software\TELDANEX\Raku2Smart\Rk2Mobile";
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "Rk2MSmartTests-" + Guid.NewGuid().ToString("N"));
-
-        public Rk2MSmartTests()
-        {
-            Directory.CreateDirectory(dir);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
-        }
 
         [Fact]
         public void NoArgumentOrTwoArgumentsExitWith3()
