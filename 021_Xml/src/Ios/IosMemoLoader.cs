@@ -38,7 +38,7 @@ namespace Dorbetra.Common.Library.Ios
       return path;
     }
 
-    private static bool IsInsideDir(string dir, string path)
+    internal static bool IsInsideDir(string dir, string path)
     {
       string baseFull = Path.GetFullPath(string.IsNullOrEmpty(dir) ? "." : dir);
       if (!baseFull.EndsWith(Path.DirectorySeparatorChar.ToString()))

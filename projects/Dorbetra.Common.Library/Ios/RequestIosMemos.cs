@@ -108,7 +108,7 @@ namespace Dorbetra.Common.Library.Ios
             continue;
           }
           string src = Path.Combine(this.loader.GetDir(), content.Text ?? "");
-          if (!IsInside(this.loader.GetDir(), src))
+          if (!IosMemoLoader.IsInsideDir(this.loader.GetDir(), src))
           {
             throw new InvalidXmlException("content path is outside of the directory.");
           }
@@ -135,12 +135,6 @@ namespace Dorbetra.Common.Library.Ios
         dst = IO.IOHelper.CreateUniqueFileName(dir, Path.GetExtension(src)).FullName;
       }
       File.Copy(src, dst);
-    }
-
-    private static bool IsInside(string dir, string path)
-    {
-      string baseFull = Path.GetFullPath(dir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
-      return Path.GetFullPath(path).StartsWith(baseFull, StringComparison.OrdinalIgnoreCase);
     }
   }
 

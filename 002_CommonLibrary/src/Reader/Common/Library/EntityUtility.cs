@@ -1762,7 +1762,7 @@ namespace Common.Library
         /// <returns>相対パス</returns>
         public static string ConvertRelativePath(string absolute)
         {
-            String appDataDir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\TELDANEX\MagicDesktop\";
+            String appDataDir = programDataPath;
             String result = absolute.Substring(appDataDir.Length, absolute.Length - (appDataDir.Length));
             result = @".\" + result;
             return result;
@@ -1775,7 +1775,7 @@ namespace Common.Library
         /// <returns>絶対パス</returns>
         public static string ConvertAbsolutePath(string relative)
         {
-            String appDataDir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\TELDANEX\MagicDesktop\";
+            String appDataDir = programDataPath;
             return appDataDir + relative.Substring(2, relative.Length - 2);
         }
 
