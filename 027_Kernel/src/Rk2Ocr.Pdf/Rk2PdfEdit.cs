@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Diagnostics;
 using System.Threading;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Drawing.Imaging;
 using System.Printing;
@@ -917,7 +918,8 @@ namespace TELDANEX.Raku2.Core.PdfLib
             p.WaitForExit();
             Int32 exitCode = p.ExitCode;
 
-            int pdfEditErrorLength = Enum.GetValues(typeof(TELDANEX.Raku2.Core.PdfLib.Rk2PdfEditException.PdfEdtError)).Length;
+            // 旧名称の別名は同じ値なので数えない
+            int pdfEditErrorLength = Enum.GetValues(typeof(TELDANEX.Raku2.Core.PdfLib.Rk2PdfEditException.PdfEdtError)).Cast<TELDANEX.Raku2.Core.PdfLib.Rk2PdfEditException.PdfEdtError>().Distinct().Count();
             if (exitCode == 0)
             {
                 // 0はエラーなしなので特に何もしない
