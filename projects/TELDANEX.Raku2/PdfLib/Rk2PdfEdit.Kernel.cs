@@ -259,6 +259,71 @@ namespace TELDANEX.Raku2.Core.PdfLib
         }
 
         /// <summary>
+        /// PDF生成の前半 (設定の読込、初期化と引数の確認、開始通知、形式とセキュリティの確認、変換) を行い、進捗通知の引数を返す
+        /// </summary>
+        private Rk2PdfProgressEventArgs StartGeneratePdf(ref string inputFileName, ref string outputFileName, int separatePages,
+            bool isOutputText, List<string> listText, List<Rk2PdfGeneratePageType> listPageType, Rk2PdfGenerateInfo generatePdfInfo,
+            out GenSettings genSettings, out int pgdKey)
+        {
+            string exePath = System.Reflection.Assembly.GetExecutingAssembly().Location;
+
+            genSettings = default(GenSettings);
+            if (ReadGenSettings(exePath, ref genSettings) != 0)
+            {
+                throw new Rk2PdfEditException(Rk2PdfEditException.PdfEdtError.FailedConfigFile);
+            }
+            pgdKey = GetPgdKey();
+            if (pgdKey == 0)
+            {
+                throw new Rk2PdfEditException(Rk2PdfEditException.PdfEdtError.UnInitialize);
+            }
+            if (generatePdfInfo == null)
+            {
+                throw new Rk2PdfEditException(Rk2PdfEditException.PdfEdtError.InvalidParameter);
+            }
+
+            LastErrorCodeGeneratePDF = 0;
+            inputFileName = pvmtToAnsiPathWithNoErr(inputFileName);
+            outputFileName = pvmtToAnsiPathWithNoErr(outputFileName);
+
+            Rk2PdfProgressEventArgs eventArgs = new Rk2PdfProgressEventArgs();
+            eventArgs.Status = Rk2PdfProgressEventArgs.EventStatus.StartGenerate;
+            OnProgress(eventArgs);
+
+            if (CheckExceptFileExt(inputFileName, genSettings) != 0)
+            {
+                throw new Rk2PdfEditException(Rk2PdfEditException.PdfEdtError.UnSupportedFormat);
+            }
+            if (CheckPDFSecurity(inputFileName, genSettings) != 0)
+            {
+                throw new Rk2PdfEditException(Rk2PdfEditException.PdfEdtError.ProhibitedPrintOutPDF);
+            }
+
+            try
+            {
+                GeneratePdfByConvert(inputFileName, outputFileName, separatePages, isOutputText, listText, listPageType,
+                    generatePdfInfo, eventArgs, exePath, genSettings);
+            }
+            catch (Rk2PdfEditException e)
+            {
+                if (e.ErrorDetail == Rk2PdfEditException.PdfEdtError.UnSupportedFormatAndContinue)
+                {
+                    throw new Rk2PdfEditException(Rk2PdfEditException.PdfEdtError.UnSupportedFormat);
+                }
+                throw;
+            }
+            catch (Exception e)
+            {
+                if (e is OutOfMemoryException)
+                {
+                    throw;
+                }
+                throw new Rk2PdfEditException(e, Rk2PdfEditException.PdfEdtError.Unexpected);
+            }
+            return eventArgs;
+        }
+
+        /// <summary>
         /// 画像/PDFからPDFを生成し、生成した各ページの種類 (通常/A3B4分割の1枚目/2枚目) を返す
         /// </summary>
         public void GeneratePDFWithGetPageType(string inputFileName, string outputFileName, int separatePages,
@@ -268,60 +333,10 @@ namespace TELDANEX.Raku2.Core.PdfLib
         {
             lock (objLockGeneratePDF)
             {
-                string exePath = System.Reflection.Assembly.GetExecutingAssembly().Location;
-
-                GenSettings genSettings = default(GenSettings);
-                if (ReadGenSettings(exePath, ref genSettings) != 0)
-                {
-                    throw new Rk2PdfEditException(Rk2PdfEditException.PdfEdtError.FailedConfigFile);
-                }
-                if (GetPgdKey() == 0)
-                {
-                    throw new Rk2PdfEditException(Rk2PdfEditException.PdfEdtError.UnInitialize);
-                }
-                if (generatePdfInfo == null)
-                {
-                    throw new Rk2PdfEditException(Rk2PdfEditException.PdfEdtError.InvalidParameter);
-                }
-
-                LastErrorCodeGeneratePDF = 0;
-                inputFileName = pvmtToAnsiPathWithNoErr(inputFileName);
-                outputFileName = pvmtToAnsiPathWithNoErr(outputFileName);
-
-                Rk2PdfProgressEventArgs eventArgs = new Rk2PdfProgressEventArgs();
-                eventArgs.Status = Rk2PdfProgressEventArgs.EventStatus.StartGenerate;
-                OnProgress(eventArgs);
-
-                if (CheckExceptFileExt(inputFileName, genSettings) != 0)
-                {
-                    throw new Rk2PdfEditException(Rk2PdfEditException.PdfEdtError.UnSupportedFormat);
-                }
-                if (CheckPDFSecurity(inputFileName, genSettings) != 0)
-                {
-                    throw new Rk2PdfEditException(Rk2PdfEditException.PdfEdtError.ProhibitedPrintOutPDF);
-                }
-
-                try
-                {
-                    GeneratePdfByConvert(inputFileName, outputFileName, separatePages, isOutputText, listText, listPageType,
-                        generatePdfInfo, eventArgs, exePath, genSettings);
-                }
-                catch (Rk2PdfEditException e)
-                {
-                    if (e.ErrorDetail == Rk2PdfEditException.PdfEdtError.UnSupportedFormatAndContinue)
-                    {
-                        throw new Rk2PdfEditException(Rk2PdfEditException.PdfEdtError.UnSupportedFormat);
-                    }
-                    throw;
-                }
-                catch (Exception e)
-                {
-                    if (e is OutOfMemoryException)
-                    {
-                        throw;
-                    }
-                    throw new Rk2PdfEditException(e, Rk2PdfEditException.PdfEdtError.Unexpected);
-                }
+                GenSettings genSettings;
+                int pgdKey;
+                Rk2PdfProgressEventArgs eventArgs = StartGeneratePdf(ref inputFileName, ref outputFileName, separatePages,
+                    isOutputText, listText, listPageType, generatePdfInfo, out genSettings, out pgdKey);
 
                 if (isReturnImage)
                 {

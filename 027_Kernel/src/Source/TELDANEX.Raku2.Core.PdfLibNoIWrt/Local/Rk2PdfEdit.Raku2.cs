@@ -58,68 +58,11 @@ namespace TELDANEX.Raku2.Core.PdfLib
 		public void GeneratePDF( string inputFileName, string outputFileName, int separatePages = 1, bool isOutputText = false, List<string>? listText = null, bool isReturnBitmapImage = false, int startPageNumber = 1, int nReturnBitmapImage = 1, int widthBitmapImage = 0, int heightBitmapImage = 0, List<BitmapImage>? listBitmapImage = null, Rk2PdfGenerateInfo? generatePdfInfo = null )
 		{
 			lock( objLockGeneratePDF ) {
-				string exePath = System.Reflection.Assembly.GetExecutingAssembly()!.Location;
-
-				GenSettings genSettings = default( GenSettings );
-				int iRet = ReadGenSettings( exePath, ref genSettings );
-				if( iRet != 0 ) {
-					throw new Rk2PdfEditException(
-						Rk2PdfEditException.PdfEdtError.FailedConfigFile );
-				}
-
-                int pgdKey = GetPgdKey();
-                if (pgdKey == 0)
-                {
-                    throw new Rk2PdfEditException( Rk2PdfEditException.PdfEdtError.UnInitialize );
-                }
-
-				if( generatePdfInfo == null ) {
-					throw new Rk2PdfEditException( Rk2PdfEditException.PdfEdtError.InvalidParameter );
-				}
-
-				LastErrorCodeGeneratePDF = 0;
-
-				inputFileName = pvmtToAnsiPathWithNoErr( inputFileName );
-				outputFileName = pvmtToAnsiPathWithNoErr( outputFileName );
-
-				Rk2PdfProgressEventArgs eventArgs = new Rk2PdfProgressEventArgs();
-				eventArgs.Status = Rk2PdfProgressEventArgs.EventStatus.StartGenerate;
-				OnProgress( eventArgs );
-
-				if( CheckExceptFileExt( inputFileName, genSettings ) != 0 ) {
-					throw new Rk2PdfEditException( Rk2PdfEditException.PdfEdtError.UnSupportedFormat );
-				}
-
-				int iChkPDFSec = CheckPDFSecurity( inputFileName, genSettings );
-				if( iChkPDFSec != 0 ) {
-					throw new Rk2PdfEditException( Rk2PdfEditException.PdfEdtError.ProhibitedPrintOutPDF );
-				}
-
-				bool isLastIWRTAndContinue = false;
-
-				try {
-					GeneratePdfByConvert( inputFileName, outputFileName, separatePages, isOutputText, listText, null,
-						generatePdfInfo, eventArgs, exePath, genSettings );
-				}
-				catch( Rk2PdfEditException eTemp ) {
-					if( eTemp.ErrorDetail == Rk2PdfEditException.PdfEdtError.UnSupportedFormatAndContinue ) {
-						isLastIWRTAndContinue = true;
-					}
-					else {
-						throw;
-					}
-				}
-				catch( Exception e ) {
-					if( e is OutOfMemoryException ) {
-						throw;
-					}
-
-					throw new Rk2PdfEditException( e, Rk2PdfEditException.PdfEdtError.Unexpected );
-				}
-
-				if( isLastIWRTAndContinue ) {
-					throw new Rk2PdfEditException( Rk2PdfEditException.PdfEdtError.UnSupportedFormat );
-				}
+				GenSettings genSettings;
+				int pgdKey;
+				Rk2PdfProgressEventArgs eventArgs = StartGeneratePdf( ref inputFileName, ref outputFileName, separatePages,
+					isOutputText, listText, null, generatePdfInfo, out genSettings, out pgdKey );
+				int iRet;
 
 				if( isReturnBitmapImage ) {
 					try {
