@@ -106,12 +106,9 @@ namespace Facebook
                 fields["access_token"] = accessToken;
             }
 
-            if (method != "POST")
+            if (method != "POST" && fields.Count > 0)
             {
-                foreach (KeyValuePair<string, object> pair in fields)
-                {
-                    url += (url.IndexOf('?') < 0 ? "?" : "&") + Uri.EscapeDataString(pair.Key) + "=" + Uri.EscapeDataString(ToText(pair.Value));
-                }
+                url += (url.IndexOf('?') < 0 ? "?" : "&") + EncodeForm(fields);
             }
 
             var request = (HttpWebRequest)WebRequest.Create(url);
@@ -185,12 +182,7 @@ namespace Facebook
             var body = new MemoryStream();
             if (!multipart)
             {
-                var form = new StringBuilder();
-                foreach (KeyValuePair<string, object> pair in fields)
-                {
-                    form.Append(form.Length == 0 ? "" : "&").Append(Uri.EscapeDataString(pair.Key)).Append('=').Append(Uri.EscapeDataString(ToText(pair.Value)));
-                }
-                WriteText(body, form.ToString());
+                WriteText(body, EncodeForm(fields));
                 request.ContentType = "application/x-www-form-urlencoded";
             }
             else
@@ -233,6 +225,17 @@ namespace Facebook
             {
                 return reader.ReadToEnd();
             }
+        }
+
+        /// <summary>"key=value&amp;..." with both sides escaped, for a query string or a form body.</summary>
+        internal static string EncodeForm(IEnumerable<KeyValuePair<string, object>> fields)
+        {
+            var form = new StringBuilder();
+            foreach (KeyValuePair<string, object> pair in fields)
+            {
+                form.Append(form.Length == 0 ? "" : "&").Append(Uri.EscapeDataString(pair.Key)).Append('=').Append(Uri.EscapeDataString(ToText(pair.Value)));
+            }
+            return form.ToString();
         }
 
         private static string ToText(object value)

@@ -2,8 +2,6 @@
 // Program calls. The sign-in service itself is Facebook's; this only builds its address and reads its redirect.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
-using System.Text;
 
 namespace Facebook
 {
@@ -29,14 +27,7 @@ namespace Facebook
                 }
             }
 
-            var url = new StringBuilder(LoginDialogUrl);
-            foreach (KeyValuePair<string, object> pair in query)
-            {
-                url.Append(url.Length == LoginDialogUrl.Length ? '?' : '&')
-                   .Append(Uri.EscapeDataString(pair.Key)).Append('=')
-                   .Append(Uri.EscapeDataString(Convert.ToString(pair.Value, CultureInfo.InvariantCulture) ?? string.Empty));
-            }
-            return new Uri(url.ToString());
+            return new Uri(LoginDialogUrl + "?" + FacebookClient.EncodeForm(query));
         }
     }
 

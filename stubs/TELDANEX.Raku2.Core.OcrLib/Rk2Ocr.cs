@@ -34,8 +34,6 @@ namespace TELDANEX.Raku2.Core.OcrLib
             EnableDetectImageDirectionLR = 1,
         }
 
-        private readonly Dictionary<Rk2OcrLanguage, string> results = new Dictionary<Rk2OcrLanguage, string>();
-
         /// <summary>Direction of the text on the image; without the engine the image is taken as upright.</summary>
         public static RotateFlipType GetImageDirection(Stream image, Rk2OcrLanguage language)
         {
@@ -48,17 +46,11 @@ namespace TELDANEX.Raku2.Core.OcrLib
             Rk2RecogInfo info, Dictionary<Rk2OcrLanguage, string> outputPdf)
         {
             if (image == null) throw new ArgumentNullException(nameof(image));
-            results.Clear();
-            foreach (Rk2OcrLanguage language in outputPdf.Keys)
-            {
-                results[language] = string.Empty;
-            }
         }
 
         public string GetResultText(Rk2OcrLanguage language)
         {
-            string text;
-            return results.TryGetValue(language, out text) ? text : string.Empty;
+            return string.Empty;
         }
 
         /// <summary>Direction found by the last recognition in degrees (0: upright).</summary>
@@ -69,7 +61,6 @@ namespace TELDANEX.Raku2.Core.OcrLib
 
         public void Dispose()
         {
-            results.Clear();
         }
     }
 }
