@@ -941,24 +941,7 @@ namespace Desktop.ViewModels.Windows
                 if (updatedDate > this.EditDate && updatedDate > this.Entity.EditDate)
                 {
                     // ファイルよりページ数を再取得
-                    this.pagecount = -1;
-                    this.GetPageCount();
-
-                    // ページ数通知
-                    this.RaisePropertyChanged("PageCount");
-
-                    if (this.PageIndex >= this.PageCount)
-                    {
-                        // ページ番号を変更
-                        this.PageIndex = PageCount - 1;
-                    }
-                    else
-                    {
-                        this.ForePageCommand.RaiseCanExecuteChanged();
-                        this.NextPageCommand.RaiseCanExecuteChanged();
-                        this.FirstPageCommand.RaiseCanExecuteChanged();
-                        this.LastPageCommand.RaiseCanExecuteChanged();
-                    }
+                    ReloadPageCount(true);
 
                     // ページ移動後、Previewの表示・非表示を更新する
                     ChangeVisibility();
@@ -1383,15 +1366,34 @@ namespace Desktop.ViewModels.Windows
                 return;
             }
 
-            pagecount = -1;
             DeleteCache();
-            if (PageIndex >= PageCount)
-            {
-                PageIndex = 0;
-            }
-
-            RaisePropertyChanged(() => PageCount);
+            ReloadPageCount(false);
             ChangeVisibilityCheck();
+        }
+
+        /// <summary>
+        /// ファイルよりページ数を再取得して通知し、範囲外になったページ番号を最後（または先頭）のページへ変更する
+        /// </summary>
+        private void ReloadPageCount(bool toLastPage)
+        {
+            this.pagecount = -1;
+            this.GetPageCount();
+
+            // ページ数通知
+            this.RaisePropertyChanged("PageCount");
+
+            if (this.PageIndex >= this.PageCount)
+            {
+                // ページ番号を変更
+                this.PageIndex = toLastPage ? PageCount - 1 : 0;
+            }
+            else
+            {
+                this.ForePageCommand.RaiseCanExecuteChanged();
+                this.NextPageCommand.RaiseCanExecuteChanged();
+                this.FirstPageCommand.RaiseCanExecuteChanged();
+                this.LastPageCommand.RaiseCanExecuteChanged();
+            }
         }
 
         protected override void ViewUnloaded()
