@@ -170,39 +170,15 @@ namespace Desktop.Views.StackFile
         }
 
         /// <summary>
-        /// ページ上のマウスオーバー中はスタックファイルウィンドウ自体をドラッグさせず、ページの素材を取り出せるようにする
+        /// ページ上にマウスかタッチがある間はスタックファイルウィンドウ自体をドラッグさせず、ページの素材を取り出せるようにする
         /// </summary>
-        protected override void OnMouseEnter(MouseEventArgs e)
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
-            base.OnMouseEnter(e);
-            this.SetStackfileMouseOver(true);
-        }
-
-        /// <summary>
-        /// マウスがページから離れたらスタックファイルウィンドウのドラッグを戻す
-        /// </summary>
-        protected override void OnMouseLeave(MouseEventArgs e)
-        {
-            base.OnMouseLeave(e);
-            this.SetStackfileMouseOver(false);
-        }
-
-        /// <summary>
-        /// タッチ操作でもページの素材を取り出せるようにする
-        /// </summary>
-        protected override void OnTouchEnter(TouchEventArgs e)
-        {
-            base.OnTouchEnter(e);
-            this.SetStackfileMouseOver(true);
-        }
-
-        /// <summary>
-        /// タッチがページから離れたらスタックファイルウィンドウのドラッグを戻す
-        /// </summary>
-        protected override void OnTouchLeave(TouchEventArgs e)
-        {
-            base.OnTouchLeave(e);
-            this.SetStackfileMouseOver(false);
+            base.OnPropertyChanged(e);
+            if (e.Property == IsMouseOverProperty || e.Property == AreAnyTouchesOverProperty)
+            {
+                this.SetStackfileMouseOver(this.IsMouseOver || this.AreAnyTouchesOver);
+            }
         }
 
         /// <summary>
