@@ -26,6 +26,7 @@ namespace selmeTro.Common.Wpf.Converter
                 if (System.IO.File.Exists(uriSource))
                 {
                     isLoad = true;
+                    uriSource = System.IO.Path.GetFullPath(uriSource);
                 }
                 else if (parameter != null)
                 {
