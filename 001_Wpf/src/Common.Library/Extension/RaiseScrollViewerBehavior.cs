@@ -124,7 +124,9 @@ namespace selmeTro.Common.Wpf.Extension
         private void UnloadedHandler(object sender, RoutedEventArgs e)
         {
             esweep.LeaveEventListener();
-            esweep = null;
+            esweep = new EventSweep();
+            esweep.EntryEventListener(AssociatedObject, FrameworkElement.LoadedEvent.Name, (RoutedEventHandler)this.AssociatedObject_Loaded);
+            esweep.EntryEventListener(AssociatedObject, FrameworkElement.UnloadedEvent.Name, new RoutedEventHandler(this.UnloadedHandler));
             this.scrollViewer = null;
         }
         private void AssociatedObject_Loaded(object sender, RoutedEventArgs e)
