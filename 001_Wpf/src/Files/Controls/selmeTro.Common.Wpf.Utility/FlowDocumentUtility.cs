@@ -455,7 +455,7 @@ namespace _selmeTro.Common.Wpf.Utility
                 if (bitmapFrame.PixelHeight < bitmapFrame.PixelWidth) {
                     int height = bitmapFrame.PixelHeight;
                     int width = bitmapFrame.PixelWidth;
-                    int newWidth = (int)upperLimit.Height;
+                    int newWidth = (int)upperLimit.Width;
                     int newHeight = bitmapFrame.PixelHeight * newWidth / width;
                     zoomXRate = (double)newWidth / (double)width;
                     zoomYRate = (double)newHeight / (double)height;
@@ -464,7 +464,7 @@ namespace _selmeTro.Common.Wpf.Utility
                 else {
                     int height = bitmapFrame.PixelHeight;
                     int width = bitmapFrame.PixelWidth;
-                    int newHeight = (int)upperLimit.Width;
+                    int newHeight = (int)upperLimit.Height;
                     int newWidth = bitmapFrame.PixelWidth * newHeight / height;
                     zoomXRate = (double)newWidth / (double)width;
                     zoomYRate = (double)newHeight / (double)height;
