@@ -270,8 +270,8 @@ namespace Common.Library.Resize
                     validHeight = this.maxSize.Height >= fixWidth;
                 } 
 
-                validSize = fixHeight >= this.MinSize.Width;
-                validHeight = fixWidth >= this.MinSize.Height;
+                validSize = (this.maxSize == Size.Empty || validSize) && fixHeight >= this.MinSize.Width;
+                validHeight = (this.maxSize == Size.Empty || validHeight) && fixWidth >= this.MinSize.Height;
 
                 if (validSize)
                 {
