@@ -373,9 +373,10 @@ namespace Common.Library
 
                 TypeConverter convert = TypeDescriptor.GetConverter(buf);
 
-                for (int index = 0; index < this.groupMax; index++)
+                for (int index = 0; index < this.groupMax && index < value.Length; index++)
                 {
-                    buf = (Color)convert.ConvertFromString(this.workStringTable[index]);
+                    buf = (Color)convert.ConvertFromString(value[index]);
+                    this.workStringTable[index] = value[index];
                     this.groupColors[index] = buf;
                 }
 
