@@ -224,6 +224,7 @@ namespace Common.Library.Utility
                 return;
             }
 
+            WinIni.SetValueOnMemory(SEC_FILE + number, null, null);
             for (var index = 1; index <= keyword.Length; index++)
             {
                 WinIni.SetValueOnMemory(SEC_FILE + number, KEYNAME_KEYWORD + string.Format("{0:D3}", index), keyword[index - 1]);
