@@ -987,7 +987,7 @@ namespace Common.Library.Utility
                                     new RawPageInfo()
                                     {
                                         RawNumber = booknumber,
-                                        PageNumber = rawinfonum,
+                                        PageNumber = raw,
                                         Result = RawPageInfo.ResultModes.None,
                                         LinkPage = bookini.GetPageLinkPage(booknumber, raw),
                                         ImgPath = bookini.GetRawPageImg(booknumber, raw),
