@@ -300,6 +300,8 @@ namespace Common.Library
         /// <param name="filepath"></param>
         public void Serialize(T ent, String filepath)
         {
+            lock (syncobject)
+            {
             if (!this.runserial)
             {
                 //シリアライズが未実施の場合
@@ -322,6 +324,7 @@ namespace Common.Library
                 //シリアライズ中の場合
                 logger.Debug("データをバッファに退避します。 [" + filepath + "]");
                 this.serialTargetBuffer = ent;
+            }
             }
         }
 
@@ -861,6 +864,8 @@ namespace Common.Library
             }
             finally
             {
+                lock (syncobject)
+                {
                 if (this.serialTargetBuffer == null)
                 {
                     reqTimer.Dispose();
@@ -880,6 +885,7 @@ namespace Common.Library
                     catch (ObjectDisposedException)
                     {
                     }
+                }
                 }
             }
         }
