@@ -400,9 +400,20 @@ namespace Common.Library.External
 
                 if (ppid != 0)
                 {
-                    using (Process p = Process.GetProcessById(ppid))
+                    try
                     {
-                        parentProcessName = String.Copy(p.ProcessName);
+                        using (Process p = Process.GetProcessById(ppid))
+                        {
+                            parentProcessName = String.Copy(p.ProcessName);
+                        }
+                    }
+                    catch (ArgumentException)
+                    {
+                        parentProcessName = null;
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        parentProcessName = null;
                     }
                 }
             }
