@@ -97,10 +97,10 @@ namespace Common.Library.Utility
     /// <param name="newText">書き込むテキスト</param>
     public void SetValue(string section, string key, string newText)
     {
-      WritePrivateProfileString(section, key, newText, this.fileName);
+      bool result = WritePrivateProfileString(section, key, newText, this.fileName);
       int errorNo = Marshal.GetLastWin32Error();
 
-      if (errorNo == 0)
+      if (result)
       {
         return;
       }
@@ -111,9 +111,9 @@ namespace Common.Library.Utility
       {
         Thread.Sleep(ApplicationConfig.FA_RETRY_INTERVAL);
 
-        WritePrivateProfileString(section, key, newText, this.fileName);
+        result = WritePrivateProfileString(section, key, newText, this.fileName);
         errorNo = Marshal.GetLastWin32Error();;
-        if (errorNo == 0)
+        if (result)
         {
           return;
         }
