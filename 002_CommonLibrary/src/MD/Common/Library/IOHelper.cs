@@ -426,6 +426,10 @@ namespace Common.Library
 						filename = string.Format("{0}_{1}.{2}", Path.GetFileNameWithoutExtension(filename), i, extension);
 						}
 					}
+				else if (i > 0)
+					{
+					filename = string.Format("{0}_{1}{2}", Path.GetFileNameWithoutExtension(filename), i, Path.GetExtension(filename));
+					}
 				// パスを生成する
 				string path = Path.Combine(basepath, filename);
 				logger.Debug(System.Reflection.MethodBase.GetCurrentMethod() + "[" + path + "]");
