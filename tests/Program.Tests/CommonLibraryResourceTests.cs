@@ -20,6 +20,15 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ScannerFileUtility_Normalize_KeepsAOneSidedPageImage_WhoseFolderHoldsAnUnderscore()
+        {
+            string image = Path.Combine("image", "a_Ss", "Raws", "0002.jpg");
+            var scanner = new ScannerFileUtility(Ini("[Book]\r\nInfoCount=1\r\n[Raw0001]\r\nPageCount=1\r\nPage0002_Img=" + image + "\r\n"), Encoding.UTF8);
+            scanner.Normalize();
+            Assert.Equal(image, scanner.GetRawPageImg(1, 1));
+        }
+
+        [Fact]
         public void WinIniFileUtility_SetValue_WritesTheFile_AndANewReaderSeesIt()
         {
             string path = Ini("[Raw1]\r\nPage=1\r\n[Raw2]\r\nPage=5\r\n");

@@ -58,7 +58,7 @@ namespace Common.Library.Utility.NormalizeIni
             int lastUnderbar = filepath.LastIndexOf("_");
             int lastDot = filepath.LastIndexOf(".");
 
-            if (lastUnderbar == -1 || lastDot == -1)
+            if (lastUnderbar <= filepath.LastIndexOfAny(new[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar }) || lastDot == -1)
             {
                 return string.Empty;
             }
