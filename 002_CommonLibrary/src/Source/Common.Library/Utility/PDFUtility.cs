@@ -339,7 +339,7 @@ namespace Common.Library.Utility
                     GetSize(pageInfo, createEntity.PageNumber, ref imageEntity);
 
                     // jpgかtiffか判定
-                    int colerType = pageInfo.PageImages[createEntity.PageNumber - 1].ColorType;
+                    int colerType = pageInfo.PageImages[0].ColorType;
                     ImageFormat imageFormat;
                     string newExtension;
                     if (colerType == 3)
