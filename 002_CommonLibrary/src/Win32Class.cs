@@ -415,7 +415,7 @@ namespace Common.Library
                     {
                       this.ErrorString = "ファイル長チェックエラー:" + eachPath;
                       result = new System.IntPtr(-1);
-                      break;
+                      return result;
                     }
                   }
                 }
