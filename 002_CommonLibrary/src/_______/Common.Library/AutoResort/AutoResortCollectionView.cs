@@ -174,6 +174,11 @@ namespace Common.Library.AutoResort
             {
                 this.RemoveItemsEvents(e.OldItems, this.Resort);
             }
+            else if (e.Action == NotifyCollectionChangedAction.Replace)
+            {
+                this.RemoveItemsEvents(e.OldItems, this.Resort);
+                this.AddItemsEvents(e.NewItems, this.Resort);
+            }
         }
 
         /// <summary>
