@@ -131,7 +131,7 @@ namespace TELDANEX.Raku2.ProductInfo{
       public static void RegistUser(Window owner, ProductName productName = ProductName.Raku2Smart, bool bShowAbsolute = true) {
          LoadConfFile(productName);
          if (!bShowAbsolute) {
-            if (GetProductType(ProductName.Raku2Smart) != ProductType.FCPA || _bShownRegistUrl) {
+            if (GetProductType(productName) != ProductType.FCPA || _bShownRegistUrl) {
                return;
             }
             string caption = string.Empty;
