@@ -863,6 +863,8 @@ namespace Desktop.ViewModels.Windows
                     {
                         startTask = new Task(delegate()
                         {
+                            try
+                            {
                             // 指型補正アプレット起動
                             inipath = util.Prepare(() =>
                             {
@@ -907,6 +909,14 @@ namespace Desktop.ViewModels.Windows
                             else
                             {
                                 pageCount = 0;
+                            }
+                            }
+                            catch (Exception ex)
+                            {
+                                logger.Error("補正エラー", ex);
+                                pageCount = 0;
+                                pageCountForReflect = 0;
+                                isReflected = true;
                             }
 
                             indicator.IsBusyCountdownIndicator = false;
