@@ -660,8 +660,20 @@ namespace Desktop.ViewModels.Windows
             }
             // 画像ファイルを右に90度回して保存し、注記も同じだけ回す
             var size = this.ImageContainerSize;
-            var turned = new TransformedBitmap(selmeTro.Common.Library.Utility.ImageUtility.LoadBitmapImage(Entity.ImageFilename, BitmapCacheOption.OnLoad), new System.Windows.Media.RotateTransform(90));
-            RawImageUtility.SaveImageData(RawImageUtility.GetEncodedImageData(turned, Path.GetExtension(Entity.ImageFilename)), Entity.ImageFilename);
+            try
+            {
+                var turned = new TransformedBitmap(selmeTro.Common.Library.Utility.ImageUtility.LoadBitmapImage(Entity.ImageFilename, BitmapCacheOption.OnLoad), new System.Windows.Media.RotateTransform(90));
+                RawImageUtility.SaveImageData(RawImageUtility.GetEncodedImageData(turned, Path.GetExtension(Entity.ImageFilename)), Entity.ImageFilename);
+            }
+            catch (OutOfMemoryException)
+            {
+                throw;
+            }
+            catch (Exception ex)
+            {
+                logger.Error("イメージファイルの回転に失敗しました。" + ex.Message);
+                return;
+            }
             this.isCorrected = true;
             this.LoadPicture();
             // 読み直した画像は表示幅に縮められるので、注記も同じ割合で合わせる
