@@ -534,6 +534,13 @@ namespace Desktop.ViewModels.Dialog
                 }
                 return false;
             }
+            catch (OverflowException)
+            {
+                LoadPasswordAndPort();
+                MessageBox.Show(Resource.IOS_WARNING_PORT_RANGE,
+                    "Magic Desktop", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return false;
+            }
             catch (FormatException)
             {
                 LoadPasswordAndPort();
