@@ -493,6 +493,7 @@ namespace Desktop.ViewModels
                 TimerUtility.IntervalAction(500, () =>
                 {
                     messageString = value;
+                    this.RaisePropertyChanged(() => this.MessageString);
                     return false;
                 });
             }
