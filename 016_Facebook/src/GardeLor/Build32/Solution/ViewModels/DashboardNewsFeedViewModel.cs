@@ -652,7 +652,7 @@ namespace Facebook.ViewModels
                         this.ContributionViewModelList = new ObservableCollection<DashboardContributionViewModel>();
                     }
                     // リストの件数が1000件未満の時のみ処理
-                    if (this.ContributionViewModelList.Count < 1000)
+                    if (this.tempViewModelList.Count < 1000)
                     {
                         this.tempViewModelList.Add(newViewModel);
                     }
