@@ -103,6 +103,12 @@ namespace Desktop.Views.Behaviors
         private bool resetReceive = false;
 
         /// <summary>
+        /// true：受信処理を開始済の場合
+        /// false：上記以外の場合
+        /// </summary>
+        private bool isReceiving = false;
+
+        /// <summary>
         /// Initializes a new instance of the IosReceiveBehavior class
         /// </summary>
         public IosReceiveBehavior()
@@ -181,6 +187,12 @@ namespace Desktop.Views.Behaviors
         private void StartReceive()
         {
             logger.Info("[IosReceiveBehavior]StartReceive");
+            if (this.isReceiving)
+            {
+                return;
+            }
+
+            this.isReceiving = true;
             this.iosReceiver.Connected += new EventHandler(this.IosConnected);
             this.iosReceiver.Received += new EventHandler<IosEventArgs>(this.IosReceived);
             this.iosReceiver.Completed += new EventHandler<IosEventArgs>(this.IosCompleted);
@@ -200,6 +212,7 @@ namespace Desktop.Views.Behaviors
         private void StopReceive()
         {
             logger.Info("[IosReceiveBehavior]StopReceive");
+            this.isReceiving = false;
             if (this.iosReceiver != null)
             {
                 this.iosReceiver.Connected -= new EventHandler(this.IosConnected);
@@ -466,6 +479,14 @@ namespace Desktop.Views.Behaviors
             catch (Exception ex)
             {
                 this.SelectErrorMessage(ex);
+                foreach (var m in e.RequestMemos.Memos)
+                {
+                    m.Result = ResponseMemoContent.ResultTypes.INTERNAL_SERVER_ERROR;
+                }
+
+                this.SendComplete();
+                IOHelper.DeleteLocalDirectory(e.RequestTempDir);
+                IOHelper.DeleteLocalDirectory(this.tmpDir);
             }
         }
 
