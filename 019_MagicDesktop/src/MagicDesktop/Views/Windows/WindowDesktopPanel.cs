@@ -387,6 +387,10 @@ namespace Desktop.Views.Windows
                 if (tmp.CanSizeChange)
                 {
                     AdornerLayer layer = AdornerLayer.GetAdornerLayer(element);
+                    if (layer == null)
+                    {
+                        return;
+                    }
 
                     ResizeAdorner resizeAdorner = new ResizeAdorner(element);
                     Binding bind = new Binding("CanSizeChange");
