@@ -271,7 +271,7 @@ namespace Desktop.Views.Behaviors
       Image imgtemp = null;
 
       InlineUIContainer ins = this.GetInlineUIContainer(position);
-      if (ins != null && ins.Child != null)
+      if (ins != null && ins.Child != null && this.AssociatedObject.Selection.Contains(ins.ContentStart))
       {
         img = ins.Child;
         if (img != null && img is Image)
