@@ -244,6 +244,9 @@ namespace Desktop.Views.Behaviors
       /// </summary>
       private void PreviewKeyDownHandler(object sender, KeyEventArgs e)
       {
+        this.leftCtrlKey = Keyboard.IsKeyDown(Key.LeftCtrl);
+        this.rightCtrlKey = Keyboard.IsKeyDown(Key.RightCtrl);
+
         if (e.Key == Key.LeftCtrl)
         {
           this.leftCtrlKey = true;
