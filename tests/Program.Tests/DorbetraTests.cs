@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml.Linq;
 using Dorbetra.Common.Library;
 using Dorbetra.Common.Library.Entity;
@@ -57,10 +56,7 @@ namespace Program.Tests
 
                 Assert.True(export.IsPathValid);
                 Assert.Equal(DateTime.Now.ToString("yyyyMMdd") + "_01.rtf", Path.GetFileName(memo.ExportFilePath));
-                using (FileStream fs = File.OpenRead(memo.ExportFilePath))
-                {
-                    Assert.Equal("memo text", new BinaryFormatter().Deserialize(fs));
-                }
+                Assert.Equal("memo text", File.ReadAllText(memo.ExportFilePath));
                 XmlExportFiles list;
                 new EntityExportFilesSerializer().Deserialize(out list, export.FilePath);
                 Assert.Equal(new[] { memo.ExportFilePath }, list.Files.Paths);

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Runtime.Serialization.Formatters.Binary;
 using Dorbetra.Common.Library.IO;
 
 namespace Dorbetra.Common.Library.Export
@@ -25,8 +24,9 @@ namespace Dorbetra.Common.Library.Export
             using (FileStream fs = File.Open(ExportFilePath, FileMode.Create))
             {
                 //ファイルに書き込む
-                BinaryFormatter bf = new BinaryFormatter();
-                bf.Serialize(fs, material);
+                StreamWriter sw = new StreamWriter(fs);
+                sw.Write(material);
+                sw.Flush();
                 fs.Close();
             }
         }
