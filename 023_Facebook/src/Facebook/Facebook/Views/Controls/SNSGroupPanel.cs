@@ -93,6 +93,7 @@ namespace Facebook.Views.Controls
 		}
 		protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
 		{
+			base.OnItemsChanged(e);
 		}
 		public override void OnApplyTemplate()
 		{
