@@ -544,7 +544,7 @@ namespace TELDANEX.Raku2.Core.PdfLib
             {
                 int textYLine = (int)(addTextInfo.Rect.Height / addTextInfo.FontSize);
                 int textXLine = textLength / (textYLine == 0 ? 1 : textYLine);
-                textXUnitDist = Math.Abs((int)(addTextInfo.Rect.Width / textXLine));
+                textXUnitDist = Math.Abs((int)(addTextInfo.Rect.Width / (textXLine == 0 ? 1 : textXLine)));
                 textYUnitDist = Math.Abs((int)(addTextInfo.Rect.Height / (textYLine == 0 ? 1 : textYLine)));
             }
             List<Rk2PdfNaHeaders.PDF_TXT> txtDataList = new List<Rk2PdfNaHeaders.PDF_TXT>(textLength);
@@ -625,7 +625,10 @@ namespace TELDANEX.Raku2.Core.PdfLib
             Marshal.FreeCoTaskMem(mFPtr);
 
             // 呼び出し元のファイルに上書きする
-            File.Copy(tmpFileName3, postFileName, true);
+            if (result == true)
+            {
+                File.Copy(tmpFileName3, postFileName, true);
+            }
 
             // 一時ファイルの削除
             File.Delete(tmpFileName1);
