@@ -85,6 +85,7 @@ namespace TELDANEX.Raku2.Core.PdfLib
                 else
                     iChannel = 1;
                 oImages.Add(new Rk2PdfPageImage(new Rect(), stInfo.iXDPI, 0, iChannel, 0));
+                ipImgInfosPtr = ipImgInfosPtr + Marshal.SizeOf(pConvType);
             }
             if (oCacheData.stImg.hPdfImgInfos != IntPtr.Zero)
             {
@@ -147,12 +148,13 @@ namespace TELDANEX.Raku2.Core.PdfLib
             {
                 if (stPageImg.nDepth > 8)
                 {
-                    oBag.oBmp = new Bitmap(
+                    using (Bitmap oTmp = new Bitmap(
                         (int)oCacheData.stImg.nWidth,
                         (int)oCacheData.stImg.nHeight,
                         stPageImg.nSize / Math.Abs((int)oCacheData.stImg.nHeight),
                         System.Drawing.Imaging.PixelFormat.Format24bppRgb,
-                        stPageImg.pbyImg);
+                        stPageImg.pbyImg))
+                        oBag.oBmp = oTmp.Clone(new System.Drawing.Rectangle(0, 0, oTmp.Width, oTmp.Height), oTmp.PixelFormat);
                     if (setResolution)
                         oBag.oBmp.SetResolution((float)stPageImg.nXReso, (float)stPageImg.nYReso);
                     oBag.oBmp.RotateFlip(RotateFlipType.Rotate180FlipX);
@@ -382,7 +384,7 @@ namespace TELDANEX.Raku2.Core.PdfLib
                             return stInfo;
                     }
                 }
-                p = (IntPtr)((int)p + siz);
+                p = p + siz;
             }
 
             m_LastErrorCode = Rk2PdfEditException.PdfEdtError.NoPgdPlugin;
