@@ -477,6 +477,10 @@ namespace TELDANEX.Raku2.Core.PdfLib {
 						if (ret == 0) {
 							ret = Rk2PdfNaPgdfile.PgdFileEntry(Rk2PdfNaPgdfile.eFuncId.PGDF_GET_ERROR_CODE, pgdkey, ref errcode);
 							Rk2PdfNaPgdfile.PgdFileEntryErrDisp(errcode);
+							if (savedNumberOfPdfFiles != 0) {
+								this.pgd_FileInfoArrayFree(savedNumberOfPdfFiles, ptrSavedFileInfoArray);
+								savedNumberOfPdfFiles = 0;
+							}
 							System.Runtime.InteropServices.Marshal.FreeCoTaskMem(ptrSavedFileInfoArray);
 							ptrSavedFileInfoArray = IntPtr.Zero;
 							throw new Rk2PdfEditException(Rk2PdfEditException.PdfEdtError.RunTime);
