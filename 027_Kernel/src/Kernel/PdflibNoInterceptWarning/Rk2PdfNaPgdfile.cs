@@ -246,7 +246,7 @@ internal partial class Rk2PdfNaPgdfile
         public int ver3;
         public int ver4;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 0x10)]
-        public int rsv;
+        public int[] rsv;
     }
 
     public enum eFuncErrCode
