@@ -540,7 +540,7 @@ namespace TELDANEX.Raku2.Core.PdfLib
                 ImagesizeBIbitsX = (irbih.biWidth * irbih.biBitCount + 31) / 32 * 4;
                 CoversizeBIbits = ImagesizeBIbitsX * irbih.biHeight;
                 HeadersizeBIbits = Marshal.SizeOf(typeof(Rk2PdfNaWin32.BITMAPINFOHEADER));
-                if (irbih.biBitCount < 24)
+                if (irbih.biBitCount <= 8)
                 {
                     HeadersizeBIbits += Marshal.SizeOf(typeof(Rk2PdfNaWin32.RGBQUAD)) << irbih.biBitCount;
                 }
@@ -622,6 +622,7 @@ namespace TELDANEX.Raku2.Core.PdfLib
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {
