@@ -740,7 +740,7 @@ namespace TELDANEX.Raku2.Core.PdfLib
             }
 
             Rk2PdfNaPgdfile.FILE_INFO FileInfo1 = new Rk2PdfNaPgdfile.FILE_INFO();
-            Rk2PdfNaPgdfile.FUNC_INFO FuncInfo = RetrievePgdFuncInfo(30, true);
+            Rk2PdfNaPgdfile.FUNC_INFO FuncInfo = RetrievePgdFuncInfo(outFormat == ImageFormat.Tiff ? 20 : 30, true);
             int iF;
             int errorCode = 0;
 
