@@ -377,6 +377,12 @@ namespace TELDANEX.Raku2.Core.PdfLib
                                         {
                                             if (chkRight)
                                             {
+                                                string keptFileNameRight = Path.Combine(outputFilePath, string.Format("{0}_{1:D4}.pdf", outputFileNoExt, (nPageNo + 1)));
+                                                if (!String.Equals(keptFileNameRight, tmpFileNameRight, StringComparison.OrdinalIgnoreCase))
+                                                {
+                                                    File.Copy(tmpFileNameRight, keptFileNameRight, true);
+                                                    tmpFileNameRight = keptFileNameRight;
+                                                }
                                                 spreadPageInfoRight.PageSide = Rk2PdfSpreadPageInfo.Rk2BookPageSide.Right;
                                                 spreadPageInfoRight.PageImage = tmpFileNameRight;
                                                 spreadPageInfoRight.OriginalImage = divideInfo.OrgImageFile1;
