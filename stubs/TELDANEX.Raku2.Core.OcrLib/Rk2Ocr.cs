@@ -17,6 +17,7 @@ namespace TELDANEX.Raku2.Core.OcrLib
         EnglishAmerican,
         French,
         German,
+        Italian,
         Spanish,
         Russian,
         PortugueseBrazilian,

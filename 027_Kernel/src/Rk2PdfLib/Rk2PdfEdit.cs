@@ -206,7 +206,14 @@ namespace TELDANEX.Raku2.Core.PdfLib
                             }
                             if (pageDone < texts.Count)
                             {
-                                continue;
+                                if (isOutputText)
+                                {
+                                    for (int z = page_index; z < generatePdfInfo.TotalPage; z++)
+                                    {
+                                        listText.Add("");
+                                    }
+                                }
+                                break;
                             }
                             page_index = page_index - 1;
                             continue;
@@ -459,7 +466,7 @@ namespace TELDANEX.Raku2.Core.PdfLib
                     return Rk2OcrLanguage.German;
 
                 case Rk2PdfGenerateInfo.Rk2PdfOcrLanguage.OcrLangItalian:
-                    return Rk2OcrLanguage.German;
+                    return Rk2OcrLanguage.Italian;
 
                 case Rk2PdfGenerateInfo.Rk2PdfOcrLanguage.OcrLangSpanish:
                     return Rk2OcrLanguage.Spanish;
