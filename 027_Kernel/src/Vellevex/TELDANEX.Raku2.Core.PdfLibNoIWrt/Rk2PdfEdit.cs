@@ -805,8 +805,11 @@ namespace TELDANEX.Raku2.Core.PdfLib
                 {
                     if (depth > 8)
                     {
-                        bitmap = new Bitmap((int)pdfPageImg.nWidth, (int)pdfPageImg.nHeight,
-                            pdfPageImg.nSize / Math.Abs((int)pdfPageImg.nHeight), System.Drawing.Imaging.PixelFormat.Format24bppRgb, pdfPageImg.pbyImg);
+                        using (Bitmap wrapped = new Bitmap((int)pdfPageImg.nWidth, (int)pdfPageImg.nHeight,
+                            pdfPageImg.nSize / Math.Abs((int)pdfPageImg.nHeight), System.Drawing.Imaging.PixelFormat.Format24bppRgb, pdfPageImg.pbyImg))
+                        {
+                            bitmap = wrapped.Clone(new System.Drawing.Rectangle(0, 0, wrapped.Width, wrapped.Height), wrapped.PixelFormat);
+                        }
                         bitmap.SetResolution((float)pdfPageImg.nXReso, (float)pdfPageImg.nYReso);
                         bitmap.RotateFlip(RotateFlipType.Rotate180FlipX);
                     }
