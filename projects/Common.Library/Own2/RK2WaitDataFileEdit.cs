@@ -68,7 +68,7 @@ namespace TELDANEX.Raku2.Core.WaitDataFileEdit
             }
             try
             {
-                using (new FileStream(filepath, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                using (new FileStream(filepath, FileMode.Open, FileAccess.Read, FileShare.None))
                 {
                     return false;
                 }
