@@ -312,7 +312,7 @@ namespace TELDANEX.Raku2.Core.PdfLib
 
 							fileInfoBufferForPages = null;
 
-							lpr = (IntPtr)( (int)lpr + Marshal.SizeOf( pgdFileInfo ) );
+							lpr = lpr + Marshal.SizeOf( pgdFileInfo );
 						}
 
 						objSaveFile = default( Rk2PdfNaPgdfile.SAVE_FILE );
@@ -491,7 +491,7 @@ namespace TELDANEX.Raku2.Core.PdfLib
 
 				pgd_MemFree( ref fi );
 
-				lpr = (IntPtr)( (int)lpr + Marshal.SizeOf( typeof( Rk2PdfNaPgdfile.FILE_INFO ) ) );
+				lpr = lpr + Marshal.SizeOf( typeof( Rk2PdfNaPgdfile.FILE_INFO ) );
 			}
 		}
 
