@@ -420,8 +420,6 @@ namespace TELDANEX.Raku2.Core.PdfLib
                                 {
                                     pgd_Ret = Rk2PdfNaPgdfile.PgdFileEntry(Rk2PdfNaPgdfile.eFuncId.PGDF_GET_ERROR_CODE, PgdKey, ref pgd_ErrCode);
                                     Rk2PdfNaPgdfile.PgdFileEntryErrDisp(pgd_ErrCode);
-                                    Marshal.FreeCoTaskMem(FileInfoBuffPtr);
-                                    FileInfoBuffPtr = IntPtr.Zero;
                                     throw new Rk2PdfEditException(Rk2PdfEditException.PdfEdtError.RunTime);
                                 }
                                 inputFileInfo = getPgdFileInfo2;
@@ -450,8 +448,6 @@ namespace TELDANEX.Raku2.Core.PdfLib
                     {
                         pgd_Ret = Rk2PdfNaPgdfile.PgdFileEntry(Rk2PdfNaPgdfile.eFuncId.PGDF_GET_ERROR_CODE, PgdKey, ref pgd_ErrCode);
                         Rk2PdfNaPgdfile.PgdFileEntryErrDisp(pgd_ErrCode);
-                        Marshal.FreeCoTaskMem(FileInfoBuffPtr);
-                        FileInfoBuffPtr = IntPtr.Zero;
                         throw new Rk2PdfEditException(Rk2PdfEditException.PdfEdtError.RunTime);
                     }
                     inputFileInfo = addPageFileInfo;
@@ -585,7 +581,7 @@ namespace TELDANEX.Raku2.Core.PdfLib
                     List<System.Windows.Media.Color> palcolor = new List<System.Windows.Media.Color>();
                     unsafe
                     {
-                        byte* pPalette = (byte*)((int)b_top + Marshal.SizeOf(typeof(Rk2PdfNaWin32.BITMAPINFOHEADER)));
+                        byte* pPalette = (byte*)(b_top + Marshal.SizeOf(typeof(Rk2PdfNaWin32.BITMAPINFOHEADER)));
                         for (int i = 0; i < (1 << irbih.biBitCount); i++)
                         {
                             palcolor.Add(System.Windows.Media.Color.FromRgb(*(pPalette + 2), *(pPalette + 1), *(pPalette)));
