@@ -220,7 +220,7 @@ internal partial class Rk2PdfNaPgdfile
         public int lead_id;
         public int type_id;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
-        public int rsv1;
+        public int[] rsv1;
         public int result;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
         public int[] rsv2;
