@@ -609,7 +609,7 @@ namespace TELDANEX.Raku2.Core.PdfLib
                 int nBytePerLine = ((bmpInfo.bih.biWidth * bmpInfo.bih.biBitCount + 31) / 32) * 4;
                 int imageSize = nBytePerLine * bmpInfo.bih.biHeight;
                 int offSet = Marshal.SizeOf(typeof(Rk2PdfNaWin32.BITMAPINFOHEADER));
-                if (bmpInfo.bih.biBitCount < 24)
+                if (bmpInfo.bih.biBitCount <= 8)
                 {
                     offSet += Marshal.SizeOf(typeof(Rk2PdfNaWin32.RGBQUAD)) << bmpInfo.bih.biBitCount;
                 }
