@@ -3,7 +3,7 @@
  *   CIPFile.dll   (page count, page size, page rendering, PDF/A check),
  *   pgd_file.dll  (PgdFileEntry: plug-in table, split, merge, save),
  *   CSECUPDF.dll  (SecurityGetPermitValue),
- * and the Windows memory and display calls the PDF kernel (027) makes (kernel32 GlobalAlloc,
+ * and the Windows memory and display calls the PDF kernel makes (kernel32 GlobalAlloc,
  * GlobalLock, GlobalUnlock, GlobalFree, RtlMoveMemory; user32 GetDesktopWindow, GetDC, ReleaseDC;
  * gdi32 GetDeviceCaps). TELDANEX.Raku2.dll.config maps those DLL names to this library under Mono.
  *

@@ -1,5 +1,5 @@
 // Stand-in for the maker's OCR engine TELDANEX.Raku2.Core.OcrLib (Rk2Ocr, not in this repository):
-// only the members the PDF kernel (027) calls. The engine is not rebuilt: it recognises no text
+// only the members the PDF kernel calls. The engine is not rebuilt: it recognises no text
 // and detects no rotation, so the kernel takes its "page without OCR text" path.
 using System;
 using System.Collections.Generic;

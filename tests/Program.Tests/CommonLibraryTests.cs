@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Program.Tests
 {
-    // 002 ApplicationCommunicator over the communication stand-in, whose clients register in a folder of this test only
+    // ApplicationCommunicator over the communication stand-in, whose clients register in a folder of this test only
     // (TELDANEX_RAKU2_COMMUNICATION_DIR). EntitySerializer is not tested here: under Mono no EntitySerializer<T> can be
     // made, its constructor names EntityConfig, whose Color[] field needs PresentationCore.
     [Collection("Raku2Communication")]

@@ -12,7 +12,7 @@ using Xunit;
 namespace Program.Tests
 {
     /// <summary>
-    /// The desktop's menu (028) as the program joins it, and the Cabinet hand-off XML of a stack file.
+    /// The desktop's menu as the program joins it, and the Cabinet hand-off XML of a stack file.
     /// Not run under Mono (no PresentationCore/PresentationFramework): MainWindowViewModel (field
     /// materialCollectionViewSource is a CollectionViewSource), every WindowContainerViewModel and so
     /// MaterialWindowFactory.Create (field visibilityStackFileItem is a Visibility), EntityMaterial (FlowDocument),

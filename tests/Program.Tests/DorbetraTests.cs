@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Program.Tests
 {
-    // Dorbetra.Common.Library (021): XML entities, stack export, iOS memo exchange, JPG maker.
+    // Dorbetra.Common.Library: XML entities, stack export, iOS memo exchange, JPG maker.
     public class DorbetraTests : TempFolderTests
     {
         // rk_memoData.zip as the iOS app sends it: one request XML per memo, beside its files.

@@ -17,7 +17,7 @@ using Xunit;
 namespace Program.Tests
 {
     /// <summary>
-    /// The Facebook dashboard's models (004) against a Graph address served on loopback by the test (FACEBOOK_GRAPH_URL).
+    /// The Facebook dashboard's models against a Graph address served on loopback by the test (FACEBOOK_GRAPH_URL).
     /// DashboardNewsFeedModel, DashboardGroupModel and the Dashboard.XML / SNSGroup.XML serializers cannot be made under
     /// Mono (EntitySerializer names EntityConfig, whose Color[] field needs PresentationCore): the feed, posting and the
     /// token are tested through FacebookCommonModel, which those models call.

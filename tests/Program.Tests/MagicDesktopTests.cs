@@ -7,7 +7,7 @@ using Xunit;
 namespace Program.Tests
 {
     // MagicDesktop's start (projects/MagicDesktop/Program.cs): a second launch hands its files to the running instance
-    // through SelfMediator (015) over ApplicationCommunicator (002) and the communication stand-in. The running instance
+    // through SelfMediator over ApplicationCommunicator and the communication stand-in. The running instance
     // is played by a plain client of type MAGICDESKTOP: its receiver in the program, SelfCommunicationBehavior, is a WPF
     // behavior. The rest of the start (ResourceConfig, EntityConfig, the windows) needs PresentationCore, absent under Mono.
     [Collection("Raku2Communication")]

@@ -8,7 +8,7 @@ using PdfUtility = selmeTro.Common.Library.Utility.PdfUtility;
 
 namespace Program.Tests
 {
-    // The PDF kernel (027) over the engine stand-in (stubs/Rk2PdfEngine), as the program calls it: the viewer's page
+    // The PDF kernel over the engine stand-in (stubs/Rk2PdfEngine), as the program calls it: the viewer's page
     // count (PdfUtility), its page images (PDFUtility.CreateJpgFromSupportPdf), book correction's split and merge
     // (PDFUtility.DivideFile, CombineFiles), the PDF/A check before an edit. The engine is initialised as the program's
     // start does (Rk2PdfEdit.Init) and closed as its end does (Exit).

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Program.Tests
 {
-    // The people panel (005, 010, 011). Mono lacks PresentationCore: PeopleViewModel (Visibility fields) and
+    // The people panel. Mono lacks PresentationCore: PeopleViewModel (Visibility fields) and
     // EntityConfig (Color fields, read by PeopleModel and EntitySerializer) cannot be loaded here, so reading and
     // writing People.XML, the "etc." comparer and deleting a person are not reachable under Mono.
     public class PeopleTests

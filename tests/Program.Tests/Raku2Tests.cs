@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Program.Tests
 {
-    // TELDANEX.Raku2: zip (020), binder password (020), product type (012), PDF kernel checks (027).
+    // TELDANEX.Raku2: zip, binder password, product type, PDF kernel checks.
     public class Raku2Tests : TempFolderTests
     {
         [Fact]

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Program.Tests
 {
-    // Rk2MSmart's Main (022 Rk2MobileMain) and its checks, up to the connection to the transfer program.
+    // Rk2MSmart's Main (Rk2MobileMain) and its checks, up to the connection to the transfer program.
     // Main starts WinForms, which needs an X display under Mono: the tests run under xvfb-run.
     public class Rk2MSmartTests : TempFolderTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Program.Tests
 {
-    // ScanToDesktop's hand-off (003 MagicDesktopMediator over 002 ApplicationCommunicator) as its Main joins it:
+    // ScanToDesktop's hand-off (MagicDesktopMediator over ApplicationCommunicator) as its Main joins it:
     // new mediator, ClientOpen, SendToMagicDestkop(ini), ClientClose. The communication stand-in registers the
     // clients in a folder of this test only (TELDANEX_RAKU2_COMMUNICATION_DIR).
     [Collection("Raku2Communication")]
