@@ -279,11 +279,11 @@ namespace TELDANEX.Raku2.Mobile
                 ArrayList sendfiles = new ArrayList();
                 for (int i = 0; i < lstInFile.Count; i++)
                 {
-                    SendFile tmp1 = new SendFile();
-                    tmp1.filePath = lstInFile[i];
-                    tmp1.ActionFlag = SendFile.ActionFile.addNormal;
-                    tmp1.fileURI = string.Empty;
-                    sendfiles.Add(tmp1);
+                    SendFile sendFile = new SendFile();
+                    sendFile.filePath = lstInFile[i];
+                    sendFile.ActionFlag = SendFile.ActionFile.addNormal;
+                    sendFile.fileURI = string.Empty;
+                    sendfiles.Add(sendFile);
                 }
 
                 bool bSuc = remoteObject.AddFileList(sendfiles);

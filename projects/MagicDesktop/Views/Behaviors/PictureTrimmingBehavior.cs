@@ -314,15 +314,15 @@ namespace Desktop.Views.Behaviors
 
       if (paragraphParent != null && paragraphParent.Inlines != null)
       {
-        foreach (Inline abc in paragraphParent.Inlines)
+        foreach (Inline inline in paragraphParent.Inlines)
         {
-          if (abc is InlineUIContainer)
+          if (inline is InlineUIContainer)
           {
-            v = abc as InlineUIContainer;
+            v = inline as InlineUIContainer;
           }
           else
           {
-            v = this.GetInlineUICont(abc as Span);
+            v = this.GetInlineUICont(inline as Span);
           }
 
           if (v != null)
@@ -349,15 +349,15 @@ namespace Desktop.Views.Behaviors
 
       if (parent != null)
       {
-        foreach (Inline abc in parent.Inlines)
+        foreach (Inline inline in parent.Inlines)
         {
-          if (abc is InlineUIContainer)
+          if (inline is InlineUIContainer)
           {
-            v = (InlineUIContainer)abc;
+            v = (InlineUIContainer)inline;
             return v;
           }
 
-          v = this.GetInlineUICont(abc as Span);
+          v = this.GetInlineUICont(inline as Span);
           if (v != null)
           {
             break;
@@ -370,12 +370,12 @@ namespace Desktop.Views.Behaviors
     private InlineUIContainer GetInlineFromCollection(InlineCollection collection)
     {
       InlineUIContainer v = null;
-      foreach (Inline abc in collection)
+      foreach (Inline inline in collection)
       {
-        v = abc as InlineUIContainer;
+        v = inline as InlineUIContainer;
         if (v == null)
         { // recursion
-          v = this.GetInlineUICont(abc as Span);
+          v = this.GetInlineUICont(inline as Span);
         }
 
         if (v != null)
