@@ -50,7 +50,7 @@ namespace TELDANEX.Raku2.Mobile
         public static CallApp callApp = CallApp.Else;//起動アプリケーション識別フラグ
 
 
-        public static int helpMode = (int)0x00000000;
+        public static int helpMode = 0x00000000;
         public static string locale;
 
         private static FuncMode mode;

@@ -43,7 +43,7 @@ namespace Common.Library.Utility
             {
                 if (sec.Equals(section))
                 {
-                    Dictionary<string, string> dickys = hashsect[sec] as Dictionary<string, string>;
+                    Dictionary<string, string> dickys = hashsect[sec];
                     // keyを追加
                     foreach (string key in dickys.Keys)
                     {
@@ -417,7 +417,7 @@ namespace Common.Library.Utility
                 Dictionary<string, string> params_ = null;
                 if (this.hashsect.ContainsKey(sec))
                 {
-                    params_ = (Dictionary<string, string>)this.hashsect[sec];
+                    params_ = this.hashsect[sec];
                     params_.Remove(key);
                 }
             }

@@ -42,10 +42,10 @@ namespace Desktop.ViewModels
                 if (entityMaterialList != null)
                 {
                     // Busyインジケータ設定・表示
-                    var indicator = (BusyCountdownIndicatorEntity)_selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue<BusyCountdownIndicatorEntity>(GlobalVariableKeyEnum.BUSY_INDICATOR);
+                    var indicator = _selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue<BusyCountdownIndicatorEntity>(GlobalVariableKeyEnum.BUSY_INDICATOR);
                     indicator.CountdownIndicatorMessage = Resource.P00001;
                     indicator.CountdownIndicatorValue = 1;
-                    indicator.CountdownIndicatorMaximum = (double)entityMaterialList.Count;
+                    indicator.CountdownIndicatorMaximum = entityMaterialList.Count;
                     indicator.IsBusyCountdownIndicator = true;
 
                     // 素材ウィンドウデータ作成
@@ -167,10 +167,10 @@ namespace Desktop.ViewModels
             }
 
             // Busyインジケータ設定・表示
-            var indicator = (BusyCountdownIndicatorEntity)_selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue<BusyCountdownIndicatorEntity>(GlobalVariableKeyEnum.BUSY_INDICATOR);
+            var indicator = _selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue<BusyCountdownIndicatorEntity>(GlobalVariableKeyEnum.BUSY_INDICATOR);
             indicator.CountdownIndicatorMessage = Resource.P00001;
             indicator.CountdownIndicatorValue = 1;
-            indicator.CountdownIndicatorMaximum = (double)impPathList.Count;
+            indicator.CountdownIndicatorMaximum = impPathList.Count;
             indicator.IsBusyCountdownIndicator = true;
 
             // ファイルのインポート処理実行
@@ -209,10 +209,10 @@ namespace Desktop.ViewModels
                     }
 
                     // Busyインジケータ設定・表示
-                    var indicator = (BusyCountdownIndicatorEntity)_selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue<BusyCountdownIndicatorEntity>(GlobalVariableKeyEnum.BUSY_INDICATOR);
+                    var indicator = _selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue<BusyCountdownIndicatorEntity>(GlobalVariableKeyEnum.BUSY_INDICATOR);
                     indicator.CountdownIndicatorMessage = Resource.P00001;
                     indicator.CountdownIndicatorValue = 1;
-                    indicator.CountdownIndicatorMaximum = (double)(e.Parameter as List<string>).Count;
+                    indicator.CountdownIndicatorMaximum = (e.Parameter as List<string>).Count;
                     indicator.IsBusyCountdownIndicator = true;
 
                     model.ImportFile(new FilesImportData() { FilePaths = e.Parameter as List<string>, ImportSourceType = ImportSourceTypeEnum.FileImport, Indicator = indicator, Titles = t});
@@ -556,10 +556,10 @@ namespace Desktop.ViewModels
             {
 
                 // Busyインジケータ表示・非表示
-                var indicator = (BusyCountdownIndicatorEntity)_selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue<BusyCountdownIndicatorEntity>(GlobalVariableKeyEnum.BUSY_INDICATOR);
+                var indicator = _selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue<BusyCountdownIndicatorEntity>(GlobalVariableKeyEnum.BUSY_INDICATOR);
                 indicator.CountdownIndicatorMessage = Resource.P00001;
                 indicator.CountdownIndicatorValue = 1;
-                indicator.CountdownIndicatorMaximum = (double)fileList.Count;
+                indicator.CountdownIndicatorMaximum = fileList.Count;
                 indicator.IsBusyCountdownIndicator = true;
 
                 if (!IsWindowActive)
@@ -753,7 +753,7 @@ namespace Desktop.ViewModels
             }
             
             // Busyインジケータ設定・表示
-            var indicator = (BusyCountdownIndicatorEntity)_selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue<BusyCountdownIndicatorEntity>(GlobalVariableKeyEnum.BUSY_INDICATOR);
+            var indicator = _selmeTro.Common.Wpf.Manager.GlobalVariableManager.Instance.GetValue<BusyCountdownIndicatorEntity>(GlobalVariableKeyEnum.BUSY_INDICATOR);
 
 
             // スタックファイル作成

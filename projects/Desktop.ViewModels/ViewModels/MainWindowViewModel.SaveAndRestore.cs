@@ -455,8 +455,8 @@ namespace Desktop.ViewModels
                 int i = 0;
                 int n = materialList.Count;
                 indicator.CountdownIndicatorMessage = Resource.P00002;
-                indicator.CountdownIndicatorValue = (double)i++;
-                indicator.CountdownIndicatorMaximum = (double)materialList.Count;
+                indicator.CountdownIndicatorValue = i++;
+                indicator.CountdownIndicatorMaximum = materialList.Count;
                 indicator.IsBusyCountdownIndicator = true;
                 //それぞれの素材のファイルをスタックファイルリストに入れる。
                 foreach (var item in materialList)

@@ -31,7 +31,7 @@ namespace Desktop.ViewModels
         /// <summary>
         /// グループ分類用通信プロキシです。
         /// </summary>
-        [CommunicationProxy((CommunicationKeyEnum)CommunicationKeyEnum.GROUP_KIND_SETTING)]
+        [CommunicationProxy(CommunicationKeyEnum.GROUP_KIND_SETTING)]
         public void GroupKindSettingHandler(object sender, MessageReceiveEventArgs e)
         {
             //グループ分類設定変更通知処理
@@ -54,9 +54,9 @@ namespace Desktop.ViewModels
 
                     if (groupListContainerViewModel == null)
                     {
-                        var config = GlobalVariableManager.Instance.GetValue((GlobalVariableKeyEnum)GlobalVariableKeyEnum.ENTITYCONFIG)
+                        var config = GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.ENTITYCONFIG)
                              as EntityConfig;
-                        var entityGroupList = GlobalVariableManager.Instance.GetValue((GlobalVariableKeyEnum)GlobalVariableKeyEnum.ENTITYGROUPLIST)
+                        var entityGroupList = GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.ENTITYGROUPLIST)
                             as List<EntityGroup>;
                         EntityGroup entityGroup = entityGroupList
                             .Where(o => o.GUID == requestData.GroupIdTo)
@@ -75,16 +75,16 @@ namespace Desktop.ViewModels
                 }
             }
             // グループ表示テキストボックスを更新
-            CommunicationProxy.Instance.PostMessage((CommunicationKeyEnum)CommunicationKeyEnum.UPDATE_GROUP_DISPLAY_TEXTBOX);
+            CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.UPDATE_GROUP_DISPLAY_TEXTBOX);
 
             // 素材のサーフェスを再描写
-            CommunicationProxy.Instance.PostMessage((CommunicationKeyEnum)CommunicationKeyEnum.UPDATE_MATERIAL);
+            CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.UPDATE_MATERIAL);
 
             // 素材情報を保存
             CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.SAVE_MATERIAL_DATA);
 
             // 付箋ボタンのメニューを再構築
-            CommunicationProxy.Instance.PostMessage((CommunicationKeyEnum)CommunicationKeyEnum.CREATE_REFRESHED_TAG_BUTTON_MENU);
+            CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.CREATE_REFRESHED_TAG_BUTTON_MENU);
         }
 
         #endregion
@@ -93,7 +93,7 @@ namespace Desktop.ViewModels
         /// <summary>
         /// 素材紐付け削除用通信プロキシです。
         /// </summary>
-        [CommunicationProxy((CommunicationKeyEnum)CommunicationKeyEnum.MATERIAL_GROUP_LINKED_DELETE)]
+        [CommunicationProxy(CommunicationKeyEnum.MATERIAL_GROUP_LINKED_DELETE)]
         public void GroupLinkedDeleteHandler(object sender, MessageReceiveEventArgs e)
         {
             logger.Info(this.ToString() + "：CommunicationKeyEnum.MATERIAL_LINKED_DELETE_REQUEST受信");
@@ -121,13 +121,13 @@ namespace Desktop.ViewModels
             }
 
             // グループの所属素材数と素材の表示を更新
-            CommunicationProxy.Instance.PostMessage((CommunicationKeyEnum)CommunicationKeyEnum.UPDATE_GROUP_DISPLAY_TEXTBOX);
-            CommunicationProxy.Instance.PostMessage((CommunicationKeyEnum)CommunicationKeyEnum.UPDATE_MATERIAL);
+            CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.UPDATE_GROUP_DISPLAY_TEXTBOX);
+            CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.UPDATE_MATERIAL);
             // 素材情報を保存
             CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.SAVE_MATERIAL_DATA);
 
             // 付箋ボタンのメニューを再構築
-            CommunicationProxy.Instance.PostMessage((CommunicationKeyEnum)CommunicationKeyEnum.CREATE_REFRESHED_TAG_BUTTON_MENU);
+            CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.CREATE_REFRESHED_TAG_BUTTON_MENU);
         }
 
         #endregion
@@ -136,13 +136,13 @@ namespace Desktop.ViewModels
         /// <summary>
         /// スタックファイル出し入れ通知用通信プロキシです。
         /// </summary>
-        [CommunicationProxy((CommunicationKeyEnum)CommunicationKeyEnum.STACKFILE_INOUT_NOTIFICATION)]
+        [CommunicationProxy(CommunicationKeyEnum.STACKFILE_INOUT_NOTIFICATION)]
         public void StackFileInOutNotificationHandler(object sender, MessageReceiveEventArgs e)
         {
             logger.Info(this.ToString() + "：CommunicationKeyEnum.STACKFILE_INOUT_NOTIFICATION受信");
             // スタックインした素材ウインドウをデスクトップから隠す
             CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.MATERIAL_WINDOW_UPDATE_DISPLAY);
-            CommunicationProxy.Instance.PostMessage((CommunicationKeyEnum)CommunicationKeyEnum.UPDATE_GROUP_DISPLAY_TEXTBOX);
+            CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.UPDATE_GROUP_DISPLAY_TEXTBOX);
         }
 
         #endregion
@@ -151,7 +151,7 @@ namespace Desktop.ViewModels
         /// <summary>
         /// 共通用通信プロキシです。
         /// </summary>
-        [CommunicationProxy((CommunicationKeyEnum)CommunicationKeyEnum.CREATE_MATERIAL_WINDOW_COMMON)]
+        [CommunicationProxy(CommunicationKeyEnum.CREATE_MATERIAL_WINDOW_COMMON)]
         public void CreateWindowMessageHandler(object sender, MessageReceiveEventArgs e)
         {
             logger.Info(this.ToString() + "：CommunicationKeyEnum.CREATE_MATERIAL_WINDOW受信");
@@ -166,7 +166,7 @@ namespace Desktop.ViewModels
             {
                 logger.Info("素材ウインドウの作成");
                 // コンフィグ情報
-                var config = GlobalVariableManager.Instance.GetValue((GlobalVariableKeyEnum)GlobalVariableKeyEnum.ENTITYCONFIG) as EntityConfig;
+                var config = GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.ENTITYCONFIG) as EntityConfig;
 
                 var visibleWindowCount = VisibleWindowCount();
 
@@ -523,7 +523,7 @@ namespace Desktop.ViewModels
         private void SetCoordinate(WindowContainerViewModel container)
         {
             // メイン画面サイズを取得
-            var size = (System.Windows.Size)GlobalVariableManager.Instance.GetValue((GlobalVariableKeyEnum)GlobalVariableKeyEnum.MAIN_SCREEN_SIZE);
+            var size = (System.Windows.Size)GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.MAIN_SCREEN_SIZE);
 
             // 画面中央を基準に、若干ずらしながら配置する
             double centerX = size.Width / 2 - container.Width / 2;
@@ -540,7 +540,7 @@ namespace Desktop.ViewModels
         /// <summary>
         /// スタックファイルから素材ウインドウ作成処理
         /// </summary>
-        [CommunicationProxy((CommunicationKeyEnum)CommunicationKeyEnum.CREATE_MATERIAL_WINDOW_FROM_STACKFILE)]
+        [CommunicationProxy(CommunicationKeyEnum.CREATE_MATERIAL_WINDOW_FROM_STACKFILE)]
         public void CreateMaterialWindowFromStackFileMessageHandler(object sender, MessageReceiveEventArgs e)
         {
             logger.Info(this.ToString() + "：CommunicationKeyEnum.CREATE_MATERIAL_WINDOW_FROM_STACKFILE受信");
@@ -550,7 +550,7 @@ namespace Desktop.ViewModels
             logger.Info("素材ウインドウの作成");
 
             // コンフィグ情報
-            var config = GlobalVariableManager.Instance.GetValue((GlobalVariableKeyEnum)GlobalVariableKeyEnum.ENTITYCONFIG) as EntityConfig;
+            var config = GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.ENTITYCONFIG) as EntityConfig;
 
             int visibleWindowCount = this.VisibleWindowCount();
 
@@ -576,7 +576,7 @@ namespace Desktop.ViewModels
             CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.MATERIAL_WINDOW_UPDATE_DISPLAY);
 
             // 付箋ボタンのメニューを再構築
-            CommunicationProxy.Instance.PostMessage((CommunicationKeyEnum)CommunicationKeyEnum.CREATE_REFRESHED_TAG_BUTTON_MENU);
+            CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.CREATE_REFRESHED_TAG_BUTTON_MENU);
             CommunicationProxy.Instance.PostMessage(CommunicationKeyEnum.UPDATE_GROUP_DISPLAY_TEXTBOX);
         }
         #endregion
@@ -586,7 +586,7 @@ namespace Desktop.ViewModels
         /// <summary>
         /// 取り込んだファイル送受信用通信プロキシです。
         /// </summary>
-        [CommunicationProxy((CommunicationKeyEnum)CommunicationKeyEnum.FILE_IMPORTED)]
+        [CommunicationProxy(CommunicationKeyEnum.FILE_IMPORTED)]
         public void FileImportedMessageHandler(object sender, MessageReceiveEventArgs e)
         {
             List<string> filepaths = (List<string>)e.Parameter;

@@ -1389,7 +1389,7 @@ namespace Facebook.ViewModels
                         string ext = Path.GetExtension(imgPath);
 
                         // 投稿用画像の保存
-                        var config = GlobalVariableManager.Instance.GetValue((GlobalVariableKeyEnum)GlobalVariableKeyEnum.CONFIGINSTANCE) as EntityConfig;
+                        var config = GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.CONFIGINSTANCE) as EntityConfig;
                         int desiredWidth = imageModel.ViewImage != null ? imageModel.ViewImage.PixelWidth : config.ImageViewerImageSizeMax;
 
                         ImageUtility.SaveComposeImage(imgPath, imageModel.ImageStrokes, desiredWidth, dirPath + item.Id + ext);

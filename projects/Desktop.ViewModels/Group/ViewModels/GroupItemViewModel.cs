@@ -463,7 +463,7 @@ namespace Group.ViewModels
                 IMDDragItem item = this;
                 if (item.ItemType == MDDragItemType.Group && this != null)
                 {
-                    GroupItemViewModel gvm = this as GroupItemViewModel;
+                    GroupItemViewModel gvm = this;
                     OnDroppedGroupItem(this, new DroppedGroupItemArgs() { DragItem = gvm, DropItem = this });
                 }
             }

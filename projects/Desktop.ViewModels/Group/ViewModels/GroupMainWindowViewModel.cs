@@ -1195,7 +1195,7 @@ namespace Group.ViewModels
         {
             if (e.Message == "editSortDialog")
             {
-                bool param = (bool)((object)e.Parameter);
+                bool param = (bool)e.Parameter;
                 this.IsOtherDialogEdit = param;
             }
         }

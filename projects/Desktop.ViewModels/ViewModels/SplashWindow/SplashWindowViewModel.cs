@@ -108,7 +108,7 @@ namespace Desktop.ViewModels.SplashWindow
                     {
                         logger.Info("OP:スプラッシュウィンドウ 更新確認ボタン押下");
 
-                        EntityConfig config = GlobalVariableManager.Instance.GetValue((Enum) GlobalVariableKeyEnum.Config) as EntityConfig;
+                        EntityConfig config = GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.Config) as EntityConfig;
 
                         if (entityUpdate != null && entityUpdate.ConfigProp != null)
                         {
@@ -245,8 +245,8 @@ namespace Desktop.ViewModels.SplashWindow
                     logger.Info("ConfirmUpdateFromConfig()");
 
                     //1週間以上たっていたら、確認処理を行う
-                    RegistryEntity registry = GlobalVariableManager.Instance.GetValue((Enum)GlobalVariableKeyEnum.RegistoryEntity) as RegistryEntity;
-                    EntityUserConfig entity = GlobalVariableManager.Instance.GetValue((Enum)GlobalVariableKeyEnum.UserConfig) as EntityUserConfig;
+                    RegistryEntity registry = GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.RegistoryEntity) as RegistryEntity;
+                    EntityUserConfig entity = GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.UserConfig) as EntityUserConfig;
 
                     if (entity == null)
                     {
@@ -276,7 +276,7 @@ namespace Desktop.ViewModels.SplashWindow
                     webClient.DownloadStringCompleted += new DownloadStringCompletedEventHandler(Wc_downloadstringcompleted);
 
                     webClient.Encoding = Encoding.UTF8;
-                    EntityUserConfig entity = GlobalVariableManager.Instance.GetValue((Enum)GlobalVariableKeyEnum.UserConfig) as EntityUserConfig;
+                    EntityUserConfig entity = GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.UserConfig) as EntityUserConfig;
                     if (entity != null)
                     {
                         try
@@ -302,7 +302,7 @@ namespace Desktop.ViewModels.SplashWindow
                         OnConfirmUpdated(this, new EventArgs());
                         return;
                     }
-                    EntityConfig entity = GlobalVariableManager.Instance.GetValue((Enum)GlobalVariableKeyEnum.Config) as EntityConfig;
+                    EntityConfig entity = GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.Config) as EntityConfig;
                     EntityUpDateSerializer updateSerializer = new EntityUpDateSerializer(entity.DelayWriteTime);
                     using (XmlReader reader = XmlReader.Create(new StringReader(e.Result)))
                     {
@@ -367,7 +367,7 @@ namespace Desktop.ViewModels.SplashWindow
                     //最新バージョンの取得ができたため、UserConfig.xmlを更新
                     if (!IsForcedUpdateShow)
                     {
-                        EntityUserConfig userConfig = GlobalVariableManager.Instance.GetValue((Enum)GlobalVariableKeyEnum.UserConfig) as EntityUserConfig;
+                        EntityUserConfig userConfig = GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.UserConfig) as EntityUserConfig;
 
                         if (userConfig == null)
                         {
@@ -376,7 +376,7 @@ namespace Desktop.ViewModels.SplashWindow
                         }
 
                         //初期化
-                        EntityConfig entityConfig = GlobalVariableManager.Instance.GetValue((Enum)GlobalVariableKeyEnum.Config) as EntityConfig;
+                        EntityConfig entityConfig = GlobalVariableManager.Instance.GetValue(GlobalVariableKeyEnum.Config) as EntityConfig;
 
                         userConfig.ConfirmLastUpdateTime = DateTime.Now;
 
@@ -386,7 +386,7 @@ namespace Desktop.ViewModels.SplashWindow
                         userConfigSerializer.IsWithoutDelay = true;
 
                         userConfigSerializer.SerializeWithoutDelay(userConfig, entityConfig.UserConfigXMLFilename);
-                        GlobalVariableManager.Instance.SetValue((Enum)GlobalVariableKeyEnum.UserConfig, userConfig);
+                        GlobalVariableManager.Instance.SetValue(GlobalVariableKeyEnum.UserConfig, userConfig);
                     }
                 }
         }

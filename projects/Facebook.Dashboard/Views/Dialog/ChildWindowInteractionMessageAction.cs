@@ -14,7 +14,7 @@ namespace Facebook.Views.Dialog
     {
         public object Target
         {
-            get { return (object)base.GetValue(TargetProperty); }
+            get { return base.GetValue(TargetProperty); }
             set { base.SetValue(TargetProperty, value); }
         }
 

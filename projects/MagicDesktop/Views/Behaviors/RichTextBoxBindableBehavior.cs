@@ -177,7 +177,7 @@ namespace Desktop.Views.Behaviors
 			if( DocumentRtfFilename != null )
 			{
 				this.IsLoadCompleted = true;
-				this.BindableDocument = ((RichTextBox)this.AssociatedObject).Document;
+				this.BindableDocument = this.AssociatedObject.Document;
 				this.DocumentRtfFilename = null;
 			}
 
@@ -251,7 +251,7 @@ namespace Desktop.Views.Behaviors
 		// テキスト選択が変更された時
 		private void SelectionChangedHandler( object sender, System.EventArgs e )
 		{
-			this.SelectionRange = ((RichTextBox)this.AssociatedObject).Selection;
+			this.SelectionRange = this.AssociatedObject.Selection;
 		}
 
 		// FlowDocumentが代入された時
@@ -282,7 +282,7 @@ namespace Desktop.Views.Behaviors
 					this.esweep.LeaveEventListener();
 				}
 
-				((RichTextBox)this.AssociatedObject).Document.Blocks.Clear();
+				this.AssociatedObject.Document.Blocks.Clear();
 				this.BindableDocument = null;
 				return;
 			}
@@ -291,7 +291,7 @@ namespace Desktop.Views.Behaviors
 
 			// XAMLストリームを読み込んだあとにTextChangedとSelectionChangedのイベントリスナーを登録しないとRTF復元不具合とSelectionRangeの評価ができない
 			this.TextChangeEntryEventListener();
-			this.SelectionRange = ((RichTextBox)this.AssociatedObject).Selection;
+			this.SelectionRange = this.AssociatedObject.Selection;
 		}
 
 		/// <summary>
@@ -303,7 +303,7 @@ namespace Desktop.Views.Behaviors
 			{
 				this.esweep.LeaveEventListener();
 
-				this.esweep.EntryEventListener( ((RichTextBox)this.AssociatedObject).Selection, "Changed", new EventHandler( this.SelectionChangedHandler ) );
+				this.esweep.EntryEventListener( this.AssociatedObject.Selection, "Changed", new EventHandler( this.SelectionChangedHandler ) );
 				this.esweep.EntryEventListener( this.AssociatedObject, "TextChanged", new TextChangedEventHandler( this.TextChangedHandler ) );
 				this.esweep.EntryEventListener( this.AssociatedObject, "PreviewKeyDown", new KeyEventHandler( this.PreviewKeyDownHandler ) );
 			}
@@ -317,9 +317,9 @@ namespace Desktop.Views.Behaviors
 		{
 			if( stream != null )
 			{
-				((RichTextBox)this.AssociatedObject).Document = _selmeTro.Common.Wpf.Utility.FlowDocumentUtility.GetFlowDocument( stream );
+				this.AssociatedObject.Document = _selmeTro.Common.Wpf.Utility.FlowDocumentUtility.GetFlowDocument( stream );
 				this.IsLoadCompleted = this.DocumentRtfFilename == null ? true : false;
-				this.BindableDocument = ((RichTextBox)this.AssociatedObject).Document;
+				this.BindableDocument = this.AssociatedObject.Document;
 			}
 		}
 
@@ -335,7 +335,7 @@ namespace Desktop.Views.Behaviors
 				{
 					using( FileStream savestream = Common.Library.IOHelper.OpenFileStream( filename, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, false ) )
 					{
-						((RichTextBox)this.AssociatedObject).Selection.Load( savestream, System.Windows.DataFormats.Rtf );
+						this.AssociatedObject.Selection.Load( savestream, System.Windows.DataFormats.Rtf );
 
 						_selmeTro.Common.Wpf.Manager.CommunicationProxy.Instance.PostMessage( Common.Library.CommunicationKeyEnum.VIEW_PIN_JUST_NOW_MEMO, filename );
 					}
@@ -451,7 +451,7 @@ namespace Desktop.Views.Behaviors
 		/// </summary>
 		private void UpdateFlowDocumentBinding()
 		{
-            FlowDocument src = ((RichTextBox)this.AssociatedObject).Document;
+            FlowDocument src = this.AssociatedObject.Document;
 			logger.Debug( "FlowDocumentバインディング更新" );
 			this.BindableDocument = src;
 		}

@@ -18,7 +18,7 @@ namespace Desktop.Views.Windows
 
 		public object Target {
 			get {
-				return (object)this.GetValue( TargetProperty );
+				return this.GetValue( TargetProperty );
 			}
 
 			set {

@@ -107,7 +107,7 @@ namespace Desktop.Views.Windows
         {
             get
             {
-                return (object)GetValue(WindowDesktopPanel.LayoutRootProperty);
+                return GetValue(WindowDesktopPanel.LayoutRootProperty);
             }
             set
             {
@@ -118,7 +118,7 @@ namespace Desktop.Views.Windows
         {
             get
             {
-                return (object)GetValue(WindowDesktopPanel.ItemsSourceUniverseProperty);
+                return GetValue(WindowDesktopPanel.ItemsSourceUniverseProperty);
             }
             set
             {
