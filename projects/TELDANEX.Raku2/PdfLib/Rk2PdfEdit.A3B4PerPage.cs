@@ -531,7 +531,7 @@ namespace TELDANEX.Raku2.Core.PdfLib
             IntPtr hMem0 = IntPtr.Zero;
             IntPtr hMem1 = IntPtr.Zero;
             IntPtr lp = IntPtr.Zero;
-            Rk2PdfNaPgdfile.FUNC_INFO info = RetrievePgdFuncInfo(50, true);
+            Rk2PdfNaPgdfile.FUNC_INFO info = RetrievePgdFuncInfo(Rk2PdfNaPgdfile.PIMG_PDF, true);
 
             try
             {

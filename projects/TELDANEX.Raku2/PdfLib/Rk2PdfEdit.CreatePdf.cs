@@ -37,7 +37,7 @@ namespace TELDANEX.Raku2.Core.PdfLib
             }
 
             Rk2PdfNaPgdfile.FILE_INFO pdfInfo = new Rk2PdfNaPgdfile.FILE_INFO();
-            Rk2PdfNaPgdfile.FUNC_INFO pdfFuncInfo = RetrievePgdFuncInfo(50, true);
+            Rk2PdfNaPgdfile.FUNC_INFO pdfFuncInfo = RetrievePgdFuncInfo(Rk2PdfNaPgdfile.PIMG_PDF, true);
 
             IntPtr srcBuff = IntPtr.Zero;
             IntPtr hDib = IntPtr.Zero;
@@ -211,7 +211,7 @@ namespace TELDANEX.Raku2.Core.PdfLib
             }
 
             Rk2PdfNaPgdfile.FILE_INFO pdfInfo = new Rk2PdfNaPgdfile.FILE_INFO();
-            Rk2PdfNaPgdfile.FUNC_INFO pdfFuncInfo = this.RetrievePgdFuncInfo(50, true);
+            Rk2PdfNaPgdfile.FUNC_INFO pdfFuncInfo = this.RetrievePgdFuncInfo(Rk2PdfNaPgdfile.PIMG_PDF, true);
 
             IntPtr srcBuff = IntPtr.Zero;
             IntPtr lpSrcData = IntPtr.Zero;
@@ -282,7 +282,7 @@ namespace TELDANEX.Raku2.Core.PdfLib
 
             Rk2PdfNaPgdfile.FILE_INFO pdfInfo1 = new Rk2PdfNaPgdfile.FILE_INFO();
             Rk2PdfNaPgdfile.FILE_INFO pdfInfo2 = new Rk2PdfNaPgdfile.FILE_INFO();
-            Rk2PdfNaPgdfile.FUNC_INFO pdfFuncInfo = RetrievePgdFuncInfo(50, true);
+            Rk2PdfNaPgdfile.FUNC_INFO pdfFuncInfo = RetrievePgdFuncInfo(Rk2PdfNaPgdfile.PIMG_PDF, true);
             int rst;
             int pgderr = 0;
             string srcfile1 = pvmtToAnsiPathWithNoErr(srcFile1);
@@ -521,11 +521,11 @@ namespace TELDANEX.Raku2.Core.PdfLib
             Rk2PdfNaPgdfile.FUNC_INFO funcInfo;
             if (outFormat == System.Drawing.Imaging.ImageFormat.Tiff)
             {
-                funcInfo = this.RetrievePgdFuncInfo(20, true);
+                funcInfo = this.RetrievePgdFuncInfo(Rk2PdfNaPgdfile.PIMG_TIFF, true);
             }
             else
             {
-                funcInfo = this.RetrievePgdFuncInfo(30, true);
+                funcInfo = this.RetrievePgdFuncInfo(Rk2PdfNaPgdfile.PIMG_JPEG, true);
             }
 
             IntPtr hDib = IntPtr.Zero;

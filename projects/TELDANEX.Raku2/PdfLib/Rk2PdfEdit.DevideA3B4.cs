@@ -47,7 +47,7 @@ namespace TELDANEX.Raku2.Core.PdfLib {
 					}
 
 					// Retrieves Pgd function information.
-					Rk2PdfNaPgdfile.FUNC_INFO functionInfo = RetrievePgdFuncInfo(50, true);
+					Rk2PdfNaPgdfile.FUNC_INFO functionInfo = RetrievePgdFuncInfo(Rk2PdfNaPgdfile.PIMG_PDF, true);
 
 					// Create a temporary folder required during A3B4 page separation normalization.
 					tempDir = this.pvmtdMakeTempDir(ref genSettings);
@@ -428,7 +428,7 @@ namespace TELDANEX.Raku2.Core.PdfLib {
 				}
 
 				// Retrieves Pgd function information.
-				Rk2PdfNaPgdfile.FUNC_INFO saveFileFunctionInfo = RetrievePgdFuncInfo(50, true);
+				Rk2PdfNaPgdfile.FUNC_INFO saveFileFunctionInfo = RetrievePgdFuncInfo(Rk2PdfNaPgdfile.PIMG_PDF, true);
 				// Create a file in a temporary directory to edit.
 				tempPath = this.pvmtdMakeTempDir(ref genSettings);
 				if (tempPath == null) {

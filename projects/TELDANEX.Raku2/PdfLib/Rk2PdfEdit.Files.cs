@@ -341,7 +341,7 @@ namespace TELDANEX.Raku2.Core.PdfLib
             }
             totalPageCount = cipDocInfo.nTotalPage;
 
-            Rk2PdfNaPgdfile.FUNC_INFO funcInfo = RetrievePgdFuncInfo(50, true);
+            Rk2PdfNaPgdfile.FUNC_INFO funcInfo = RetrievePgdFuncInfo(Rk2PdfNaPgdfile.PIMG_PDF, true);
 
             Type iType = typeof(Rk2PdfNaPgdfile.FILE_INFO);
             int iSize = Marshal.SizeOf(iType);

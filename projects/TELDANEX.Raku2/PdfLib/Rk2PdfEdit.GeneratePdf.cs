@@ -261,7 +261,7 @@ namespace TELDANEX.Raku2.Core.PdfLib
 				eventArgs.TypeProc = Rk2PdfProgressEventArgs.ConverType.DirectConvert;
 				OnProgress( eventArgs );
 
-				Rk2PdfNaPgdfile.FUNC_INFO pgdFunkInfo = RetrievePgdFuncInfo( 50, true );
+				Rk2PdfNaPgdfile.FUNC_INFO pgdFunkInfo = RetrievePgdFuncInfo( Rk2PdfNaPgdfile.PIMG_PDF, true );
 
 				Rk2PdfNaPgdfile.FILE_INFO fileInfoForPages = new Rk2PdfNaPgdfile.FILE_INFO();
 
@@ -286,7 +286,7 @@ namespace TELDANEX.Raku2.Core.PdfLib
 							fileInfoForPages = new Rk2PdfNaPgdfile.FILE_INFO();
 							fileInfoForPages.filename = inputFileName!;
 							fileInfoForPages.page = ( i + 1 );
-							if( pgdFileInfo.id == 50 ) {
+							if( pgdFileInfo.id == Rk2PdfNaPgdfile.PIMG_PDF ) {
 								iRet = Rk2PdfNaPgdfile.PgdFileEntry( Rk2PdfNaPgdfile.eFuncId.PGDF_GET_PDFFILEINFO, pgdKey, ref fileInfoForPages );
 							}
 							else {

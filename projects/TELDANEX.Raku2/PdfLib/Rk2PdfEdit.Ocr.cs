@@ -48,7 +48,7 @@ namespace TELDANEX.Raku2.Core.PdfLib
                 String szOutputTempFile = Path.Combine(szTempDir, @"OutOcr.pdf");
                 String szRotaTempFile = Path.Combine(szTempDir, @"OutOcrRota.pdf");
                 String szAppendTempFile = Path.Combine(szTempDir, @"MrgOcr.pdf");
-                Rk2PdfNaPgdfile.FUNC_INFO funcInfo = RetrievePgdFuncInfo(50, true);
+                Rk2PdfNaPgdfile.FUNC_INFO funcInfo = RetrievePgdFuncInfo(Rk2PdfNaPgdfile.PIMG_PDF, true);
 
                 string no_ext_file = Path.Combine(Path.GetDirectoryName(outputFileName),
                     Path.GetFileNameWithoutExtension(outputFileName));

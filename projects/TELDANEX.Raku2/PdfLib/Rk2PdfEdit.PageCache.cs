@@ -499,7 +499,7 @@ namespace TELDANEX.Raku2.Core.PdfLib
         /// <param name="outputPdfFileName">出力先PDFファイル名（full path）</param>
         private bool PagesToSaveFile(IntPtr ipFileInfos, int iPage, string outputPdfFileName)
         {
-            Rk2PdfNaPgdfile.FUNC_INFO stInfo = RetrievePgdFuncInfo(50, true);
+            Rk2PdfNaPgdfile.FUNC_INFO stInfo = RetrievePgdFuncInfo(Rk2PdfNaPgdfile.PIMG_PDF, true);
             Rk2PdfNaPgdfile.SAVE_FILE stFile = new Rk2PdfNaPgdfile.SAVE_FILE();
 
             bool multipage = false;

@@ -257,11 +257,11 @@ namespace TELDANEX.Raku2.Core.PdfLib
             Rk2PdfNaPgdfile.FUNC_INFO FuncInfo;
             if (outFormat == ImageFormat.Tiff)
             {
-                FuncInfo = RetrievePgdFuncInfo(20, true);
+                FuncInfo = RetrievePgdFuncInfo(Rk2PdfNaPgdfile.PIMG_TIFF, true);
             }
             else
             {
-                FuncInfo = RetrievePgdFuncInfo(30, true);
+                FuncInfo = RetrievePgdFuncInfo(Rk2PdfNaPgdfile.PIMG_JPEG, true);
             }
             int iF;
             int errorCode = 0;
@@ -513,11 +513,11 @@ namespace TELDANEX.Raku2.Core.PdfLib
             if (extension.Equals(".tif", StringComparison.OrdinalIgnoreCase) ||
                 extension.Equals(".tiff", StringComparison.OrdinalIgnoreCase))
             {
-                FuncInfo = RetrievePgdFuncInfo(20, true);
+                FuncInfo = RetrievePgdFuncInfo(Rk2PdfNaPgdfile.PIMG_TIFF, true);
             }
             else
             {
-                FuncInfo = RetrievePgdFuncInfo(30, true);
+                FuncInfo = RetrievePgdFuncInfo(Rk2PdfNaPgdfile.PIMG_JPEG, true);
             }
             int iF;
             int errorCode = 0;
@@ -740,7 +740,7 @@ namespace TELDANEX.Raku2.Core.PdfLib
             }
 
             Rk2PdfNaPgdfile.FILE_INFO FileInfo1 = new Rk2PdfNaPgdfile.FILE_INFO();
-            Rk2PdfNaPgdfile.FUNC_INFO FuncInfo = RetrievePgdFuncInfo(outFormat == ImageFormat.Tiff ? 20 : 30, true);
+            Rk2PdfNaPgdfile.FUNC_INFO FuncInfo = RetrievePgdFuncInfo(outFormat == ImageFormat.Tiff ? Rk2PdfNaPgdfile.PIMG_TIFF : Rk2PdfNaPgdfile.PIMG_JPEG, true);
             int iF;
             int errorCode = 0;
 
