@@ -261,8 +261,8 @@ namespace Common.Library.Resize
                 var fixHeight = Math.Max(p.Width + horizontal, thumb.DesiredSize.Width);
                 var fixWidth = Math.Max(vertical + p.Height, thumb.DesiredSize.Height);
 
-                var validSize = false;
-                var validHeight = false;
+                var validSize = true;
+                var validHeight = true;
 
                 if(this.maxSize != Size.Empty)
                 {
@@ -270,8 +270,8 @@ namespace Common.Library.Resize
                     validHeight = this.maxSize.Height >= fixWidth;
                 } 
 
-                validSize = (this.maxSize == Size.Empty || validSize) && fixHeight >= this.MinSize.Width;
-                validHeight = (this.maxSize == Size.Empty || validHeight) && fixWidth >= this.MinSize.Height;
+                validSize = validSize && fixHeight >= this.MinSize.Width;
+                validHeight = validHeight && fixWidth >= this.MinSize.Height;
 
                 if (validSize)
                 {
