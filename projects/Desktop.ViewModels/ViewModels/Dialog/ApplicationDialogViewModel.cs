@@ -534,14 +534,7 @@ namespace Desktop.ViewModels.Dialog
                 }
                 return false;
             }
-            catch (OverflowException)
-            {
-                LoadPasswordAndPort();
-                MessageBox.Show(Resource.IOS_WARNING_PORT_RANGE,
-                    "Magic Desktop", MessageBoxButton.OK, MessageBoxImage.Warning);
-                return false;
-            }
-            catch (FormatException)
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
             {
                 LoadPasswordAndPort();
                 MessageBox.Show(Resource.IOS_WARNING_PORT_RANGE,
