@@ -108,6 +108,14 @@ namespace selmeTro.Common.Wpf.Extension
         {
             base.OnAttached();
 
+            this.EntryLoadedListeners();
+        }
+
+        /// <summary>
+        /// ロード・アンロードの監視を登録する
+        /// </summary>
+        private void EntryLoadedListeners()
+        {
             esweep.EntryEventListener(AssociatedObject, FrameworkElement.LoadedEvent.Name, (RoutedEventHandler)this.AssociatedObject_Loaded);
             esweep.EntryEventListener(AssociatedObject, FrameworkElement.UnloadedEvent.Name, new RoutedEventHandler(this.UnloadedHandler));
         }
@@ -124,9 +132,7 @@ namespace selmeTro.Common.Wpf.Extension
         private void UnloadedHandler(object sender, RoutedEventArgs e)
         {
             esweep.LeaveEventListener();
-            esweep = new EventSweep();
-            esweep.EntryEventListener(AssociatedObject, FrameworkElement.LoadedEvent.Name, (RoutedEventHandler)this.AssociatedObject_Loaded);
-            esweep.EntryEventListener(AssociatedObject, FrameworkElement.UnloadedEvent.Name, new RoutedEventHandler(this.UnloadedHandler));
+            this.EntryLoadedListeners();
             this.scrollViewer = null;
         }
         private void AssociatedObject_Loaded(object sender, RoutedEventArgs e)
