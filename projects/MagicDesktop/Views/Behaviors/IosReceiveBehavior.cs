@@ -444,15 +444,8 @@ namespace Desktop.Views.Behaviors
                 if ((items + requests.Memos.Count) > this.materialMax)
                 {
                     // 最大数を超えるようであればResultを設定しエラーを通知
-                    foreach (var m in requests.Memos)
-                    {
-                        m.Result = ResponseMemoContent.ResultTypes.INTERNAL_SERVER_ERROR;
-                    }
-
-                    this.SendComplete();
+                    this.SendFailed(e);
                     this.ShowMessage("W00007", this.materialMax.ToString(), new Exception("iOS素材最大数エラー"));
-                    IOHelper.DeleteLocalDirectory(e.RequestTempDir);
-                    IOHelper.DeleteLocalDirectory(this.tmpDir);
                     return;
                 }
 
@@ -479,15 +472,23 @@ namespace Desktop.Views.Behaviors
             catch (Exception ex)
             {
                 this.SelectErrorMessage(ex);
-                foreach (var m in e.RequestMemos.Memos)
-                {
-                    m.Result = ResponseMemoContent.ResultTypes.INTERNAL_SERVER_ERROR;
-                }
-
-                this.SendComplete();
-                IOHelper.DeleteLocalDirectory(e.RequestTempDir);
-                IOHelper.DeleteLocalDirectory(this.tmpDir);
+                this.SendFailed(e);
             }
+        }
+
+        /// <summary>
+        /// 全メモをエラーとして完了通知し、受信の一時フォルダを削除する
+        /// </summary>
+        private void SendFailed(IosEventArgs e)
+        {
+            foreach (var m in e.RequestMemos.Memos)
+            {
+                m.Result = ResponseMemoContent.ResultTypes.INTERNAL_SERVER_ERROR;
+            }
+
+            this.SendComplete();
+            IOHelper.DeleteLocalDirectory(e.RequestTempDir);
+            IOHelper.DeleteLocalDirectory(this.tmpDir);
         }
 
         /// <summary>
