@@ -132,9 +132,9 @@ namespace selmeTro.Common.Wpf.Extension
         protected override void OnAttached()
         {
             base.OnAttached();
-            esweep.EntryEventListener(AssociatedObject, ListBox.DragOverEvent.Name, new DragEventHandler(Associatedobject_dragOver));
             if (IsAutoScrollAtDragItem)
             {
+                esweep.EntryEventListener(AssociatedObject, ListBox.DragOverEvent.Name, new DragEventHandler(Associatedobject_dragOver));
                 esweep.EntryEventListener(AssociatedObject, ScrollViewer.ScrollChangedEvent.Name, new ScrollChangedEventHandler(Associatedobject_scrollchanged));
             }
         }
