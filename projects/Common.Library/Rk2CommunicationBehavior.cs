@@ -107,12 +107,13 @@ namespace Common.Library
 
                         GlobalVariableManager.Instance.SetValue(GlobalVariableKeyEnum.MATERIAL_WINDOW_CREATOR, MaterialWindowCreatorEnum.Rk2CommunicationBehavior);
 
+                        // 完了通知がInvoke中やその直後に届いても、今回の待機ハンドルに通知されるよう先に作成する
+                        eventWaitHandle = new EventWaitHandle(false, EventResetMode.AutoReset);
                         Livet.DispatcherHelper.UIDispatcher.Invoke(new Action<string>((filePath) =>
                         {
                             // ScanSnapManagerからファイルパスを受け取った旨を通知
                             this.MsgString = filePath;
                         }), receivedPath);
-                        eventWaitHandle = new EventWaitHandle(false, EventResetMode.AutoReset);
                         // MainViewのスタック資料作成処理が完了するまで待機する
                         logger.Info("[Rk2CommunicationBehavior]完了待機");
                         eventWaitHandle.WaitOne();
