@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Threading;
 using Common.Library;
+using _pelreFen.Common.Library.Mvvm;
 using _selmeTro.Common.Wpf.Manager;
 using _selmeTro.Common.Wpf.Utility;
 using Xunit;
@@ -190,6 +192,37 @@ namespace Program.Tests
 
             Assert.Equal(0, runsWhileTyping);
             Assert.Equal(1, runs);
+        }
+
+        /// <summary>A view model watching its list, as MainWindowViewModel watches MaterialWindowViewModelList.</summary>
+        private class Watcher : Common.Library.Mvvm.ViewModelBase
+        {
+            public Watcher(ObservableCollection<Item> list, EventSweep sweep)
+            {
+                CleanupConstruction(list, sweep);
+            }
+        }
+
+        private class Item : ICleanup
+        {
+            public bool Initialized;
+            public void Initialize() => Initialized = true;
+            public void Uninitialize() => Initialized = false;
+        }
+
+        [Fact]
+        public void WatchedListInitializesTheItemPutInByIndex_AndCleansUpTheOneItReplaces()
+        {
+            var list = new ObservableCollection<Item>();
+            new Watcher(list, new EventSweep());
+            var replaced = new Item();
+            var replacing = new Item();
+            list.Add(replaced);
+
+            list[0] = replacing;
+
+            Assert.False(replaced.Initialized);
+            Assert.True(replacing.Initialized);
         }
     }
 }

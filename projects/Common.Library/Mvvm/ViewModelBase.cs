@@ -65,7 +65,8 @@ namespace Common.Library.Mvvm
         /// <param name="e">イベント引数</param>
         private void CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (NotifyCollectionChangedAction.Add == e.Action)
+            // 置換時は新しい要素を初期化し、置き換えられた要素をクリーンアップする
+            if (NotifyCollectionChangedAction.Add == e.Action || NotifyCollectionChangedAction.Replace == e.Action)
             {
                 System.Collections.IList newValues = e.NewItems;
                 foreach (ICleanup item in newValues)
@@ -76,7 +77,7 @@ namespace Common.Library.Mvvm
                     }
                 }
             }
-            else if (NotifyCollectionChangedAction.Remove == e.Action)
+            if (NotifyCollectionChangedAction.Remove == e.Action || NotifyCollectionChangedAction.Replace == e.Action)
             {
                 System.Collections.IList oldValues = e.OldItems;
                 foreach (ICleanup item in oldValues)
